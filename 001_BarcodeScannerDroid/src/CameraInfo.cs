@@ -1,0 +1,31 @@
+using System;
+using Android.Gms.Vision;
+using Android.Util;
+using Android.Hardware;
+using Java.Lang.Reflect;
+
+namespace BarcodeScanner.Droid
+{
+    public class CameraInfo
+    {
+        // Return the currently open camera.
+        // Requires reflection and use of a deprecated constructor, as this method is not provided by the vision library.
+        [Obsolete]
+        public static Android.Hardware.Camera GetCamera(CameraSource cameraSource)
+        {
+            var cameraSourceClass = Android.Runtime.Extensions.JavaCast<Java.Lang.Object>(cameraSource);
+
+            var fields = cameraSourceClass.Class.GetDeclaredFields();
+            foreach (var field in fields)
+            {
+                if (field.Type.CanonicalName.Equals("android.hardware.Camera", StringComparison.OrdinalIgnoreCase))
+                {
+                    field.Accessible = true;
+                    return (Camera)field.Get(cameraSourceClass);
+                }
+            }
+
+            return null;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System.Runtime.CompilerServices;
+
+namespace BarcodeScanner.AdMob
+{
+    public class AdBanner
+    {
+        public AdBanner()
+        {
+        }
+    }
+}

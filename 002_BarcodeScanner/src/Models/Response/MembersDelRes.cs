@@ -1,0 +1,8 @@
+/*
+ * Delete reply carrying an integer ResultCount with the inherited Code and Message.
+ */
+namespace BarcodeScanner.Models.Response;
+public class MembersDelRes : HttpResult2
+{
+    public int ResultCount { get; set; }
+}

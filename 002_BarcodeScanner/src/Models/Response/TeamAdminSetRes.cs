@@ -1,0 +1,7 @@
+/*
+ * Save reply adding nothing beyond the inherited Code and Message fields.
+ */
+namespace BarcodeScanner.Models.Response;
+public class TeamAdminSetRes : HttpResult2
+{
+}

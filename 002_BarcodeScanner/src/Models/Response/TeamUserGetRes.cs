@@ -1,0 +1,7 @@
+/*
+ * Reply adding nothing beyond the inherited Code and Message fields.
+ */
+namespace BarcodeScanner.Models.Response;
+public class TeamUserGetRes : HttpResult2
+{
+}

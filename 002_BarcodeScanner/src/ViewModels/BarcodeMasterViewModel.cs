@@ -1,0 +1,791 @@
+using BarcodeScanner.Models;
+using BarcodeScanner.Services;
+using BarcodeScanner.Views;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Input;
+using Xamarin.CommunityToolkit.Extensions;
+using Xamarin.CommunityToolkit.ObjectModel;
+using BarcodeScanner.Resources;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using ExcelDataReader;
+using BarcodeScanner.Helpers;
+using Xamarin.CommunityToolkit.UI.Views;
+using BarcodeScanner.Interfaces;
+using BarcodeScanner.Data;
+
+namespace BarcodeScanner.ViewModels
+{
+    public class BarcodeMasterViewModel : ViewModelBase
+    {
+        #region Properties
+
+        public INavigation Navigation;
+
+        public ICommand ImportBarcodeCommand { get; private set; }
+        public ICommand ExportBarcodeCommand { get; private set; }
+        public ICommand SaveBarcodeCommand { get; private set; }
+        public ICommand NewBarcodeViewCommand { get; private set; }
+        public ICommand MultiDeleteBarcodeCommand { get; private set; }
+        public ICommand AllSelectedBarcodeCommand { get; private set; }
+        public ICommand DeleteTappedCommand { get; private set; }
+        public ICommand EditTappedCommand { get; private set; }
+        public ICommand RefreshCommand { get; private set; }
+        public ICommand SearchBarTextChangedCommand { get; private set; }
+        public ICommand BarcodeAddColumnCommand { get; }
+        public ICommand DeleteAllLongPressCommand { get; private set; }
+        public ICommand SendToPCCommand { get; }
+
+        private CancellationTokenSource _source = new CancellationTokenSource();
+        private bool _isRefreshing;
+        private bool _isAddView;
+        private string _barcode;
+        private string _barcodeName;
+        private string _searchText;
+        private int _selectedID;
+        private int _addBarcodeHeight;
+        private int _barcodeCount;
+        private double _progress;
+
+        private ObservableRangeCollection<BarcodeModel> _searchResult = new ObservableRangeCollection<BarcodeModel>();
+        private ObservableRangeCollection<object> _selectedBarcodes = new ObservableRangeCollection<object>();
+
+        public ObservableRangeCollection<object> SelectedBarcodes
+        {
+            get => _selectedBarcodes;
+            set => SetProperty(ref _selectedBarcodes, value);
+        }
+
+        private IList<BarcodeModel> _barcodeMasterList = new List<BarcodeModel>();
+        private BarcodeModel selectedBarcode = new BarcodeModel();
+
+        public BarcodeModel SelectedBarcode
+        {
+            get { return selectedBarcode; }
+            set { SetProperty(ref selectedBarcode, value); }
+        }
+
+        public ObservableRangeCollection<BarcodeModel> SearchResult
+        {
+            get => _searchResult;
+            set => SetProperty(ref _searchResult, value);
+        }
+
+        public bool IsRefreshing
+        {
+            get => _isRefreshing;
+            set => SetProperty(ref _isRefreshing, value);
+        }
+
+        public bool IsAddView
+        {
+            get => _isAddView;
+            set => SetProperty(ref _isAddView, value);
+        }
+
+        public string Barcode
+        {
+            get => _barcode;
+            set => SetProperty(ref _barcode, value);
+        }
+
+        public string BarcodeName
+        {
+            get => _barcodeName;
+            set => SetProperty(ref _barcodeName, value);
+        }
+
+        public string SearchText
+        {
+            get => _searchText;
+            set => SetProperty(ref _searchText, value);
+        }
+
+        public int SelectedID
+        {
+            get => _selectedID;
+            set => SetProperty(ref _selectedID, value);
+        }
+
+        public int AddBarcodeHeight
+        {
+            get => _addBarcodeHeight;
+            set => SetProperty(ref _addBarcodeHeight, value);
+        }
+
+        public int BarcodeCount
+        {
+            get => _barcodeCount;
+            set => SetProperty(ref _barcodeCount, value);
+        }
+
+        public double Progress
+        {
+            get => _progress;
+            set => SetProperty(ref _progress, value);
+        }
+
+        private bool _isImportBarcodeCommandState;
+
+        #endregion Properties
+
+        public BarcodeMasterViewModel()
+        {
+            ImportBarcodeCommand = new Command(async () => await ImportBarcode(), () => IsControlEnable);
+            ExportBarcodeCommand = new Command(async () => await ExportBarcode(), () => IsControlEnable);
+            MultiDeleteBarcodeCommand = new Command(async () => await MultiDeleteBarcode(), () => IsControlEnable);
+            AllSelectedBarcodeCommand = new Command(() => AllSelectedBarcode());
+            DeleteTappedCommand = new Command<BarcodeModel>(obj => DeleteTapped(obj));
+            EditTappedCommand = new Command<BarcodeModel>(async obj => await EditTapped(obj), obj => IsControlEnable);
+            RefreshCommand = new Command(async () => await RefreshAsync(), () => IsControlEnable);
+            NewBarcodeViewCommand = new Command(async () => await NewBarcodeView(), () => IsControlEnable);
+            SaveBarcodeCommand = new Command(async () => await SaveBarcode(), () => IsControlEnable);
+            SearchBarTextChangedCommand = new Command<TextChangedEventArgs>(obj => SearchBarTextChanged(obj));
+            BarcodeAddColumnCommand = new Command(async () => await BarcodeAddColumn(), () => IsControlEnable);
+            DeleteAllLongPressCommand = new Command(async () => await DeleteAllLongPress(), () => IsControlEnable);
+            SendToPCCommand = new Command(async () => await SendToPC(), () => IsControlEnable);
+
+            MainThread.BeginInvokeOnMainThread(async () => await Search());
+        }
+
+        private async Task SendToPC()
+        {
+            IsControlEnable = false;
+            IsBusy = true;
+            (SendToPCCommand as Command).ChangeCanExecute();
+
+            var database = await BarcodeDatabase.Instance;
+
+            //クラウドの全バーコード取得
+            if (Settings.IsTeamMode && Settings.IsTeam && Settings.IsTeamDataShare)
+            {
+                var res = await AzureFunctionService.Instance.GetBarcodeMaster(_source.Token);
+                if (res != null && res.Code == "00")
+                {
+                    if (Settings.IsBarcodeMasterDeleteInsert)
+                    {
+                        SearchResult.Clear();
+                        await database.DeleteAllAsync<BarcodeModel>();
+                    }
+                    database.SaveBarcodeMasterTvpAsync(res.BarcodeModels);
+                }
+            }
+
+            if (!string.IsNullOrEmpty(Settings.ServerIP))
+            {
+                if (Settings.IsBarcodeMasterDeleteInsert)
+                {
+                    SearchResult.Clear();
+                    await database.DeleteAllAsync<BarcodeModel>();
+                }
+
+                var barcodeAll = SocketClient.Instance.PullBarcodeMaster();
+                database.SaveBarcodeMasterTvpAsync(barcodeAll);
+            }
+
+            await Search();
+
+            IsControlEnable = true;
+            IsBusy = false;
+            (SendToPCCommand as Command).ChangeCanExecute();
+        }
+
+        /// <summary>
+        /// 全て消す
+        /// </summary>
+        private async Task DeleteAllLongPress()
+        {
+            IsControlEnable = false;
+            IsBusy = true;
+            (DeleteAllLongPressCommand as Command).ChangeCanExecute();
+
+            bool answer = await Application.Current.MainPage.DisplayAlert("All Delete", "Do you want All Delete?", "OK", "Cancel");
+            if (answer == true)
+            {
+                SelectedBarcodes.Clear();
+                SearchResult.Clear();
+
+                var db = await BarcodeDatabase.Instance;
+                await db.DeleteAllAsync<BarcodeModel>();
+
+                SelectedBarcodes.Clear();
+                await Search();
+            }
+
+            IsControlEnable = true;
+            IsBusy = false;
+            (DeleteAllLongPressCommand as Command).ChangeCanExecute();
+        }
+
+        private async Task BarcodeAddColumn()
+        {
+            IsControlEnable = false;
+            IsBusy = true;
+            (BarcodeAddColumnCommand as Command).ChangeCanExecute();
+
+            await Navigation.PushAsync(new BarcodeAddColumnsView(), false);
+
+            IsControlEnable = true;
+            IsBusy = false;
+            (BarcodeAddColumnCommand as Command).ChangeCanExecute();
+        }
+
+        private void SearchBarTextChanged(TextChangedEventArgs e)
+        {
+            if (e.NewTextValue == null)
+            {
+                return;
+            }
+
+            if (e.NewTextValue == "")
+            {
+                SearchResult.Clear();
+                SearchResult.AddRange(_barcodeMasterList, NotifyCollectionChangedAction.Reset);
+            }
+            else
+            {
+                SearchResult.Clear();
+                var list = _barcodeMasterList
+                    .Where(f => f.Barcode.Contains(e.NewTextValue) ||
+                                f.BarcodeName.Contains(e.NewTextValue)).ToList();
+                if (list.Count > 0)
+                {
+                    SearchResult.AddRange(list, NotifyCollectionChangedAction.Reset);
+                }
+            }
+        }
+
+        private async Task SaveBarcode()
+        {
+            if (string.IsNullOrEmpty(Barcode) || string.IsNullOrEmpty(BarcodeName))
+            {
+                return;
+            }
+
+            IsControlEnable = false;
+            IsBusy = true;
+            (SaveBarcodeCommand as Command).ChangeCanExecute();
+
+            var searchbar = SearchResult.FirstOrDefault(i => i.Barcode == Barcode);
+            var database = await BarcodeDatabase.Instance;
+            int rec = 0;
+            if (searchbar == null)
+            {
+                rec = await database.SaveUpdateAsync(new BarcodeModel()
+                {
+                    Barcode = Barcode,
+                    BarcodeName = BarcodeName,
+                });
+            }
+            else
+            {
+                rec = await database.SaveUpdateAsync(new BarcodeModel()
+                {
+                    ID = searchbar.ID,
+                    Barcode = Barcode,
+                    BarcodeName = BarcodeName,
+                });
+                //重複エラーだったら Listにupdataかけて Overrapエラー
+                if (rec == -2)
+                {
+                    for (int i = 0; i < SearchResult.Count; i++)
+                    {
+                        if (SearchResult[i].ID == searchbar.ID)
+                        {
+                            SearchResult[i] = new BarcodeModel()
+                            {
+                                ID = searchbar.ID,
+                                Barcode = Barcode,
+                                BarcodeName = BarcodeName,
+                            };
+                            break;
+                        }
+                    }
+                }
+            }
+
+            if (rec > 0)
+            {
+                SearchResult.Insert(0, new BarcodeModel()
+                {
+                    ID = rec,
+                    Barcode = Barcode,
+                    BarcodeName = BarcodeName,
+                });
+            }
+
+            _barcodeMasterList = await database.GetDataAsync<BarcodeModel>();
+
+            IsControlEnable = true;
+            IsBusy = false;
+            (SaveBarcodeCommand as Command).ChangeCanExecute();
+        }
+
+        /// <summary>
+        /// バーコードマスター入力（新規）を呼び出す
+        /// </summary>
+        private async Task NewBarcodeView()
+        {
+            //run on spinner loading
+            IsControlEnable = false;
+            IsBusy = true;
+            (ImportBarcodeCommand as Command).ChangeCanExecute();
+            (ExportBarcodeCommand as Command).ChangeCanExecute();
+            (MultiDeleteBarcodeCommand as Command).ChangeCanExecute();
+            (NewBarcodeViewCommand as Command).ChangeCanExecute();
+            var XamView = new BarcodeMasterInput();
+            XamView.NewClosedEvent += NewClosedEvent;
+            XamView.EditClosedEvent += EditClosedEvent;
+            await Application.Current.MainPage.Navigation.ShowPopupAsync(XamView);
+            IsControlEnable = true;
+            IsBusy = false;
+            (ImportBarcodeCommand as Command).ChangeCanExecute();
+            (ExportBarcodeCommand as Command).ChangeCanExecute();
+            (MultiDeleteBarcodeCommand as Command).ChangeCanExecute();
+            (NewBarcodeViewCommand as Command).ChangeCanExecute();
+        }
+
+        //ポップアップは上のビューメソッドから作成し、閉じた時にここに来る
+        private void NewClosedEvent(BarcodeModel obj)
+        {
+            SearchResult.Insert(0, obj);
+        }
+
+        //プルダウン
+        private async Task RefreshAsync()
+        {
+            //run on spinner loading
+            IsControlEnable = false;
+            IsBusy = true;
+            (RefreshCommand as Command).ChangeCanExecute();
+
+            IsRefreshing = true;
+            SelectedBarcodes.Clear();
+
+            await Search();
+
+            IsRefreshing = false;
+
+            //run on spinner loading
+            IsControlEnable = true;
+            IsBusy = false;
+            (RefreshCommand as Command).ChangeCanExecute();
+        }
+
+        private async Task EditTapped(BarcodeModel obj)
+        {
+            //run on spinner loading
+            IsControlEnable = false;
+            IsBusy = true;
+            (EditTappedCommand as Command).ChangeCanExecute();
+
+            var XamView = new BarcodeMasterInput(obj);
+            XamView.EditClosedEvent += EditClosedEvent;
+            XamView.NewClosedEvent += NewClosedEvent;
+            await Application.Current.MainPage.Navigation.ShowPopupAsync(XamView);
+
+            //run on spinner loading
+            IsControlEnable = true;
+            IsBusy = false;
+            (EditTappedCommand as Command).ChangeCanExecute();
+        }
+
+        //ポップアップは上のビューメソッドから作成し、閉じた時にここに来る
+        private void EditClosedEvent(BarcodeModel obj)
+        {
+            for (int i = 0; i < SearchResult.Count; i++)
+            {
+                if (SearchResult[i].ID == obj.ID)
+                {
+                    SearchResult[i] = obj;
+                    break;
+                }
+            }
+        }
+
+        //１バーコード削除
+        private async void DeleteTapped(BarcodeModel obj)
+        {
+            Console.WriteLine(obj.Barcode);
+            var delDel = AppResources.DeleteQuestion;
+            if (obj != null && await Application.Current.MainPage.DisplayAlert("Delete", $"{delDel}\n{obj.Barcode}\n{obj.BarcodeName}", "OK", "CANCEL"))
+            {
+                var database = await BarcodeDatabase.Instance;
+                if (await database.DeleteAsync<BarcodeModel>(obj.ID) > 0)
+                {
+                    SearchResult.Remove(obj);
+                    _barcodeMasterList = await database.GetDataAsync<BarcodeModel>();
+                }
+            }
+        }
+
+        //全選択
+        private void AllSelectedBarcode()
+        {
+            Console.WriteLine("test");
+        }
+
+        /// <summary>
+        /// チェックボックスを選んだバーコードをまとめて削除
+        /// </summary>
+        private async Task MultiDeleteBarcode()
+        {
+            if (SelectedBarcodes.Count == 0)
+            {
+                return;
+            }
+
+            //run on spinner loading
+            IsControlEnable = false;
+            IsBusy = true;
+            (ImportBarcodeCommand as Command).ChangeCanExecute();
+            (ExportBarcodeCommand as Command).ChangeCanExecute();
+            (MultiDeleteBarcodeCommand as Command).ChangeCanExecute();
+            (NewBarcodeViewCommand as Command).ChangeCanExecute();
+
+            var delDel = AppResources.DeleteQuestion;
+            if (await Application.Current.MainPage.DisplayAlert("Delete ", $"{delDel} {SelectedBarcodes.Count} barcodes", "OK", "CANCEL"))
+            {
+                Console.WriteLine(SelectedBarcodes);
+                var database = await BarcodeDatabase.Instance;
+
+                foreach (BarcodeModel item in SelectedBarcodes)
+                {
+                    await database.DeleteAsync<BarcodeModel>(item.ID);
+                }
+
+                SelectedBarcodes.Clear();
+                await Search();
+            }
+
+            IsControlEnable = true;
+            IsBusy = false;
+            (ImportBarcodeCommand as Command).ChangeCanExecute();
+            (ExportBarcodeCommand as Command).ChangeCanExecute();
+            (MultiDeleteBarcodeCommand as Command).ChangeCanExecute();
+            (NewBarcodeViewCommand as Command).ChangeCanExecute();
+        }
+
+        /// <summary>
+        /// バーコードマスターリストにセット
+        /// </summary>
+        public async Task Search()
+        {
+            BarcodeCount = 0;
+            try
+            {
+                _barcodeMasterList = await (await BarcodeDatabase.Instance).GetDataAsync<BarcodeModel>();
+                SearchResult.Clear();
+                SelectedBarcodes.Clear();
+                if (_barcodeMasterList != null)
+                {
+                    SearchResult.AddRange(_barcodeMasterList, NotifyCollectionChangedAction.Reset);
+                    BarcodeCount = SearchResult.Count;
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex.Message);
+            }
+            finally
+            {
+                _isImportBarcodeCommandState = false;
+            }
+        }
+
+        /// <summary>
+        /// SQLite TblBarcodeMasterからExcelダウンロード
+        /// </summary>
+        private async Task ExportBarcode()
+        {
+            //spinnerを回してロード中
+            IsControlEnable = false;
+            IsBusy = true;
+            (ImportBarcodeCommand as Command).ChangeCanExecute();
+            (ExportBarcodeCommand as Command).ChangeCanExecute();
+            (MultiDeleteBarcodeCommand as Command).ChangeCanExecute();
+            (NewBarcodeViewCommand as Command).ChangeCanExecute();
+
+            if (!await PermissionMethods.AskForRequiredStoragePermission())
+            {
+                await Application.Current.MainPage.DisplayAlert("Error", "Storage Permission Check", "OK");
+                DependencyService.Get<IPermissionSettingsService>().OpenAppSettings();
+                IsControlEnable = true;
+                IsBusy = false;
+                (ImportBarcodeCommand as Command).ChangeCanExecute();
+                (ExportBarcodeCommand as Command).ChangeCanExecute();
+                (MultiDeleteBarcodeCommand as Command).ChangeCanExecute();
+                (NewBarcodeViewCommand as Command).ChangeCanExecute();
+                return;
+            }
+
+            //テーブルからリスト化データ取得
+            var list = await (await BarcodeDatabase.Instance).GetDataAsync<BarcodeModel>();
+
+            if (list.Count == 0)
+            {
+                IsControlEnable = true;
+                IsBusy = false;
+                (ImportBarcodeCommand as Command).ChangeCanExecute();
+                (ExportBarcodeCommand as Command).ChangeCanExecute();
+                (MultiDeleteBarcodeCommand as Command).ChangeCanExecute();
+                (NewBarcodeViewCommand as Command).ChangeCanExecute();
+                return;
+            }
+
+            var filePath = await ExportToShare.Instance.ToExcel(list);
+
+            if (!string.IsNullOrEmpty(filePath) && File.Exists(filePath))
+            {
+                try
+                {
+                    await Share.RequestAsync(new ShareFileRequest
+                    {
+                        Title = "Barcode List",
+                        File = new ShareFile(filePath)
+                    });
+                }
+                catch (Exception ex)
+                {
+                    IsControlEnable = true;
+                    IsBusy = false;
+                    (ImportBarcodeCommand as Command).ChangeCanExecute();
+                    (ExportBarcodeCommand as Command).ChangeCanExecute();
+                    (MultiDeleteBarcodeCommand as Command).ChangeCanExecute();
+                    (NewBarcodeViewCommand as Command).ChangeCanExecute();
+                    await App.Current.MainPage.DisplayAlert("Err", ex.Message, "OK");
+                }
+            }
+
+            IsControlEnable = true;
+            IsBusy = false;
+            (ImportBarcodeCommand as Command).ChangeCanExecute();
+            (ExportBarcodeCommand as Command).ChangeCanExecute();
+            (MultiDeleteBarcodeCommand as Command).ChangeCanExecute();
+            (NewBarcodeViewCommand as Command).ChangeCanExecute();
+        }
+
+        /// <summary>
+        /// EXCELファイルをImport
+        /// </summary>
+        private async Task ImportBarcode()
+        {
+            var database = await BarcodeDatabase.Instance;
+            _isImportBarcodeCommandState = true;
+            BarcodeCount = 0;
+
+            //spinnerを回してロード中
+            IsControlEnable = false;
+            IsBusy = true;
+            (ImportBarcodeCommand as Command).ChangeCanExecute();
+            (ExportBarcodeCommand as Command).ChangeCanExecute();
+            (MultiDeleteBarcodeCommand as Command).ChangeCanExecute();
+            (NewBarcodeViewCommand as Command).ChangeCanExecute();
+
+            //Android permission check. do not touch.
+            if (!await PermissionMethods.AskForRequiredStoragePermission())
+            {
+                await Application.Current.MainPage.DisplayAlert("Error", "Storage Permission Check", "OK");
+                DependencyService.Get<IPermissionSettingsService>().OpenAppSettings();
+                IsControlEnable = true;
+                IsBusy = false;
+                (ImportBarcodeCommand as Command).ChangeCanExecute();
+                (ExportBarcodeCommand as Command).ChangeCanExecute();
+                (MultiDeleteBarcodeCommand as Command).ChangeCanExecute();
+                (NewBarcodeViewCommand as Command).ChangeCanExecute();
+                _isImportBarcodeCommandState = false;
+                return;
+            }
+
+            var excelFileTypes = new FilePickerFileType(new Dictionary<DevicePlatform, IEnumerable<string>> {
+                { DevicePlatform.iOS, new[] { "com.microsoft.excel.xls", "org.openxmlformats.spreadsheetml.sheet" } },
+                { DevicePlatform.Android, new[] { "application/excel", "application/vnd.ms-excel", "application/x-excel", "application/x-msexcel", "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet" } }
+            });
+
+            var result = await FilePicker.PickAsync(new PickOptions
+            {
+                PickerTitle = "Please select a file",
+                FileTypes = excelFileTypes
+            });
+
+            if (result != null)
+            {
+                try
+                {
+                    var config = new ExcelReaderConfiguration { FallbackEncoding = System.Text.Encoding.UTF8 };
+                    using (var stream = await result.OpenReadAsync())
+                    using (var reader = ExcelReaderFactory.CreateReader(stream, config))
+                    {
+                        var excelDataTableConfiguration = new ExcelDataTableConfiguration { UseHeaderRow = true };
+                        var excelDataReaderExtensions = new ExcelDataSetConfiguration
+                        {
+                            //This will handle our DataTable column creation
+                            ConfigureDataTable = _ => excelDataTableConfiguration
+                        };
+                        var newDataSet = reader.AsDataSet(excelDataReaderExtensions);
+
+                        if (newDataSet.Tables.Count == 0)
+                        {
+                            IsControlEnable = true;
+                            IsBusy = false;
+                            (ImportBarcodeCommand as Command).ChangeCanExecute();
+                            (ExportBarcodeCommand as Command).ChangeCanExecute();
+                            (MultiDeleteBarcodeCommand as Command).ChangeCanExecute();
+                            (NewBarcodeViewCommand as Command).ChangeCanExecute();
+                            _isImportBarcodeCommandState = false;
+
+                            return;
+                        }
+
+                        var lstClient = new List<BarcodeModel>();
+                        if (newDataSet.Tables[0].Columns.Count == 2)
+                        {
+                            foreach (DataRow t in newDataSet.Tables[0].Rows)
+                            {
+                                if (!string.IsNullOrEmpty(t[0].ToString()))
+                                {
+                                    lstClient.Add(new BarcodeModel()
+                                    {
+                                        Barcode = t[0].ToString().Trim(),
+                                        BarcodeName = t[1].ToString().Trim(),
+                                        Category = "",
+                                        Location = "",
+                                        Comment = "",
+                                        AddInfo = "",
+                                        AlterBarcode = "",
+                                        AlterQty = 0,
+                                    });
+                                }
+                            }
+
+                            if (Settings.IsBarcodeMasterDeleteInsert)
+                            {
+                                SearchResult.Clear();
+                                await database.DeleteAllAsync<BarcodeModel>();
+                            }
+
+                            database.SaveBarcodeMasterTvpAsync(lstClient);
+                        }
+                        else if (newDataSet.Tables[0].Columns.Count == 5)
+                        {
+                            foreach (DataRow t in newDataSet.Tables[0].Rows)
+                            {
+                                if (!string.IsNullOrEmpty(t[0].ToString()))
+                                {
+                                    lstClient.Add(new BarcodeModel()
+                                    {
+                                        Barcode = t[0].ToString().Trim(),
+                                        BarcodeName = t[1].ToString(),
+                                        Category = t[2].ToString(),
+                                        Location = t[3].ToString(),
+                                        Comment = t[4].ToString(),
+                                        AddInfo = "",
+                                        AlterBarcode = "",
+                                        AlterQty = 0,
+                                    });
+                                }
+                            }
+
+                            if (Settings.IsBarcodeMasterDeleteInsert)
+                            {
+                                SearchResult.Clear();
+                                await database.DeleteAllAsync<BarcodeModel>();
+                            }
+
+                            database.SaveBarcodeMasterTvpAsync(lstClient);
+                        }
+                        else if (newDataSet.Tables[0].Columns.Count > 5)
+                        {
+                            var dataLength = await database.GetBarcodeColumnAsync();
+                            var aI = 0;
+                            foreach (DataRow t in newDataSet.Tables[0].Rows)
+                            {
+                                if (!string.IsNullOrEmpty(t[0].ToString()))
+                                {
+                                    var dicData = new Dictionary<int, string> { };
+
+                                    //追加列とExcelの列マッチング
+                                    //追加列,Excelの列
+                                    //ID   ,Excel開始列位置７番目から
+                                    int i = 7;
+
+                                    foreach (var data in dataLength)
+                                    {
+                                        if (!string.IsNullOrEmpty(newDataSet.Tables[0].Columns[data.ColumnName].ColumnName))
+                                        {
+                                            //ID=Key string Value
+                                            dicData.Add(data.ID, t[i].ToString());
+                                        }
+                                        i++;
+                                    }
+                                    var aa = JsonConvert.SerializeObject(dicData);
+                                    int.TryParse(t[6].ToString().Trim(), out aI);
+
+                                    //今のところJsonで
+                                    //{"1":"test1","2":"test2","3":"test3"}
+                                    //のStringでtblの[AddInfo]に保存している
+
+                                    lstClient.Add(new BarcodeModel()
+                                    {
+                                        Barcode = t[0].ToString().Trim(),
+                                        BarcodeName = t[1].ToString(),
+                                        Category = t[2].ToString(),
+                                        Location = t[3].ToString(),
+                                        Comment = t[4].ToString(),
+                                        AlterBarcode = t[5].ToString(),
+                                        AlterQty = aI,
+                                        AddInfo = aa,
+                                    });
+                                }
+                            }
+
+                            if (Settings.IsBarcodeMasterDeleteInsert)
+                            {
+                                SearchResult.Clear();
+                                await database.DeleteAllAsync<BarcodeModel>();
+                            }
+
+                            database.SaveBarcodeMasterTvpAsync(lstClient);
+                        }
+                        else
+                        {
+                            await Application.Current.MainPage.DisplayAlert("Error", "File Error", "OK");
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    IsControlEnable = true;
+                    IsBusy = false;
+                    (ImportBarcodeCommand as Command).ChangeCanExecute();
+                    (ExportBarcodeCommand as Command).ChangeCanExecute();
+                    (MultiDeleteBarcodeCommand as Command).ChangeCanExecute();
+                    (NewBarcodeViewCommand as Command).ChangeCanExecute();
+                    _isImportBarcodeCommandState = false;
+                    await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "OK");
+                }
+                finally
+                {
+                    _isImportBarcodeCommandState = false;
+                    await Search();
+                }
+            }
+
+            IsControlEnable = true;
+            IsBusy = false;
+            (ImportBarcodeCommand as Command).ChangeCanExecute();
+            (ExportBarcodeCommand as Command).ChangeCanExecute();
+            (MultiDeleteBarcodeCommand as Command).ChangeCanExecute();
+            (NewBarcodeViewCommand as Command).ChangeCanExecute();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace BarcodeScanner.ViewModels
+{
+    public class ScannerSettingViewModel : ViewModelBase
+    {
+        public ScannerSettingViewModel()
+        {
+           
+        }
+    }
+}

@@ -1,0 +1,18 @@
+using Xamarin.CommunityToolkit.UI.Views;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using Xamarin.Essentials;
+using BarcodeScanner.ViewModels;
+using static BarcodeScanner.Models.BleScanResult;
+
+namespace BarcodeScanner.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class BluetoothScannerSearchPage : Popup
+    {
+        public BluetoothScannerSearchPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
