@@ -2004,7 +2004,7 @@ namespace BarcodeScanner.ViewModels
             }
         }
         //Product Scan
-        private async Task ScannerResultReceived(string scanResult)
+        protected async Task ScannerResultReceived(string scanResult)
         {
             try
             {

@@ -1,0 +1,12 @@
+/*
+ * The sort direction of a DataGridHeader column.
+ */
+namespace BarcodeScanner.Controls
+{
+    public enum SortingOrder
+    {
+        None,
+        Ascendant,
+        Descendant
+    }
+}
