@@ -289,6 +289,7 @@ namespace BarCodeScanner
             this.cbxDatabase.TabIndex = 4;
             this.cbxDatabase.DropDown += new EventHandler(this.cbxDatabase_DropDown);
             this.cbxDatabase.TextChanged += new EventHandler(this.cbxDatabase_TextChanged);
+            this.cbxDatabase.SelectedIndexChanged += new EventHandler(this.cbxDatabase_TextChanged);
             this.cbxDriver.FormattingEnabled = true;
             this.cbxDriver.Items.AddRange(new object[] { "MySQL ODBC 3.51 driver", "MySQL ODBC 5.1 driver" });
             this.cbxDriver.Location = new Point(0x84, 0x11);
