@@ -1,5 +1,4 @@
 using Acr.UserDialogs;
-using BarcodeScanner.Constants;
 using BarcodeScanner.Controls;
 using BarcodeScanner.Converts;
 using BarcodeScanner.Data;

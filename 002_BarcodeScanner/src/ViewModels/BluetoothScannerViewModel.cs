@@ -11,7 +11,6 @@ using Acr.UserDialogs;
 using BarcodeScanner.Helpers;
 using BarcodeScanner.Interfaces;
 using BarcodeScanner.Resources;
-using BarcodeScanner.Utility.Log;
 using Plugin.BLE.Abstractions;
 using Plugin.BLE.Abstractions.Contracts;
 using Plugin.BLE.Abstractions.EventArgs;
@@ -252,7 +251,7 @@ namespace BarcodeScanner.ViewModels
                 DeviceList.Clear();
                 if (systemConnectedDevices != null)
                 {
-                    DeviceList.Add(systemConnectedDevices.Where(f => !string.IsNullOrEmpty(f.Name) && f.Name.StartsWith("KDC")).ToList());                    
+                    DeviceList.AddRange(systemConnectedDevices.Where(f => !string.IsNullOrEmpty(f.Name) && f.Name.StartsWith("KDC")).ToList());                    
                 }
             }
             else

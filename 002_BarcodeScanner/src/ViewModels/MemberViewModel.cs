@@ -36,6 +36,7 @@ namespace BarcodeScanner.ViewModels
         public ICommand MultiDeleteCommand { get; private set; }
         public ICommand GrantCommand { get; private set; }
         public ICommand RevokeCommand { get; private set; }
+        public ICommand SortedCommand { get; private set; }
 
         private ObservableRangeCollection<Member> _members = new ObservableRangeCollection<Member>();
         public ObservableRangeCollection<Member> Members

@@ -11,7 +11,6 @@ using Xamarin.Forms.Xaml;
 
 namespace BarcodeScanner.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BarcodeLineItemBLEPage : ContentPage
     {
         private BarcodeLineItemBLEPage LineItemListView;
@@ -39,7 +38,7 @@ namespace BarcodeScanner.Views
             vm = new BarcodeLineItemBLEViewModel();
 
             SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);
-            SetBinding(TitleProperty, "PageTitle");
+            this.SetBinding(TitleProperty, "PageTitle");
             BindingContext = vm;
 
             var commonStates = new VisualStateGroup { Name = "CommonStates" };

@@ -6,14 +6,8 @@ using Xamarin.Forms.Xaml;
 
 namespace BarcodeScanner.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BarcodeLineItemBLEPage : ContentPage
     {
-        public BarcodeLineItemBLEPage()
-        {
-            InitializeComponent();
-        }
-
         // Layout of one line item in LineItemListView.
         private View CreateLineItemView()
         {

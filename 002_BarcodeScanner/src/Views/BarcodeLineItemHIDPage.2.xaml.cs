@@ -1,8 +1,6 @@
 using BarcodeScanner.Controls;
 using BarcodeScanner.Models;
 using BarcodeScanner.ViewModels;
-using BarcodeScanner.ViewModels.Auto;
-using BarcodeScanner.ViewModels.Auto.Search;
 using NPOI.SS.Formula;
 using Syncfusion.XForms.TextInputLayout;
 using System;
@@ -14,7 +12,6 @@ using Xamarin.KeyboardHelper;
 
 namespace BarcodeScanner.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class BarcodeLineItemHIDPage : ContentPage
     {
         private BarcodeLineItemHIDPage LineItemListView;
@@ -24,18 +21,13 @@ namespace BarcodeScanner.Views
         private Entry txtNewProductIOS;
         private ExtendedEntryBarcodeScan txtNewProductAndroid;
 
-        public BarcodeLineItemHIDPage()
-        {
-            InitializeComponent();
-        }
-
         private void InitializeComponent()
         {
             LineItemListView = this;
             vm = new BarcodeLineItemHIDViewModel();
 
             SetValue(Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.UseSafeAreaProperty, true);
-            SetBinding(TitleProperty, "PageTitle");
+            this.SetBinding(TitleProperty, "PageTitle");
             BindingContext = vm;
 
             // Resources
@@ -194,6 +186,11 @@ namespace BarcodeScanner.Views
             busyIndicator.SetBinding(ActivityIndicator.IsRunningProperty, "IsBusy");
             busyIndicator.SetBinding(VisualElement.IsVisibleProperty, "IsBusy");
             mainGrid.Children.Add(busyIndicator);
+
+            // The row templates look the page up by name.
+            Xamarin.Forms.Internals.INameScope nameScope = Xamarin.Forms.Internals.NameScope.GetNameScope(this) ?? new Xamarin.Forms.Internals.NameScope();
+            Xamarin.Forms.Internals.NameScope.SetNameScope(this, nameScope);
+            nameScope.RegisterName("LineItemListView", this);
 
             Content = mainGrid;
         }

@@ -22,9 +22,8 @@ namespace BarcodeScanner.Views
 
         BarcodeHeaderModel _barcodeHeaderModel;
 
-        public BarcodeLineItemHIDPage(BarcodeHeaderModel item)
+        public BarcodeLineItemHIDPage(BarcodeHeaderModel item) : this()
         {
-            InitializeComponent();
             vm.Navigation = Navigation;
             _keyboardService = DependencyService.Get<ISoftwareKeyboardService>();
             _barcodeHeaderModel = item;

@@ -5,14 +5,8 @@ using Xamarin.Forms.Xaml;
 
 namespace BarcodeScanner.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PaymentTeamPage : ContentPage
     {
-        public PaymentTeamPage()
-        {
-            InitializeComponent();
-        }
-
         protected override void OnAppearing()
         {
             base.OnAppearing();
