@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 using BarcodeScanner.ViewModels;
-using static BarcodeScanner.Models.BleScanResult;
 
 namespace BarcodeScanner.Views
 {
