@@ -2048,7 +2048,7 @@ namespace BarcodeScanner.ViewModels
                     var productListItem = _searchResult.FirstOrDefault(i => i.Barcode == scanResult);
                     if (productListItem == null)
                     {
-                        await NewItemInsert(scanResult, alterQty);
+                        productListItem = await NewItemInsert(scanResult, alterQty);
 
                         //수량 입력 콜백 페이지
                         if (Settings.IsScanDuplicateInput || Settings.IsQuantityInputPopup)
