@@ -251,7 +251,7 @@ namespace BarcodeScanner.ViewModels
                     };
 
                     //인덱스 찾기
-                    var index = SearchResult.IndexOf(SelectedItem);
+                    var index = SearchResult.IndexOf(result);
                     SearchResult[index] = resultItem;
                     SelectedItem = resultItem;
                 }

@@ -99,7 +99,7 @@ namespace BarcodeScanner.Views
             Console.WriteLine(pickerColumnType.SelectedItem);
             Console.WriteLine($"{txtColumnName.Text}");
             var teText = new TranslateExtension { Text = AppResources.ColumnNameInput };
-            var teNumeric = new TranslateExtension { Text = AppResources.ColumnNameInput };
+            var teNumeric = new TranslateExtension { Text = AppResources.ColumnTypeInput };
             var teDuplicateColumnName = new TranslateExtension { Text = AppResources.DuplicateColumnName };
             var teAddColumn = new TranslateExtension { Text = AppResources.AddColumn };
 
@@ -142,6 +142,7 @@ namespace BarcodeScanner.Views
                 {
                     await Application.Current.MainPage.DisplayAlert(teAddColumn.Text,
                         teDuplicateColumnName.Text, "OK");
+                    return;
                 }
 
             }
