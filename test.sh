@@ -14,6 +14,7 @@ started=()
 service() { bash "$1" start || exit 1; started+=("$1"); }
 trap 'for s in "${started[@]}"; do bash "$s" stop; done' EXIT
 service scripts/servers.sh
+service scripts/db.sh
 
 xvfb-run -a -s "-screen 0 1280x800x24" dotnet test BarcodeScanner.sln -c Release --no-build -nologo 2>&1 | tee .run/test.log
 status=${PIPESTATUS[0]}

@@ -12,7 +12,7 @@ ping() { mariadb-admin --no-defaults -S "$SOCK" -u root ping >/dev/null 2>&1; }
 case "${1:-}" in
 start)
   if ping; then exit 0; fi
-  if ss -ltn | grep -q '127.0.0.1:3306 \|\*:3306 \|0.0.0.0:3306 '; then
+  if ss -ltnH 'sport = :3306' | grep -q .; then
     echo "db.sh: port 3306 is taken by another server" >&2; exit 1
   fi
   mkdir -p "$D"
