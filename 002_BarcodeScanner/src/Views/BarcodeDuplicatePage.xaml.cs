@@ -66,7 +66,7 @@ namespace BarcodeScanner.Views
                     {
                         if (double.TryParse(e.NewTextValue, out double orderQty))
                         {
-                            ((Entry)sender).Text = orderQty.ToString();
+                            ((Entry)sender).Text = e.NewTextValue;
 
                             OrderQtyDisplay.Text = string.Format("{0} + {1} = {2}", _productListItem.OrderQty, orderQty, _productListItem.OrderQty + orderQty);
                         }

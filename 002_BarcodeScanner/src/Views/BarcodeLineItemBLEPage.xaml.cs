@@ -108,7 +108,7 @@ namespace BarcodeScanner.Views
                 if (!string.IsNullOrWhiteSpace(e.NewTextValue))
                 {
                     bool isValid = double.TryParse(e.NewTextValue, out double val);
-                    ((Entry)sender).Text = isValid ? val.ToString() : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
+                    ((Entry)sender).Text = isValid ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
                 }
             }
             else

@@ -141,7 +141,7 @@ namespace BarcodeScanner.Views
                     if (!string.IsNullOrWhiteSpace(e.NewTextValue))
                     {
                         bool isValid = double.TryParse(e.NewTextValue, out double outValue);
-                        ((Entry)sender).Text = isValid ? outValue.ToString() : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
+                        ((Entry)sender).Text = isValid ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
                     }
                 }
                 else

@@ -120,7 +120,7 @@ namespace BarcodeScanner.Views
                     if (!string.IsNullOrWhiteSpace(e.NewTextValue))
                     {
                         var isValid = double.TryParse(e.NewTextValue, out var value);
-                        ((Entry) sender).Text = isValid ? value.ToString() : e.NewTextValue.Remove(e.NewTextValue.Length-1);
+                        ((Entry) sender).Text = isValid ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length-1);
                     }
                 }
                 else

@@ -208,7 +208,7 @@ namespace BarcodeScanner.Views
                     {
                         double result;
                         bool isValid = double.TryParse(e.NewTextValue, out result);
-                        ((Entry)sender).Text = isValid ? result.ToString() : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
+                        ((Entry)sender).Text = isValid ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
                     }
                 }
                 else
