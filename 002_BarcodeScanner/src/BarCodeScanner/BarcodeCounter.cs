@@ -41,8 +41,8 @@ namespace BarCodeScanner
                 this.textBarcode.Clear();
                 if (code != "")
                 {
-                    this.update("INSERT INTO barcodes (barcode, counted) VALUES (?, 1) ON DUPLICATE KEY UPDATE counted = counted + 1;", code);
                     this.labelStatus.Text = "Scanned " + code;
+                    this.update("INSERT INTO barcodes (barcode, counted) VALUES (?, 1) ON DUPLICATE KEY UPDATE counted = counted + 1;", code);
                 }
             }
         }
