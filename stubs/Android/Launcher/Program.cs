@@ -16,12 +16,19 @@ namespace AndroidHost
 
         static int Main(string[] args)
         {
-            if (args.Length != 1 || !File.Exists(args[0]))
+            var appArg = args.LastOrDefault();
+            if (appArg == null || !File.Exists(appArg) || args.Length % 2 == 0 || Enumerable.Range(0, args.Length / 2).Any(i => args[2 * i] != "--pref" || !args[2 * i + 1].Contains('=')))
             {
-                Console.Error.WriteLine("usage: android-host <app assembly, e.g. BarcodeScanner.Droid.dll>");
+                Console.Error.WriteLine("usage: android-host [--pref KEY=VALUE]... <app assembly, e.g. BarcodeScanner.Droid.dll>");
                 return 2;
             }
-            var appPath = Path.GetFullPath(args[0]);
+            // Shared preferences set on the device before the app starts, as a user's settings would be.
+            for (var i = 0; i + 1 < args.Length; i += 2)
+            {
+                var pair = args[i + 1];
+                Xamarin.Essentials.Preferences.Set(pair.Substring(0, pair.IndexOf('=')), pair.Substring(pair.IndexOf('=') + 1));
+            }
+            var appPath = Path.GetFullPath(appArg);
             var resolver = new AssemblyDependencyResolver(appPath);
             AssemblyLoadContext.Default.Resolving += (context, name) =>
                 resolver.ResolveAssemblyToPath(name) is string path ? context.LoadFromAssemblyPath(path) : null;
@@ -50,37 +57,76 @@ namespace AndroidHost
         static void Input(Screen screen)
         {
             var echo = Console.IsInputRedirected;
-            Show(screen);
+            var stdin = Console.In;
+            // The app's own reads of standard input (Essentials' file picker) get the lines of "file PATH".
+            var picker = new PickerInput();
+            Console.SetIn(picker);
+            Show(screen, picker);
             string line;
-            while ((line = Console.ReadLine()) != null)
+            while ((line = stdin.ReadLine()) != null)
             {
                 line = line.Trim();
                 if (echo)
                     Console.WriteLine("> " + line);
                 if (line == "quit")
                     break;
-                var answer = screen.Command(line, OnMain);
-                if (answer != null)
-                    Console.WriteLine(answer);
-                Show(screen);
+                if (line == "file" || line.StartsWith("file ", StringComparison.Ordinal))
+                {
+                    if (!picker.Waiting)
+                        Console.WriteLine("(no file picker is open)");
+                    else
+                        picker.Answer(line.Substring(4).Trim());
+                }
+                else if (picker.Waiting)
+                    Console.WriteLine("(a file picker is open: answer with file PATH, or file alone to cancel)");
+                else
+                {
+                    var answer = screen.Command(line, OnMain);
+                    if (answer != null)
+                        Console.WriteLine(answer);
+                }
+                Show(screen, picker);
             }
             MainThread.Post(() => Looper.MainLooper.Quit());
         }
 
-        static void Show(Screen screen)
+        static void Show(Screen screen, PickerInput picker)
         {
-            Settle();
-            Console.WriteLine(OnMain(screen.Render));
+            Settle(picker);
+            Console.WriteLine(picker.Waiting ? "(file picker) file PATH picks a file, file alone cancels\n----" : OnMain(screen.Render));
             Console.Out.Flush();
         }
 
-        // Waits until nothing has run on the main thread for a while (at most 15 s).
-        static void Settle()
+        // Waits until nothing has run on the main thread for a while (at most 15 s), or a file picker waits.
+        static void Settle(PickerInput picker)
         {
             var end = DateTime.UtcNow.AddSeconds(15);
             do
                 Thread.Sleep(50);
-            while (!Looper.MainLooper.IsIdleFor(400) && DateTime.UtcNow < end);
+            while (!Looper.MainLooper.IsIdleFor(400) && !picker.Waiting && DateTime.UtcNow < end);
+        }
+
+        sealed class PickerInput : TextReader
+        {
+            readonly System.Collections.Concurrent.BlockingCollection<string> answers = new System.Collections.Concurrent.BlockingCollection<string>();
+            volatile bool waiting;
+
+            public bool Waiting => waiting;
+
+            public void Answer(string line) => answers.Add(line);
+
+            public override string ReadLine()
+            {
+                waiting = true;
+                try
+                {
+                    return answers.Take();
+                }
+                finally
+                {
+                    waiting = false;
+                }
+            }
         }
 
         static T OnMain<T>(Func<T> func)

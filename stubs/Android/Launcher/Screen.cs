@@ -198,6 +198,10 @@ namespace AndroidHost
             }
             if (page == null)
                 return;
+            Enable(App.MainPage);
+            Enable(page);
+            foreach (var element in Descendants(page).OfType<VisualElement>())
+                Enable(element);
             page.Layout(new Rectangle(0, 0, Device.Info.ScaledScreenSize.Width, Device.Info.ScaledScreenSize.Height));
             foreach (var element in Descendants(page).OfType<VisualElement>())
             {
@@ -222,6 +226,15 @@ namespace AndroidHost
                 renderers.Remove(pair.Key);
                 pair.Value.Dispose();
             }
+        }
+
+        static readonly PropertyInfo IsPlatformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+
+        // What a platform does for an element it shows (pages run their queued alerts then).
+        static void Enable(VisualElement element)
+        {
+            if (element != null && !(bool)IsPlatformEnabled.GetValue(element))
+                IsPlatformEnabled.SetValue(element, true);
         }
 
         // An element lives while its page is shown or waits in a navigation stack.

@@ -203,6 +203,7 @@ namespace Android.Content
     {
         public const string LayoutInflaterService = "layout_inflater";
         public const string WindowService = "window";
+        public const string InputMethodService = "input_method";
 
         public Android.Content.Res.AssetManager Assets { get; } = new Android.Content.Res.AssetManager();
 
@@ -216,6 +217,8 @@ namespace Android.Content
                     return new Android.Views.LayoutInflater(this);
                 case WindowService:
                     return Android.Views.WindowManager.Instance;
+                case InputMethodService:
+                    return new Android.Views.InputMethods.InputMethodManager();
                 default:
                     return null;
             }

@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Views, Android.Widget and Android.Util types the head calls: views, surfaces and the layout inflater.
+// Stand-in for Mono.Android's Android.Views, Android.Views.InputMethods, Android.Widget and Android.Util types the head calls: views, surfaces and the layout inflater.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -238,6 +238,15 @@ namespace Android.Views
         public static readonly WindowManager Instance = new WindowManager();
 
         public Display DefaultDisplay { get; } = new Display();
+    }
+}
+
+namespace Android.Views.InputMethods
+{
+    public sealed class InputMethodManager : Java.Lang.Object
+    {
+        // The host has no on-screen keyboard: text comes from its input lines, so no view takes keyboard input.
+        public bool IsAcceptingText => false;
     }
 }
 
