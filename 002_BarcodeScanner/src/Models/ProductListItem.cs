@@ -1,7 +1,15 @@
 namespace BarcodeScanner.Models
 {
-    public class ProductListItem : ItemInfo
+    public partial class ProductListItem
     {
+        public ProductListItem()
+        {
+            PlusButtonCommand = new Xamarin.Forms.Command(PlusButton);
+            MinusButtonCommand = new Xamarin.Forms.Command(MinusButton);
+        }
+
+        private Xamarin.Forms.Color _diffColor;
+
         public int InputLineNum { get; set; } = 0;
 
         private double incrementStep = 1;

@@ -23,7 +23,6 @@ using System.Threading.Tasks;
 using BarcodeScanner.Models;
 using BarcodeScanner.Models.Request;
 using BarcodeScanner.Models.Response;
-using BarcodeScanner.i18n;
 
 namespace BarcodeScanner.Services
 {

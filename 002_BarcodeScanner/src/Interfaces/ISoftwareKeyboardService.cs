@@ -1,0 +1,8 @@
+namespace BarcodeScanner.Interfaces
+{
+    /// <summary>Tells whether the on-screen keyboard is shown.</summary>
+    public interface ISoftwareKeyboardService
+    {
+        bool IsKeyboardVisible { get; }
+    }
+}
