@@ -12,6 +12,8 @@ using Android.Widget;
 using Android.Hardware;
 using Android.Media;
 
+[assembly: ExportRenderer(typeof(CameraPreview), typeof(CameraPreviewRenderer))]
+
 namespace BarcodeScanner.Droid
 {
     public class CameraPreviewRenderer : ViewRenderer<CameraPreview, Android.Widget.RelativeLayout>

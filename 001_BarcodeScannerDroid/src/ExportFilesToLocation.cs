@@ -5,6 +5,8 @@ using Android.OS;
 using Java.IO;
 using System.IO;
 
+[assembly: Xamarin.Forms.Dependency(typeof(BarcodeScanner.Droid.ExportFilesToLocation))]
+
 namespace BarcodeScanner.Droid
 {
     public class ExportFilesToLocation : IExportFilesToLocation

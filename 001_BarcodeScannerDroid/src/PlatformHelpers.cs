@@ -5,11 +5,12 @@ using Acr.UserDialogs;
 using Android;
 using Android.Content;
 using Android.Content.PM;
-using Android.Net;
 using Android.OS;
 using BarcodeScanner.Interfaces;
 using Xamarin.Forms;
 using Xamarin.Essentials;
+
+[assembly: Dependency(typeof(BarcodeScanner.Droid.PlatformHelpers))]
 
 namespace BarcodeScanner.Droid
 {

@@ -1,0 +1,83 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+
+namespace Droid.Tests
+{
+    // The phone app on the stand-in Android host, in a process of its own with its own folders.
+    sealed class Phone : IDisposable
+    {
+        readonly Process process;
+        readonly BlockingCollection<string> lines = new BlockingCollection<string>();
+        readonly string home = Path.Combine(Path.GetTempPath(), "droid-tests-" + Guid.NewGuid().ToString("N"));
+
+        public Phone()
+        {
+            var build = AppContext.BaseDirectory.TrimEnd('/').Split('/');
+            var configuration = build[build.Length - 2];
+            var root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "BarcodeScanner.sln")))
+                root = Path.GetDirectoryName(root.TrimEnd('/'));
+            var start = new ProcessStartInfo("dotnet")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+            };
+            start.ArgumentList.Add(Path.Combine(root, "stubs/Android/Launcher/bin", configuration, "net10.0/android-host.dll"));
+            start.ArgumentList.Add(Path.Combine(root, "001_BarcodeScannerDroid/src/bin", configuration, "net10.0/BarcodeScanner.Droid.dll"));
+            start.Environment["HOME"] = home;
+            start.Environment["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
+            start.Environment["XDG_DATA_HOME"] = Path.Combine(home, ".local/share");
+            Directory.CreateDirectory(home);
+            process = Process.Start(start);
+            process.OutputDataReceived += (s, e) => { if (e.Data != null) lines.Add(e.Data); };
+            process.ErrorDataReceived += (s, e) => { };
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            Screen = ReadScreen();
+        }
+
+        public string Screen { get; private set; }
+
+        // Sends one input line and returns the screen shown after it.
+        public string Send(string line)
+        {
+            process.StandardInput.WriteLine(line);
+            process.StandardInput.Flush();
+            return Screen = ReadScreen();
+        }
+
+        string ReadScreen()
+        {
+            var text = new StringBuilder();
+            while (true)
+            {
+                if (!lines.TryTake(out var line, TimeSpan.FromSeconds(60)))
+                    throw new TimeoutException("no screen from the host; so far:\n" + text);
+                if (line == "----" && text.ToString().Contains("===="))
+                    return text.ToString();
+                text.AppendLine(line);
+            }
+        }
+
+        public void Dispose()
+        {
+            try
+            {
+                process.StandardInput.WriteLine("quit");
+                if (!process.WaitForExit(10000))
+                    process.Kill();
+            }
+            finally
+            {
+                process.Dispose();
+                Directory.Delete(home, true);
+            }
+        }
+    }
+}
