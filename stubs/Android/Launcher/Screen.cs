@@ -51,6 +51,7 @@ namespace AndroidHost
         List<Leaf> targets = new List<Leaf>();
         FormsAppCompatActivity activity;
         Page shownPage;
+        Action enter;
 
         public void Install()
         {
@@ -537,14 +538,14 @@ namespace AndroidHost
 
         static readonly BindablePropertyKey IsFocusedKey = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
 
-        // Typing: the field gets the focus, the text, the keyboard's done key, and loses the focus.
-        static void Type(InputView input, string text, Action done)
+        // Typing: the field gets the focus and the text, and loses the focus; "enter" then presses the keyboard's done key.
+        void Type(InputView input, string text, Action done)
         {
             var controller = (IVisualElementController)input;
             controller.SetValueFromRenderer(IsFocusedKey, true);
             input.Text = text;
-            done();
             controller.SetValueFromRenderer(IsFocusedKey, false);
+            enter = done;
         }
 
         static void Pick(Picker picker, string option)
@@ -564,7 +565,7 @@ namespace AndroidHost
                     Add(leaves, new Leaf { Text = switchCell.On ? "(on)" : "(off)", Name = switchCell.Text, Owner = cell, Kind = "tick", Tap = () => switchCell.On = !switchCell.On });
                     break;
                 case EntryCell entryCell:
-                    Add(leaves, new Leaf { Text = entryCell.Text ?? "", Name = entryCell.Label ?? entryCell.Placeholder, Owner = cell, Kind = "type", Set = v => { entryCell.Text = v; ((IEntryCellController)entryCell).SendCompleted(); } });
+                    Add(leaves, new Leaf { Text = entryCell.Text ?? "", Name = entryCell.Label ?? entryCell.Placeholder, Owner = cell, Kind = "type", Set = v => { entryCell.Text = v; enter = () => ((IEntryCellController)entryCell).SendCompleted(); } });
                     break;
                 case TextCell textCell:
                     Add(leaves, new Leaf { Text = textCell.Text + (string.IsNullOrEmpty(textCell.Detail) ? "" : " | " + textCell.Detail), Name = textCell.Text, Owner = cell, Kind = "tap", Tap = () => Tapped(cell) });
@@ -737,6 +738,12 @@ namespace AndroidHost
                     var leaf = name == null ? targets.FirstOrDefault(t => t.Kind == verb && t.Set != null) ?? throw new ArgumentException($"nothing to {verb} on this screen") : Find(verb, name);
                     leaf.Set(value);
                     return null;
+                case "enter":
+                    if (enter == null)
+                        return "(nothing was typed)";
+                    enter();
+                    enter = null;
+                    return null;
                 case "back":
                     return Back();
                 case "flyout":
@@ -745,7 +752,7 @@ namespace AndroidHost
                     shell.FlyoutIsPresented = true;
                     return null;
                 default:
-                    return "(commands: tap TEXT | type [FIELD = ]TEXT | tick TEXT | pick [FIELD = ]OPTION | slide [NAME = ]VALUE | back | flyout | camera [IMAGE FILE] | bt TEXT | wait SECONDS | show | quit)";
+                    return "(commands: tap TEXT | type [FIELD = ]TEXT | enter | tick TEXT | pick [FIELD = ]OPTION | slide [NAME = ]VALUE | back | flyout | camera [IMAGE FILE] | file [PATH] | bt TEXT | wait SECONDS | show | quit)";
             }
         }
 
