@@ -45,18 +45,16 @@ namespace BarcodeScanner.Data
             }
         }
 
-        public Task BackupAsync(string backupPath)
+        public async Task BackupAsync(string backupPath)
         {
             try
             {
-                Database.BackupAsync(backupPath);
+                await Database.BackupAsync(backupPath);
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
             }
-
-            return Task.CompletedTask;
         }
                 
         public async Task<IList<T>> GetDataAsync<T>() where T : class, new()
