@@ -102,11 +102,11 @@ public class BarcodeDatabaseTests
         {
             new BarcodeModel { Barcode = "4901234567894", BarcodeName = "Tea", Category = "Drink", AlterBarcode = "", AlterQty = 0 },
         });
-        db.SaveBarcodeMasterTvpAsync(new List<BarcodeModel>
+        Assert.Equal(2, db.SaveBarcodeMasterTvpAsync(new List<BarcodeModel>
         {
             new BarcodeModel { Barcode = "4901234567894", BarcodeName = "Green tea", Category = "Drink", AlterBarcode = "4901234567000", AlterQty = 12 },
             new BarcodeModel { Barcode = "123", BarcodeName = "Cup" },
-        });
+        }));
 
         var tea = await db.GetBarcodeAsync("4901234567894");
         Assert.Equal(("Green tea", "4901234567000", 12), (tea.BarcodeName, tea.AlterBarcode, tea.AlterQty));

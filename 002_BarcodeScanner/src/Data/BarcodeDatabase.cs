@@ -728,7 +728,7 @@ namespace BarcodeScanner.Data
                                     ";
 
                         cmd.Bind("@json_data", JsonConvert.SerializeObject(lstBarcode));
-                        cmd.ExecuteNonQuery();
+                        rowResult = cmd.ExecuteNonQuery();
 
                         conn.Commit();
                     }

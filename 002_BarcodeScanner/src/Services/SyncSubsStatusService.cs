@@ -328,8 +328,6 @@ namespace BarcodeScanner.Services
                                     tempSubExpDate = tempSubExpDate.AddDays(5);
 
                                     Settings.OrderId = recentSub.Id;
-                                    // TeamSubs writes this same setting, so after a team admin's
-                                    // sync it holds the team purchase's original transaction id.
                                     Settings.OriginalTransactionId = subscriptionsGetResult.TransactionInfo.OriginalTransactionId;
                                     Settings.SubExpirationDate = tempSubExpDate;
                                     // https://developer.apple.com/documentation/appstoreserverapi/status
@@ -512,9 +510,7 @@ namespace BarcodeScanner.Services
                                     tempSubExpDate = tempSubExpDate.AddDays(5);
 
                                     Settings.OrderIdTeam = recentSub.Id;
-                                    // This overwrites the value SingleSubs stored earlier in the
-                                    // same sync.
-                                    Settings.OriginalTransactionId = subscriptionsGetResult.TransactionInfo.OriginalTransactionId;
+                                    Settings.OriginalTransactionIdTeam = subscriptionsGetResult.TransactionInfo.OriginalTransactionId;
                                     Settings.SubExpirationDateTeam = tempSubExpDate;
                                     // https://developer.apple.com/documentation/appstoreserverapi/status
                                     if (subscriptionsGetResult.Status == 1 || subscriptionsGetResult.Status == 3 || subscriptionsGetResult.Status == 4) // 활성화 상태, 이의 제기 또는 회색 상태, 구독이 회색 상태
