@@ -203,6 +203,8 @@ namespace AndroidHost
             Enable(page);
             foreach (var element in Descendants(page).OfType<VisualElement>())
                 Enable(element);
+            // The screen is laid out afresh each time it is drawn.
+            page.Layout(new Rectangle(0, 0, 0, 0));
             page.Layout(new Rectangle(0, 0, Device.Info.ScaledScreenSize.Width, Device.Info.ScaledScreenSize.Height));
             foreach (var element in Descendants(page).OfType<VisualElement>())
             {
@@ -220,7 +222,7 @@ namespace AndroidHost
                 if (IsAlive(pair.Key))
                 {
                     var scale = Device.Info.ScalingFactor;
-                    var height = pair.Key.IsVisible ? (int)(pair.Key.Height * scale) : 0;
+                    var height = Shown(pair.Key) ? (int)(pair.Key.Height * scale) : 0;
                     pair.Value.View.Layout(0, 0, (int)(pair.Key.Width * scale), Math.Max(0, height));
                     continue;
                 }
@@ -236,6 +238,15 @@ namespace AndroidHost
         {
             if (element != null && !(bool)IsPlatformEnabled.GetValue(element))
                 IsPlatformEnabled.SetValue(element, true);
+        }
+
+        // Visible, and not squeezed to nothing by the layout of a view around it.
+        static bool Shown(Element element)
+        {
+            for (; element != null && !(element is Page); element = element.Parent)
+                if (element is VisualElement visual && (!visual.IsVisible || visual.Height == 0 || visual.Width == 0))
+                    return false;
+            return true;
         }
 
         // An element lives while its page is shown or waits in a navigation stack.
@@ -388,15 +399,30 @@ namespace AndroidHost
                     break;
                 case FontImageSource font:
                     return font.Glyph;
-                case StreamImageSource stream when stream.Stream?.Target != null:
-                    name = stream.Stream.Target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                        .Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(stream.Stream.Target)).LastOrDefault(v => v != null);
+                case StreamImageSource stream:
+                    name = ResourceName(stream.Stream, 3);
                     break;
             }
             if (string.IsNullOrEmpty(name))
                 return "image";
             var parts = name.Replace('/', '.').Split('.');
             return parts.Length > 1 ? parts[parts.Length - 2] : parts[0];
+        }
+
+        // The resource name an image stream was made for: the text its loader holds.
+        static string ResourceName(Delegate loader, int depth)
+        {
+            var target = loader?.Target;
+            if (target == null || depth == 0)
+                return null;
+            foreach (var field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                var value = field.GetValue(target);
+                var name = value as string ?? ResourceName(value as Delegate, depth - 1);
+                if (name != null)
+                    return name;
+            }
+            return null;
         }
 
         // The leaves of an element's visible subtree, each with what the user can do with it.
@@ -410,8 +436,8 @@ namespace AndroidHost
                 var leaf = leaves[i];
                 if (leaf.Kind == null || !string.IsNullOrEmpty(leaf.Name))
                     continue;
-                var label = (i > 0 && leaves[i - 1].Kind == null && leaves[i - 1].Owner?.Parent == leaf.Owner?.Parent ? leaves[i - 1] : null)
-                    ?? (i + 1 < leaves.Count && leaves[i + 1].Kind == null && leaves[i + 1].Owner?.Parent == leaf.Owner?.Parent ? leaves[i + 1] : null);
+                var label = (i > 0 && leaves[i - 1].Kind == null && !string.IsNullOrEmpty(leaves[i - 1].Text) ? leaves[i - 1] : null)
+                    ?? (i + 1 < leaves.Count && leaves[i + 1].Kind == null && !string.IsNullOrEmpty(leaves[i + 1].Text) ? leaves[i + 1] : null);
                 leaf.Name = label?.Text ?? "";
             }
             return leaves;
@@ -419,7 +445,7 @@ namespace AndroidHost
 
         void Walk(Element element, List<Leaf> leaves)
         {
-            if (element is VisualElement visual && !visual.IsVisible)
+            if (element is VisualElement visual && (!visual.IsVisible || visual.Height == 0 || visual.Width == 0))
                 return;
             if (element is VisualElement withRenderer && renderers.TryGetValue(withRenderer, out var renderer))
             {
