@@ -1,0 +1,15 @@
+#!/usr/bin/env bash
+# Starts the phone app (its Android head) on the stand-in Android host of stubs/Android, with the
+# cloud backend and PC peer stand-ins running (scripts/servers.sh) and the app pointed at them.
+# The screen is shown as text; input lines come from standard input ("quit" ends). README: "Phone app".
+# Usage: bash scripts/phone.sh
+set -eu
+cd "$(dirname "$0")/.."
+for project in 001_BarcodeScannerDroid/src/BarcodeScanner.Droid.csproj stubs/Android/Launcher/Launcher.csproj \
+               stubs/Backend/Backend.csproj stubs/PcPeer/PcPeer.csproj; do
+  dotnet build "$project" -c Release -nologo -v q >/dev/null
+done
+bash scripts/servers.sh start
+exec dotnet stubs/Android/Launcher/bin/Release/net10.0/android-host.dll \
+  --pref ApiUri=http://127.0.0.1:${BACKEND_PORT:-7071}/ --pref ServerIP=127.0.0.1 --pref Port=${PCPEER_PORT:-11000} \
+  001_BarcodeScannerDroid/src/bin/Release/net10.0/BarcodeScanner.Droid.dll
