@@ -99,16 +99,14 @@ namespace Android.Hardware
 
         public void Release() => StopPreview();
 
-        // Delivers the luminance plane (NV21's Y) of the scene at the preview size and frame rate.
+        // Delivers the luminance plane (NV21's Y) of what the camera sees at the preview size and frame rate.
         void PreviewLoop()
         {
             while (previewing)
             {
                 var p = parameters;
                 var version = Volatile.Read(ref sceneVersion);
-                var data = CurrentFrame(p.PreviewWidth, p.PreviewHeight);
-                if (data != null)
-                    previewCallback?.OnPreviewFrame(data, this);
+                previewCallback?.OnPreviewFrame(CurrentFrame(p.PreviewWidth, p.PreviewHeight), this);
                 if (version == Volatile.Read(ref sceneVersion))
                     Interlocked.Increment(ref framesOfScene);
                 Thread.Sleep(1000 / Math.Max(1, p.PreviewFrameRate));
@@ -121,8 +119,10 @@ namespace Android.Hardware
             if (version != frameVersion)
             {
                 frameVersion = version;
-                frame = null;
                 var path = scene;
+                // Pointed at nothing, the camera sees an even grey.
+                frame = new byte[width * height];
+                Array.Fill(frame, (byte)128);
                 if (path != null)
                 {
                     using (var image = Image.Load<L8>(path))
