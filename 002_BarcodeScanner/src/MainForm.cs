@@ -476,7 +476,7 @@ public sealed class MainForm : Form
             return;
         try
         {
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://paypal.me/examplesupport") { UseShellExecute = true });
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Unterstuetzen.Link) { UseShellExecute = true });
         }
         catch (Exception ex)
         {
