@@ -14,7 +14,8 @@ namespace Droid.Tests
         readonly BlockingCollection<string> lines = new BlockingCollection<string>();
         readonly string home = Path.Combine(Path.GetTempPath(), "droid-tests-" + Guid.NewGuid().ToString("N"));
 
-        public Phone()
+        // prefs: KEY=VALUE settings the device has before the app starts.
+        public Phone(params string[] prefs)
         {
             var build = AppContext.BaseDirectory.TrimEnd('/').Split('/');
             var configuration = build[build.Length - 2];
@@ -29,6 +30,11 @@ namespace Droid.Tests
                 UseShellExecute = false,
             };
             start.ArgumentList.Add(Path.Combine(root, "stubs/Android/Launcher/bin", configuration, "net10.0/android-host.dll"));
+            foreach (var pref in prefs)
+            {
+                start.ArgumentList.Add("--pref");
+                start.ArgumentList.Add(pref);
+            }
             start.ArgumentList.Add(Path.Combine(root, "001_BarcodeScannerDroid/src/bin", configuration, "net10.0/BarcodeScanner.Droid.dll"));
             start.Environment["HOME"] = home;
             start.Environment["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
@@ -43,6 +49,15 @@ namespace Droid.Tests
         }
 
         public string Screen { get; private set; }
+
+        // A new scan list, opened with the phone camera (the default scanner device).
+        public string OpenNewScanList(string title)
+        {
+            Send("tap plus64");
+            Send("type " + title);
+            Send("tap OK");
+            return Send("tap " + title);
+        }
 
         // Sends one input line and returns the screen shown after it.
         public string Send(string line)

@@ -19,27 +19,64 @@ namespace Droid.Tests
             }
         }
 
+        static readonly string Image = Path.Combine(AppContext.BaseDirectory, "ean13.png");
+
+        static bool HasLine(string screen) => screen.Split('\n').Any(l => l.Contains("| 4006381333931 |"));
+
         [Fact]
         public void CameraScanAddsALineToANewScanList()
         {
-            var image = Path.Combine(AppContext.BaseDirectory, "ean13.png");
             using (var phone = new Phone())
             {
-                phone.Send("tap plus64");
-                phone.Send("type Shelf A");
-                var lists = phone.Send("tap OK");
-                Assert.Contains("(0)Shelf A", lists);
+                Assert.Contains("(camera) sees nothing", phone.OpenNewScanList("Shelf A"));
 
-                var scanList = phone.Send("tap Shelf A");
-                Assert.Contains("(camera) sees nothing", scanList);
-
-                var scanned = phone.Send("camera " + image);
+                var scanned = phone.Send("camera " + Image);
                 Assert.Contains("(drawn) text \"4006381333931\"", scanned);
+                Assert.Contains("(sound) beep07.mp3", scanned);
                 Assert.Contains(scanned.Split('\n'), l => l.StartsWith("* ") && l.Contains("| 4006381333931 |"));
 
                 phone.Send("camera");
                 Assert.Contains("(1)Shelf A", phone.Send("back"));
-                Assert.Contains(phone.Send("tap Shelf A").Split('\n'), l => l.Contains("| 4006381333931 |"));
+                Assert.True(HasLine(phone.Send("tap Shelf A")));
+            }
+        }
+
+        [Fact]
+        public void ExitButtonClosesTheCamera()
+        {
+            using (var phone = new Phone())
+            {
+                phone.OpenNewScanList("Shelf B");
+                var closed = phone.Send("tap exitButton");
+                Assert.DoesNotContain("(camera)", closed);
+                Assert.False(HasLine(phone.Send("camera " + Image)));
+            }
+        }
+
+        [Fact]
+        public void ScanningPausesWhileAPopupIsOpen()
+        {
+            using (var phone = new Phone())
+            {
+                phone.OpenNewScanList("Shelf C");
+                phone.Send("tap Sort");
+                Assert.False(HasLine(phone.Send("camera " + Image)));
+                phone.Send("tap Cancel");
+                phone.Send("camera");
+                Assert.True(HasLine(phone.Send("camera " + Image)));
+            }
+        }
+
+        [Fact]
+        public void WithoutContinuousScanningTheCameraStopsAfterACodeUntilScanIsTapped()
+        {
+            using (var phone = new Phone("IsScannerCoutinue=False"))
+            {
+                phone.OpenNewScanList("Shelf D");
+                var scanned = phone.Send("camera " + Image);
+                Assert.True(HasLine(scanned));
+                Assert.Contains("(camera off)", scanned);
+                Assert.Contains("(camera) sees ean13.png", phone.Send("tap Scan"));
             }
         }
     }
