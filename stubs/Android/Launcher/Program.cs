@@ -92,18 +92,27 @@ namespace AndroidHost
 
         static void Show(Screen screen, PickerInput picker)
         {
-            Settle(picker);
+            Settle(screen, picker);
+            // Pages that come on screen start their work (appearing, renderers) before the screen is shown.
+            if (!picker.Waiting && OnMain(screen.Sync))
+                Settle(screen, picker);
             Console.WriteLine(picker.Waiting ? "(file picker) file PATH picks a file, file alone cancels\n----" : OnMain(screen.Render));
             Console.Out.Flush();
         }
 
-        // Waits until nothing has run on the main thread for a while (at most 15 s), or a file picker waits.
-        static void Settle(PickerInput picker)
+        // Waits until the app has settled (at most 15 s): nothing ran on the main thread for a while and
+        // the async work it started has ended, or it waits for the user (a popup, dialog or file picker),
+        // or it has waited on something else for 3 s.
+        static void Settle(Screen screen, PickerInput picker)
         {
+            var looper = Looper.MainLooper;
             var end = DateTime.UtcNow.AddSeconds(15);
-            do
+            while (DateTime.UtcNow < end && !picker.Waiting)
+            {
                 Thread.Sleep(50);
-            while (!Looper.MainLooper.IsIdleFor(400) && !picker.Waiting && DateTime.UtcNow < end);
+                if (looper.IsIdleFor(300) && (looper.PendingOperations == 0 || screen.WaitsForUser || looper.IsIdleFor(3000)))
+                    break;
+            }
         }
 
         sealed class PickerInput : TextReader

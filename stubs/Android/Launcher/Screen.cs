@@ -47,7 +47,8 @@ namespace AndroidHost
         readonly List<string> notes = new List<string>();
         readonly Dictionary<VisualElement, IVisualElementRenderer> renderers = new Dictionary<VisualElement, IVisualElementRenderer>();
         readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> rowViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
-        readonly Plugin.BLE.ScannerDevice bluetoothScanner = new Plugin.BLE.ScannerDevice("BT Barcode Scanner");
+        // The Bluetooth barcode scanner within reach: a KDC280, the model the app supports.
+        readonly Plugin.BLE.ScannerDevice bluetoothScanner = new Plugin.BLE.ScannerDevice("KDC280");
         List<Leaf> targets = new List<Leaf>();
         FormsAppCompatActivity activity;
         Page shownPage;
@@ -99,6 +100,16 @@ namespace AndroidHost
             UserDialogs.Instance = new Dialogs(this);
             Android.Media.MediaPlayer.Played += file => Note("(sound) " + file);
             ((Plugin.BLE.Adapter)Plugin.BLE.CrossBluetoothLE.Current.Adapter).DevicesInRange.Add(bluetoothScanner);
+        }
+
+        // A popup or dialog is open.
+        public bool WaitsForUser
+        {
+            get
+            {
+                lock (gate)
+                    return popups.Count > 0 || dialogs.Count > 0;
+            }
         }
 
         void Open(Dialog dialog)
@@ -188,17 +199,19 @@ namespace AndroidHost
         }
 
         // What the platform does when a page comes on screen: appearing events, layout, renderers.
-        void Sync()
+        // True when the page on screen changed or a renderer was made.
+        public bool Sync()
         {
             var page = VisiblePage();
-            if (page != shownPage)
+            var changed = page != shownPage;
+            if (changed)
             {
                 shownPage?.SendDisappearing();
                 shownPage = page;
                 page?.SendAppearing();
             }
             if (page == null)
-                return;
+                return changed;
             Enable(App.MainPage);
             Enable(page);
             foreach (var element in Descendants(page).OfType<VisualElement>())
@@ -216,6 +229,7 @@ namespace AndroidHost
                 var renderer = (IVisualElementRenderer)Activator.CreateInstance(handler, activity);
                 renderers[element] = renderer;
                 renderer.SetElement(element);
+                changed = true;
             }
             foreach (var pair in renderers.ToList())
             {
@@ -229,6 +243,7 @@ namespace AndroidHost
                 renderers.Remove(pair.Key);
                 pair.Value.Dispose();
             }
+            return changed;
         }
 
         static readonly PropertyInfo IsPlatformEnabled = typeof(VisualElement).GetProperty("IsPlatformEnabled", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);

@@ -113,6 +113,7 @@ namespace Android.OS
         Thread thread;
         long lastActivity = System.Environment.TickCount64;
         int running;
+        int operations;
 
         public static Looper MainLooper { get; } = new Looper();
 
@@ -151,6 +152,9 @@ namespace Android.OS
 
         public void Quit() => queue.CompleteAdding();
 
+        // Async void methods (commands, event handlers) started on the main thread that have not ended yet.
+        public int PendingOperations => Volatile.Read(ref operations);
+
         // True when nothing ran on the main thread for the given time and nothing waits.
         public bool IsIdleFor(int milliseconds)
         {
@@ -180,6 +184,10 @@ namespace Android.OS
             }
 
             public override SynchronizationContext CreateCopy() => this;
+
+            public override void OperationStarted() => Interlocked.Increment(ref looper.operations);
+
+            public override void OperationCompleted() => Interlocked.Decrement(ref looper.operations);
         }
     }
 
