@@ -77,7 +77,7 @@ namespace BarcodeScanner.ViewModels
             List<BarcodeFormat> supportBarcode = JsonConvert.DeserializeObject<List<BarcodeFormat>>(Application.Current.Properties["SupportBarcodeFormat"].ToString());
             // Walks every BarcodeFormat member in declaration order, so the row order follows the
             // enum.
-            foreach (BarcodeFormat objFormat in Enum.GetValues(typeof(BarcodeFormat)).OfType<BarcodeFormat>().ToList())
+            foreach (BarcodeFormat objFormat in Enum.GetValues(typeof(BarcodeFormat)).OfType<BarcodeFormat>().Distinct().ToList())
             {
                 // On iOS every enum member gets a row, and only Code128 is marked as having
                 // settings.
