@@ -11,11 +11,8 @@ namespace Android.App
     public sealed class ActivityAttribute : Attribute
     {
         public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
         public bool MainLauncher { get; set; }
         public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
-        public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
     }
 
     // The installed package: its folder holds assets/ and res/, its Resource class numbers the resources.
@@ -84,8 +81,6 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
-        R = 30,
-        S = 31,
         Tiramisu = 33,
     }
 
@@ -118,8 +113,6 @@ namespace Android.OS
         public static Looper MainLooper { get; } = new Looper();
 
         public static Looper MyLooper() => Thread.CurrentThread == MainLooper.thread ? MainLooper : null;
-
-        public Thread Thread => thread;
 
         internal void Post(Action action)
         {
@@ -298,12 +291,6 @@ namespace Android.Content.PM
         UiMode = 512,
         ScreenSize = 1024,
         SmallestScreenSize = 2048,
-    }
-
-    public enum ScreenOrientation
-    {
-        Unspecified = -1,
-        Portrait = 1,
     }
 }
 

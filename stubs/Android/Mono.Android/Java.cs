@@ -47,8 +47,6 @@ namespace Java.Lang
     {
         public Class Class => new Class(GetType());
 
-        public bool IsDisposed { get; private set; }
-
         public void Dispose()
         {
             Dispose(true);
@@ -57,7 +55,6 @@ namespace Java.Lang
 
         protected virtual void Dispose(bool disposing)
         {
-            IsDisposed = true;
         }
     }
 

@@ -121,9 +121,10 @@ namespace Android.Views
 
     public sealed class Surface : Java.Lang.Object
     {
-        public bool IsValid { get; private set; } = true;
-
-        public void Release() => IsValid = false;
+        // The host's surfaces hold no buffers to free.
+        public void Release()
+        {
+        }
     }
 
     // A view with a surface of its own: the surface is made once the view is laid out with a size.
@@ -254,16 +255,14 @@ namespace Android.Util
 {
     public interface IAttributeSet : Android.Runtime.IJavaObject
     {
-        string GetAttributeValue(string namespaceUri, string name);
     }
 
+    // A view's attributes in its layout file.
     sealed class AttributeSet : Java.Lang.Object, IAttributeSet
     {
-        readonly Dictionary<string, string> values;
+        public AttributeSet(Dictionary<string, string> values) => Values = values;
 
-        public AttributeSet(Dictionary<string, string> values) => this.values = values;
-
-        public string GetAttributeValue(string namespaceUri, string name) => values.TryGetValue(name, out var value) ? value : null;
+        public Dictionary<string, string> Values { get; }
     }
 
     // Logcat of this host is standard error.
@@ -357,23 +356,14 @@ namespace Android.Widget
         public void SetProgress(int value, bool fromUser)
         {
             progress = Math.Max(Min, Math.Min(Max, value));
-            ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, progress, fromUser));
+            ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(progress));
         }
 
         public class ProgressChangedEventArgs : EventArgs
         {
-            public ProgressChangedEventArgs(SeekBar seekBar, int progress, bool fromUser)
-            {
-                SeekBar = seekBar;
-                Progress = progress;
-                FromUser = fromUser;
-            }
-
-            public SeekBar SeekBar { get; }
+            public ProgressChangedEventArgs(int progress) => Progress = progress;
 
             public int Progress { get; }
-
-            public bool FromUser { get; }
         }
     }
 }

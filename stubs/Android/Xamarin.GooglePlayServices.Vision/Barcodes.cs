@@ -40,8 +40,6 @@ namespace Android.Gms.Vision.Barcodes
         public Rect BoundingBox { get; internal set; }
 
         public string RawValue { get; internal set; }
-
-        public string DisplayValue { get; internal set; }
     }
 
     public sealed class BarcodeDetector : Detector
@@ -106,7 +104,6 @@ namespace Android.Gms.Vision.Barcodes
                     ValueFormat = format == BarcodeFormat.Ean13 || format == BarcodeFormat.Ean8 || format == BarcodeFormat.UpcA || format == BarcodeFormat.UpcE ? Barcode.Product : Barcode.Text,
                     BoundingBox = new Rect(xs.Min(), ys.Min(), xs.Max(), ys.Max()),
                     RawValue = result.Text,
-                    DisplayValue = result.Text,
                 });
             }
             trackingIds = ids;

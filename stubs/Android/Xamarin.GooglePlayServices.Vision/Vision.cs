@@ -47,14 +47,11 @@ namespace Android.Gms.Vision
 
         public sealed class Metadata : Java.Lang.Object
         {
-            internal Metadata(int id, int width, int height)
+            internal Metadata(int width, int height)
             {
-                Id = id;
                 Width = width;
                 Height = height;
             }
-
-            public int Id { get; }
 
             public int Width { get; }
 
@@ -266,7 +263,6 @@ namespace Android.Gms.Vision
         readonly bool autoFocus;
         readonly string focusMode;
         Android.Hardware.Camera mCamera;
-        int frameId;
 
         CameraSource(Builder builder)
         {
@@ -348,7 +344,7 @@ namespace Android.Gms.Vision
 
             public void OnPreviewFrame(byte[] data, Android.Hardware.Camera camera)
             {
-                source.detector.ReceiveFrame(new Frame(data, new Frame.Metadata(source.frameId++, width, height)));
+                source.detector.ReceiveFrame(new Frame(data, new Frame.Metadata(width, height)));
             }
         }
 
