@@ -445,7 +445,13 @@ namespace AndroidHost
         {
             var leaves = new List<Leaf>();
             Walk(element, leaves);
-            // Inputs without a name of their own take the text of a label beside them.
+            Name(leaves);
+            return leaves;
+        }
+
+        // Inputs without a name of their own take the text of a label beside them.
+        static void Name(List<Leaf> leaves)
+        {
             for (var i = 0; i < leaves.Count; i++)
             {
                 var leaf = leaves[i];
@@ -455,7 +461,6 @@ namespace AndroidHost
                     ?? (i + 1 < leaves.Count && leaves[i + 1].Kind == null && !string.IsNullOrEmpty(leaves[i + 1].Text) ? leaves[i + 1] : null);
                 leaf.Name = label?.Text ?? "";
             }
-            return leaves;
         }
 
         void Walk(Element element, List<Leaf> leaves)
@@ -688,6 +693,7 @@ namespace AndroidHost
             var inner = new List<Leaf>();
             if (view != null)
                 Walk(view, inner);
+            Name(inner);
             var text = (selected ? "* " : "- ") + string.Join(" | ", inner.Where(l => !string.IsNullOrEmpty(l.Text) || l.Kind != null).Select(Show));
             leaves.Add(new Leaf { Text = text, Owner = view });
             if (select != null)
