@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Starts the phone app (its Android head) on the stand-in Android host of stubs/Android, with the
-# cloud backend and PC peer stand-ins running (scripts/servers.sh) and the app pointed at them.
+# cloud backend and PC peer stand-ins running (scripts/servers.sh) and the app pointed at them
+# (its time server too: nothing answers on 127.0.0.1).
 # The screen is shown as text; input lines come from standard input ("quit" ends). README: "Phone app".
 # Usage: bash scripts/phone.sh
 set -eu
@@ -12,4 +13,5 @@ done
 bash scripts/servers.sh start
 exec dotnet stubs/Android/Launcher/bin/Release/net10.0/android-host.dll \
   --pref ApiUri=http://127.0.0.1:${BACKEND_PORT:-7071}/ --pref ServerIP=127.0.0.1 --pref Port=${PCPEER_PORT:-11000} \
+  --pref TimeServer=127.0.0.1 \
   001_BarcodeScannerDroid/src/bin/Release/net10.0/BarcodeScanner.Droid.dll

@@ -30,7 +30,8 @@ namespace Droid.Tests
                 UseShellExecute = false,
             };
             start.ArgumentList.Add(Path.Combine(root, "stubs/Android/Launcher/bin", configuration, "net10.0/android-host.dll"));
-            foreach (var pref in prefs)
+            // The app's servers and time server are on this machine; none runs for these tests.
+            foreach (var pref in new[] { "ApiUri=http://127.0.0.1:7071/", "ServerIP=127.0.0.1", "TimeServer=127.0.0.1" }.Concat(prefs))
             {
                 start.ArgumentList.Add("--pref");
                 start.ArgumentList.Add(pref);
