@@ -94,9 +94,25 @@ namespace AndroidHost
         {
             Settle(screen, picker);
             // Pages that come on screen start their work (appearing, renderers) before the screen is shown.
-            if (!picker.Waiting && OnMain(screen.Sync))
-                Settle(screen, picker);
-            Console.WriteLine(picker.Waiting ? "(file picker) file PATH picks a file, file alone cancels\n----" : OnMain(screen.Render));
+            try
+            {
+                if (!picker.Waiting && OnMain(screen.Sync))
+                    Settle(screen, picker);
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("(error) " + (ex.InnerException ?? ex).Message);
+            }
+            string text;
+            try
+            {
+                text = picker.Waiting ? "(file picker) file PATH picks a file, file alone cancels\n----" : OnMain(screen.Render);
+            }
+            catch (Exception ex)
+            {
+                text = "(the screen could not be drawn) " + (ex.InnerException ?? ex) + "\n----";
+            }
+            Console.WriteLine(text);
             Console.Out.Flush();
         }
 

@@ -99,6 +99,7 @@ namespace AndroidHost
             };
             UserDialogs.Instance = new Dialogs(this);
             Android.Media.MediaPlayer.Played += file => Note("(sound) " + file);
+            Android.OS.Looper.MainLooper.UncaughtException += ex => Note("(the app threw) " + ex.GetType().Name + ": " + ex.Message);
             ((Plugin.BLE.Adapter)Plugin.BLE.CrossBluetoothLE.Current.Adapter).DevicesInRange.Add(bluetoothScanner);
         }
 

@@ -112,6 +112,9 @@ namespace Android.OS
 
         public static Looper MainLooper { get; } = new Looper();
 
+        // Where an exception that nothing caught on this looper goes (the host shows it).
+        public event Action<Exception> UncaughtException;
+
         public static Looper MyLooper() => Thread.CurrentThread == MainLooper.thread ? MainLooper : null;
 
         internal void Post(Action action)
@@ -134,6 +137,7 @@ namespace Android.OS
                 catch (Exception ex)
                 {
                     Console.Error.WriteLine("Unhandled exception on the main thread: " + ex);
+                    UncaughtException?.Invoke(ex);
                 }
                 finally
                 {
