@@ -10,8 +10,11 @@ for project in 001_BarcodeScannerDroid/src/BarcodeScanner.Droid.csproj stubs/And
                stubs/Backend/Backend.csproj stubs/PcPeer/PcPeer.csproj; do
   dotnet build "$project" -c Release -nologo -v q >/dev/null
 done
+# Servers that this run starts are stopped when the app ends.
+running() { [ -f "$1" ] && kill -0 "$(cat "$1")" 2>/dev/null; }
+running .run/backend/server.pid && running .run/pcpeer/server.pid || trap 'bash scripts/servers.sh stop' EXIT
 bash scripts/servers.sh start
-exec dotnet stubs/Android/Launcher/bin/Release/net10.0/android-host.dll \
+dotnet stubs/Android/Launcher/bin/Release/net10.0/android-host.dll \
   --pref ApiUri=http://127.0.0.1:${BACKEND_PORT:-7071}/ --pref ServerIP=127.0.0.1 --pref Port=${PCPEER_PORT:-11000} \
   --pref TimeServer=127.0.0.1 \
   001_BarcodeScannerDroid/src/bin/Release/net10.0/BarcodeScanner.Droid.dll
