@@ -14,6 +14,9 @@ namespace AndroidHost
     {
         static readonly Handler MainThread = new Handler(Looper.MainLooper);
 
+        // The app's own reads of standard input (Essentials' file picker) get the lines of "file PATH".
+        static readonly PickerInput Picker = new PickerInput();
+
         static int Main(string[] args)
         {
             var appArg = args.LastOrDefault();
@@ -58,8 +61,7 @@ namespace AndroidHost
         {
             var echo = Console.IsInputRedirected;
             var stdin = Console.In;
-            // The app's own reads of standard input (Essentials' file picker) get the lines of "file PATH".
-            var picker = new PickerInput();
+            var picker = Picker;
             Console.SetIn(picker);
             Show(screen, picker);
             string line;
@@ -133,50 +135,54 @@ namespace AndroidHost
 
         sealed class PickerInput : TextReader
         {
-            readonly System.Collections.Concurrent.BlockingCollection<string> answers = new System.Collections.Concurrent.BlockingCollection<string>();
+            readonly AutoResetEvent answered = new AutoResetEvent(false);
+            string answer;
             volatile bool waiting;
 
             public bool Waiting => waiting;
 
-            public void Answer(string line) => answers.Add(line);
+            // Hands the line to the waiting reader and waits until it has taken it.
+            public void Answer(string line)
+            {
+                answer = line;
+                answered.Set();
+                SpinWait.SpinUntil(() => !waiting, 5000);
+            }
 
             public override string ReadLine()
             {
                 waiting = true;
-                try
-                {
-                    return answers.Take();
-                }
-                finally
-                {
-                    waiting = false;
-                }
+                answered.WaitOne();
+                waiting = false;
+                return answer;
             }
         }
 
+        // Runs work on the main thread and waits for its result.
         static T OnMain<T>(Func<T> func)
         {
             var result = default(T);
             Exception error = null;
-            using (var done = new ManualResetEventSlim())
+            var done = new ManualResetEventSlim();
+            MainThread.Post(() =>
             {
-                MainThread.Post(() =>
+                try
                 {
-                    try
-                    {
-                        result = func();
-                    }
-                    catch (Exception ex)
-                    {
-                        error = ex;
-                    }
-                    finally
-                    {
-                        done.Set();
-                    }
-                });
-                done.Wait();
-            }
+                    result = func();
+                }
+                catch (Exception ex)
+                {
+                    error = ex;
+                }
+                finally
+                {
+                    done.Set();
+                }
+            });
+            // A file picker that the work opened blocks the main thread until "file" answers it.
+            while (!done.Wait(50))
+                if (Picker.Waiting)
+                    return default(T);
             if (error != null)
                 throw new InvalidOperationException(error.Message, error);
             return result;
