@@ -1,4 +1,4 @@
-// Stand-in for Xamarin.Essentials Share, FilePicker, Launcher and Vibration: files and requests pass through this machine's folders and console.
+// Stand-in for Xamarin.Essentials Share, FilePicker, Launcher, Vibration and FeatureNotSupportedException: files and requests pass through this machine's folders and console.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -107,5 +107,9 @@ namespace Xamarin.Essentials
     public static class Vibration
     {
         public static void Vibrate() => Console.WriteLine("[vibrate]");
+    }
+
+    public class FeatureNotSupportedException : NotSupportedException
+    {
     }
 }
