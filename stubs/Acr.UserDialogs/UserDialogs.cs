@@ -24,7 +24,7 @@ namespace Acr.UserDialogs
         void Hide();
     }
 
-    public static class UserDialogs
+    public static partial class UserDialogs
     {
         // The host that shows dialogs sets its own; without one nothing is shown and an alert
         // is answered at once.
