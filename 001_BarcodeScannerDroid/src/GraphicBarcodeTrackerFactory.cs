@@ -59,6 +59,12 @@ namespace BarcodeScanner.Droid
         // period since the last one has not passed; without continuous scanning the camera stops.
         internal void OnBarcodeDetected(Barcode barcode)
         {
+            // With the Code128 length mode on, a Code128 of another length is not taken.
+            if (Settings.IsCode128LengthMode && barcode.Format == (int)Android.Gms.Vision.Barcodes.BarcodeFormat.Code128 && barcode.RawValue.Length != Settings.Code128Length)
+            {
+                return;
+            }
+
             lock (_lock)
             {
                 if (!_isScanning || DateTime.Now - _lastDetected < TimeSpan.FromSeconds(Settings.ScannerCoutinueTime))

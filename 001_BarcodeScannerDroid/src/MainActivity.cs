@@ -16,6 +16,8 @@ namespace BarcodeScanner.Droid
             global::Xamarin.Essentials.Platform.Init(this, savedInstanceState);
             global::Xamarin.Forms.Forms.Init(this, savedInstanceState);
             UserDialogs.Init(this);
+            // Excel import reads code page 1252.
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
             LoadApplication(new App());
         }
 

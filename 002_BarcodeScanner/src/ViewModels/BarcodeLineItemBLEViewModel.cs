@@ -2162,6 +2162,7 @@ namespace BarcodeScanner.ViewModels
                     addInfo = barcodeMod.AddInfo;
                 }
 
+                var nowDate = DateTime.Now;
                 BarcodeItemsModel barcodeItemsModel = new BarcodeItemsModel()
                 {
                     HeaderID = SelectedHeader.ID,
@@ -2169,11 +2170,11 @@ namespace BarcodeScanner.ViewModels
                     BarcodeName = barcodeName,
                     OrderQty = qty,
                     InstructQty = 0,
-                    ScanDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"),
+                    ScanDate = nowDate.ToString("yyyy-MM-dd HH:mm:ss"),
                     Location = location,
                     ExpiryDate = string.Empty,
                     Comment = string.Empty,
-                    ModifyDate = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff"),
+                    ModifyDate = nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff"),
                     AddInfo = addInfo,
                     Team = SelectedHeader.Team,
                     ServerHeaderID = SelectedHeader.ServerHeaderID,
@@ -2196,6 +2197,7 @@ namespace BarcodeScanner.ViewModels
                         OrderQty = qty,
                         InstructQty = 0,
                         ScanDate = barcodeItemsModel.ScanDate,
+                        ScanDateShort = nowDate.ToString("HH:mm:ss"),
                         Location = location,
                         ExpiryDate = string.Empty,
                         Comment = string.Empty,
