@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using Xunit;
+
+namespace Droid.Tests
+{
+    // Team settings, the team payment page and sending to the PC, with the backend and PC peer
+    // stand-ins running (scripts/servers.sh).
+    public class TeamTests
+    {
+        // The backend keeps its teams between runs: each test makes a team of its own.
+        static string NewTeamName() => "T" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        // Creates a team on the Team Settings page; its admin is signed in on this phone.
+        static string CreateTeam(Phone phone, string team, string accessKey)
+        {
+            phone.Send("flyout");
+            phone.Send("tap Team Settings");
+            phone.Send("tap Premium Team New");
+            phone.Send("type Team Name = " + team);
+            phone.Send("type Access Key = " + accessKey);
+            phone.Send("type Team User Name = boss");
+            phone.Send("type Admin Password = secret");
+            phone.Send("type team Admin Email = boss@example.com");
+            return phone.Send("tap Save");
+        }
+
+        [Fact]
+        public void AnAdminCreatesATeamAndAMemberSignsInWithItsNameAndAccessKey()
+        {
+            var team = NewTeamName();
+            using (var admin = new Phone())
+            {
+                var created = CreateTeam(admin, team, "key1");
+                Assert.Contains("[x] Team Use", created);
+                Assert.Contains("[Sign In]" + Environment.NewLine + "Team Admin", created);
+            }
+            using (var member = new Phone())
+            {
+                member.Send("flyout");
+                member.Send("tap Team Settings");
+                member.Send("type Team Name = " + team);
+                member.Send("type Access Key = key1");
+                member.Send("type Team User Name = joe");
+                var signedIn = member.Send("tap Sign In");
+                Assert.Contains("[x] Team Use", signedIn);
+                Assert.Contains("[Sign In]" + Environment.NewLine + "Team User", signedIn);
+            }
+        }
+
+        [Fact]
+        public void APurchaseThatBillingRefusesLeavesTheTeamUnpaid()
+        {
+            using (var phone = new Phone())
+            {
+                CreateTeam(phone, NewTeamName(), "key2");
+                phone.Send("flyout");
+                phone.Send("tap Payment Team");
+                // The Team-5 plan's button (its price text is empty: the store has no products).
+                var refused = phone.Send("tap image");
+                Assert.Contains("(dialog) PaymentNotAllowed: Payment does not seem to be enabled/allowed", refused);
+                Assert.DoesNotContain("The Team is using it.", phone.Send("tap OK"));
+            }
+        }
+
+        [Fact]
+        public void SendToPcPushesTheListsLinesToThePeer()
+        {
+            using (var phone = new Phone())
+            {
+                var title = "Shelf " + NewTeamName();
+                phone.OpenNewScanList(title);
+                phone.Send("camera " + Path.Combine(AppContext.BaseDirectory, "ean13.png"));
+                phone.Send("camera");
+                Assert.Contains("(dialog) Send: 1 lines of \"" + title + "\" received", phone.Send("tap send64"));
+            }
+        }
+    }
+}
