@@ -461,7 +461,7 @@ public sealed class MainForm : Form
             return;
         try
         {
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(_currentLink.AbsoluteUri) { UseShellExecute = true });
+            Open(_currentLink.AbsoluteUri);
         }
         catch (Exception ex)
         {
@@ -476,13 +476,22 @@ public sealed class MainForm : Form
             return;
         try
         {
-            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Unterstuetzen.Link) { UseShellExecute = true });
+            Open(Unterstuetzen.Link);
         }
         catch (Exception ex)
         {
             MessageBox.Show(this, Sprache.T("Link konnte nicht geöffnet werden:\n", "The link could not be opened:\n") + ex.Message,
                 Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
+    }
+
+    /// <summary>Öffnet die URL im Browser; unter Unix über xdg-open (Monos Shell-Ausführung öffnet keine URL).</summary>
+    private static void Open(string url)
+    {
+        if (Environment.OSVersion.Platform == PlatformID.Unix)
+            System.Diagnostics.Process.Start("xdg-open", "\"" + url + "\"");
+        else
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(url) { UseShellExecute = true });
     }
 
     /// <summary>Zeichnet die Erkennungs-Umrandung (Ecken) in das Bild.</summary>

@@ -154,6 +154,35 @@ public sealed class ResultTests
         Assert.True(host.Ui(() => host.Field<LinkLabel>("_linkLabel").Visible));
         Assert.Equal("https://example.org/a%20b", host.Ui(() => host.Field<LinkLabel>("_linkLabel").Text));
     }
+
+    [Fact]
+    public void LinkAndSupportLink_ReachTheOpenerWithTheExactUrl()
+    {
+        // A logging xdg-open first on PATH: one line per argument.
+        string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "opener-" + Guid.NewGuid().ToString("N"))).FullName;
+        string log = Path.Combine(dir, "log"), path = Environment.GetEnvironmentVariable("PATH")!;
+        File.WriteAllText(Path.Combine(dir, "xdg-open"), "#!/bin/sh\nprintf '%s\\n' \"$@\" >> " + log + "\n");
+        System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(dir, "xdg-open")).WaitForExit();
+        Environment.SetEnvironmentVariable("PATH", dir + ":" + path);
+        try
+        {
+            using var host = new FormHost<MainForm>(() => new MainForm());
+            var handle = typeof(MainForm).GetMethod("HandleResult", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!;
+            host.Ui(() => handle.Invoke(host.Form, new object[] { new Result("https://example.org/q?a=1&b=2", null, null, BarcodeFormat.QR_CODE) }));
+            var linkLabel = host.Field<LinkLabel>("_linkLabel");
+            var clicked = typeof(LinkLabel).GetMethod("OnLinkClicked", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!;
+            host.Form.BeginInvoke(new Action(() => clicked.Invoke(linkLabel, new object[] { new LinkLabelLinkClickedEventArgs(linkLabel.Links[0]) })));
+            host.Until(() => File.Exists(log) && File.ReadAllLines(log).Length >= 1, "the link at the opener");
+            host.Form.BeginInvoke(new Action(() => host.Field<ToolStripStatusLabel>("_supportLink").PerformClick()));
+            host.Until(() => File.ReadAllLines(log).Length >= 2, "the support link at the opener");
+            Assert.Equal(new[] { "https://example.org/q?a=1&b=2", Unterstuetzen.Link }, File.ReadAllLines(log));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PATH", path);
+            Directory.Delete(dir, true);
+        }
+    }
 }
 
 public sealed class LanguageTests
