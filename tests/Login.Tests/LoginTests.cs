@@ -11,10 +11,19 @@ namespace BarCodeScanner.Tests
     using Xunit;
 
     // Needs the server of scripts/db.sh (test.sh starts it); runs the forms on an STA thread under Xvfb.
-    public class LoginTests
+    public class LoginTests : IClassFixture<LoginTests.DropCourse>
     {
         private const string Password = "scanner";
         private const string Course = "course_test";
+
+        // drops the test course when the tests end, so that it stays out of the program's Database list
+        public class DropCourse : IDisposable
+        {
+            public void Dispose()
+            {
+                Sql("DROP DATABASE IF EXISTS " + Course + ";", "mysql");
+            }
+        }
 
         public LoginTests()
         {
@@ -128,8 +137,11 @@ namespace BarCodeScanner.Tests
                 BarcodeCounter counter = OpenCounter(login);
                 Scan(counter, "4006381333931");
                 Assert.True(Get<Button>(counter, "btnReset").Visible);
+                Get<Button>(counter, "btnReset").Focus(); // a click focuses the button
                 Call(counter, "btnReset_Click");
                 Assert.Empty(Sql("SELECT * FROM barcodes;").Rows.Cast<DataRow>());
+                // the scanner's next code goes into the code field, not to the button
+                Assert.True(Get<TextBox>(counter, "textBarcode").Focused);
             });
         }
 

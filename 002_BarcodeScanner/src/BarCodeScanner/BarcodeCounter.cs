@@ -50,6 +50,8 @@ namespace BarCodeScanner
         private void btnReset_Click(object sender, EventArgs e)
         {
             this.update("DELETE FROM barcodes;", null);
+            // the scanner's next code goes into the code field again
+            this.textBarcode.Focus();
         }
 
         // runs sql (with code as its parameter) and shows the counts
