@@ -83,6 +83,7 @@ public sealed class MainForm : Form
             Font = new Font("Segoe UI", 11, FontStyle.Underline),
             Visible = false,
             AutoEllipsis = true,
+            UseMnemonic = false,
         };
         _copyButton = new Button { Dock = DockStyle.Top, Height = 34, Enabled = false };
 
