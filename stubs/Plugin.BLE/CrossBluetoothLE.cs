@@ -120,6 +120,11 @@ namespace Plugin.BLE
 
         public DeviceState State { get; internal set; }
 
+        // What the app writes to the scanner (its commands).
+        public event Action<byte[]> Written;
+
+        internal void OnWritten(byte[] data) => Written?.Invoke(data);
+
         public Task<IReadOnlyList<IService>> GetServicesAsync(CancellationToken cancellationToken = default) =>
             Task.FromResult<IReadOnlyList<IService>>(new IService[] { service });
 
@@ -185,7 +190,10 @@ namespace Plugin.BLE
 
         public Task<bool> WriteAsync(byte[] data, CancellationToken cancellationToken = default)
         {
-            return Task.FromResult(CanWrite && Service.Device.State == DeviceState.Connected);
+            if (!CanWrite || Service.Device.State != DeviceState.Connected)
+                return Task.FromResult(false);
+            ((ScannerDevice)Service.Device).OnWritten(data);
+            return Task.FromResult(true);
         }
 
         internal bool Send(byte[] data)

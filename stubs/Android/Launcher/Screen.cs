@@ -28,6 +28,10 @@ namespace AndroidHost
             public Element Owner;
             public Action Tap;
             public Action<string> Set;
+            // Long press; start of a drag; a drag dropped here.
+            public Action Hold;
+            public Action Drag;
+            public Action Drop;
         }
 
         sealed class Dialog
@@ -53,10 +57,16 @@ namespace AndroidHost
         FormsAppCompatActivity activity;
         Page shownPage;
         Action enter;
+        DragStartingEventArgs dragged;
 
         public void Install()
         {
-            FormsAppCompatActivity.ApplicationLoaded += a => activity = a;
+            FormsAppCompatActivity.ApplicationLoaded += a =>
+            {
+                activity = a;
+                // A page that appears gets its renderers right away, as on a phone (its appearing work may need them).
+                a.Application.PageAppearing += (s, page) => new Android.OS.Handler(Android.OS.Looper.MainLooper).Post(() => Sync());
+            };
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) =>
             {
                 var dialog = new Dialog { Title = args.Title, Message = args.Message };
@@ -101,6 +111,7 @@ namespace AndroidHost
             Android.Media.MediaPlayer.Played += file => Note("(sound) " + file);
             Android.OS.Looper.MainLooper.UncaughtException += ex => Note("(the app threw) " + ex.GetType().Name + ": " + ex.Message);
             ((Plugin.BLE.Adapter)Plugin.BLE.CrossBluetoothLE.Current.Adapter).DevicesInRange.Add(bluetoothScanner);
+            bluetoothScanner.Written += data => Note("(bluetooth) wrote " + Encoding.UTF8.GetString(data));
         }
 
         // A popup or dialog is open.
@@ -208,6 +219,8 @@ namespace AndroidHost
             if (changed)
             {
                 shownPage?.SendDisappearing();
+                // Forms' navigation hides the soft keyboard when another page comes on screen.
+                ((Android.Views.InputMethods.InputMethodManager)activity.GetSystemService(Android.Content.Context.InputMethodService)).HideSoftInputFromWindow(null, 0);
                 shownPage = page;
                 page?.SendAppearing();
             }
@@ -332,6 +345,8 @@ namespace AndroidHost
                 }
                 Lines(text, Walk(page), "");
             }
+            if (((Android.Views.InputMethods.InputMethodManager)activity.GetSystemService(Android.Content.Context.InputMethodService)).IsAcceptingText)
+                text.AppendLine("(keyboard) up");
             List<BasePopup> openPopups;
             List<Dialog> openDialogs;
             List<string> shownNotes;
@@ -468,7 +483,7 @@ namespace AndroidHost
         {
             if (element is VisualElement visual && (!visual.IsVisible || visual.Height == 0 || visual.Width == 0))
                 return;
-            if (element is VisualElement withRenderer && renderers.TryGetValue(withRenderer, out var renderer))
+            if (element is VisualElement withRenderer && !(element is Entry) && renderers.TryGetValue(withRenderer, out var renderer))
             {
                 Native(renderer, leaves);
                 return;
@@ -477,7 +492,7 @@ namespace AndroidHost
             {
                 case Label label:
                     var labelText = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text;
-                    Add(leaves, new Leaf { Text = labelText, Owner = label, Tap = TapOf(label) });
+                    Add(leaves, new Leaf { Text = labelText, Owner = label, Tap = TapOf(label), Hold = HoldOf(label), Drag = DragOf(label), Drop = DropOf(label) });
                     return;
                 case Button button:
                     var buttonText = !string.IsNullOrEmpty(button.Text) ? button.Text : ImageName(button.ImageSource);
@@ -492,7 +507,7 @@ namespace AndroidHost
                     if (tap != null)
                     {
                         var imageText = ImageName(image.Source);
-                        Add(leaves, new Leaf { Text = "[" + imageText + "]", Name = imageText, Owner = image, Kind = "tap", Tap = tap });
+                        Add(leaves, new Leaf { Text = "[" + imageText + "]", Name = imageText, Owner = image, Kind = "tap", Tap = tap, Hold = HoldOf(image), Drag = DragOf(image), Drop = DropOf(image) });
                     }
                     return;
                 case SearchBar search:
@@ -558,7 +573,7 @@ namespace AndroidHost
         void Add(List<Leaf> leaves, Leaf leaf)
         {
             leaves.Add(leaf);
-            if (leaf.Tap != null || leaf.Set != null)
+            if (leaf.Tap != null || leaf.Set != null || leaf.Hold != null || leaf.Drag != null || leaf.Drop != null)
                 targets.Add(leaf);
         }
 
@@ -583,15 +598,67 @@ namespace AndroidHost
             return null;
         }
 
+        // A long press reaches the nearest long-press command (TouchEffect) of the view or of a view around it.
+        static Action HoldOf(View view)
+        {
+            for (Element element = view; element is View candidate; element = element.Parent)
+            {
+                var command = Xamarin.CommunityToolkit.Effects.TouchEffect.GetLongPressCommand(candidate);
+                if (command != null)
+                    return () =>
+                    {
+                        if (command.CanExecute(null))
+                            command.Execute(null);
+                    };
+            }
+            return null;
+        }
+
+        // A drag starts at the nearest drag gesture of the view or of a view around it; the host keeps what it carries until the drop.
+        Action DragOf(View view)
+        {
+            for (Element element = view; element is View candidate; element = element.Parent)
+            {
+                var gesture = candidate.GestureRecognizers.OfType<DragGestureRecognizer>().FirstOrDefault(g => g.CanDrag);
+                if (gesture != null)
+                    return () => dragged = gesture.SendDragStarting(candidate);
+            }
+            return null;
+        }
+
+        // A drag that ends here passes over the nearest drop gesture of the view or of a view around it and drops there.
+        Action DropOf(View view)
+        {
+            for (Element element = view; element is View candidate; element = element.Parent)
+            {
+                var gesture = candidate.GestureRecognizers.OfType<DropGestureRecognizer>().FirstOrDefault(g => g.AllowDrop);
+                if (gesture != null)
+                    return () =>
+                    {
+                        gesture.SendDragOver(new DragEventArgs(dragged.Data));
+                        gesture.SendDrop(new DropEventArgs(dragged.Data.View));
+                    };
+            }
+            return null;
+        }
+
         static readonly BindablePropertyKey IsFocusedKey = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
 
         // Typing: the field gets the focus and the text, and loses the focus; "enter" then presses the keyboard's done key.
+        // A field with a renderer gets the focus through its native view (whose soft keyboard may open on focus).
         void Type(InputView input, string text, Action done)
         {
             var controller = (IVisualElementController)input;
-            controller.SetValueFromRenderer(IsFocusedKey, true);
+            var native = renderers.ContainsKey(input);
+            if (native)
+                input.Focus();
+            else
+                controller.SetValueFromRenderer(IsFocusedKey, true);
             input.Text = text;
-            controller.SetValueFromRenderer(IsFocusedKey, false);
+            if (native)
+                input.Unfocus();
+            else
+                controller.SetValueFromRenderer(IsFocusedKey, false);
             enter = done;
         }
 
@@ -777,6 +844,24 @@ namespace AndroidHost
                 case "tick":
                     Find("tick", rest).Tap();
                     return null;
+                case "hold":
+                    Find("hold", rest).Hold();
+                    return null;
+                case "drag":
+                    var onto = rest.IndexOf(" onto ", StringComparison.Ordinal);
+                    if (onto < 0)
+                        return "(drag TEXT onto TEXT)";
+                    var drop = Find("drop", rest.Substring(onto + 6).Trim());
+                    Find("drag", rest.Substring(0, onto).Trim()).Drag();
+                    drop.Drop();
+                    dragged = null;
+                    return null;
+                case "refresh":
+                    var refreshView = shownPage == null ? null : Descendants(shownPage).OfType<RefreshView>().FirstOrDefault(r => Shown(r));
+                    if (refreshView == null)
+                        return "(nothing to refresh on this screen)";
+                    refreshView.IsRefreshing = true;
+                    return null;
                 case "type":
                 case "pick":
                 case "slide":
@@ -800,20 +885,38 @@ namespace AndroidHost
                     shell.FlyoutIsPresented = true;
                     return null;
                 default:
-                    return "(commands: tap TEXT | type [FIELD = ]TEXT | enter | tick TEXT | pick [FIELD = ]OPTION | slide [NAME = ]VALUE | back | flyout | camera [IMAGE FILE] | file [PATH] | bt TEXT | wait SECONDS | show | quit)";
+                    return "(commands: tap TEXT [#N] | hold TEXT | drag TEXT onto TEXT | refresh | type [FIELD = ]TEXT | enter | tick TEXT | pick [FIELD = ]OPTION | slide [NAME = ]VALUE | back | flyout | camera [IMAGE FILE] | file [PATH] | bt TEXT | wait SECONDS | show | quit)";
             }
         }
 
+        // "TEXT #N" names the N-th of several that fit TEXT.
         Leaf Find(string kind, string text)
         {
-            bool Fits(Leaf l) => kind == "tap" ? l.Tap != null && l.Kind != "tick" : kind == "tick" ? l.Kind == "tick" : l.Kind == kind && l.Set != null;
+            var nth = 1;
+            var hash = text.LastIndexOf(" #", StringComparison.Ordinal);
+            if (hash > 0 && int.TryParse(text.Substring(hash + 2), NumberStyles.None, CultureInfo.InvariantCulture, out nth) && nth > 0)
+                text = text.Substring(0, hash).TrimEnd();
+            else
+                nth = 1;
+            bool Fits(Leaf l) => kind == "tap" ? l.Tap != null && l.Kind != "tick" : kind == "tick" ? l.Kind == "tick" : kind == "hold" ? l.Hold != null : kind == "drag" ? l.Drag != null : kind == "drop" ? l.Drop != null : l.Kind == kind && l.Set != null;
             var candidates = targets.Where(Fits).ToList();
-            string Key(Leaf l) => kind == "tap" ? (l.Name ?? l.Text) : (l.Name ?? "");
-            return candidates.FirstOrDefault(l => string.Equals(Key(l), text, StringComparison.OrdinalIgnoreCase))
-                ?? candidates.FirstOrDefault(l => string.Equals(l.Text, text, StringComparison.OrdinalIgnoreCase))
-                ?? candidates.FirstOrDefault(l => (Key(l) ?? "").IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
-                ?? candidates.FirstOrDefault(l => (l.Text ?? "").IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0)
-                ?? throw new ArgumentException($"no '{text}' to {kind} on this screen");
+            var byText = kind == "tap" || kind == "hold" || kind == "drag" || kind == "drop";
+            string Key(Leaf l) => byText ? (l.Name ?? l.Text) : (l.Name ?? "");
+            foreach (var fits in new Func<Leaf, bool>[]
+            {
+                l => string.Equals(Key(l), text, StringComparison.OrdinalIgnoreCase),
+                l => string.Equals(l.Text, text, StringComparison.OrdinalIgnoreCase),
+                l => (Key(l) ?? "").IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0,
+                l => (l.Text ?? "").IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0,
+            })
+            {
+                var found = candidates.Where(fits).ToList();
+                if (found.Count >= nth)
+                    return found[nth - 1];
+                if (found.Count > 0)
+                    throw new ArgumentException($"only {found.Count} '{text}' to {kind} on this screen");
+            }
+            throw new ArgumentException($"no '{text}' to {kind} on this screen");
         }
 
         // The back key: closes a dialog, popup or flyout, else goes back a page.

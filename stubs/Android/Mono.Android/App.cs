@@ -79,6 +79,10 @@ namespace Android.OS
     {
     }
 
+    public interface IBinder : Android.Runtime.IJavaObject
+    {
+    }
+
     public enum BuildVersionCodes
     {
         Tiramisu = 33,

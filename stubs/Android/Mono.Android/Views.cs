@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's Android.Views, Android.Views.InputMethods, Android.Widget and Android.Util types the head calls: views, surfaces and the layout inflater.
+// Stand-in for Mono.Android's Android.Views, Android.Views.InputMethods, Android.Widget and Android.Util types the head calls: views, focus, surfaces, the layout inflater and the soft keyboard.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,6 +34,49 @@ namespace Android.Views
         public float ScaleX { get; set; } = 1;
 
         public float ScaleY { get; set; } = 1;
+
+        // The host's one window: its token, and the view in it that has the focus.
+        public Android.OS.IBinder WindowToken => WindowBinder.Instance;
+
+        static View focused;
+
+        public bool IsFocused => focused == this;
+
+        public event EventHandler<FocusChangeEventArgs> FocusChange;
+
+        public bool RequestFocus()
+        {
+            if (focused != this)
+            {
+                var old = focused;
+                focused = this;
+                old?.OnFocusChanged(false);
+                OnFocusChanged(true);
+            }
+            return true;
+        }
+
+        public void ClearFocus()
+        {
+            if (focused != this)
+                return;
+            focused = null;
+            OnFocusChanged(false);
+        }
+
+        internal virtual void OnFocusChanged(bool gainFocus) => FocusChange?.Invoke(this, new FocusChangeEventArgs(gainFocus));
+
+        public class FocusChangeEventArgs : EventArgs
+        {
+            public FocusChangeEventArgs(bool hasFocus) => HasFocus = hasFocus;
+
+            public bool HasFocus { get; }
+        }
+
+        sealed class WindowBinder : Java.Lang.Object, Android.OS.IBinder
+        {
+            public static readonly WindowBinder Instance = new WindowBinder();
+        }
 
         public void Layout(int l, int t, int r, int b)
         {
@@ -244,10 +287,35 @@ namespace Android.Views
 
 namespace Android.Views.InputMethods
 {
+    public enum ShowFlags
+    {
+        Forced = 2,
+    }
+
+    public enum HideSoftInputFlags
+    {
+        None = 0,
+    }
+
+    // The phone's soft keyboard: up or down (the host's screen shows it; typed text still comes from the input lines).
     public sealed class InputMethodManager : Java.Lang.Object
     {
-        // The host has no on-screen keyboard: text comes from its input lines, so no view takes keyboard input.
-        public bool IsAcceptingText => false;
+        static bool shown;
+
+        public bool IsAcceptingText => shown;
+
+        public bool ShowSoftInput(View view, ShowFlags flags)
+        {
+            shown = true;
+            return true;
+        }
+
+        public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags)
+        {
+            var was = shown;
+            shown = false;
+            return was;
+        }
     }
 }
 
@@ -314,6 +382,30 @@ namespace Android.Widget
         {
             for (var i = 0; i < ChildCount; i++)
                 GetChildAt(i).Layout(0, 0, r - l, b - t);
+        }
+    }
+
+    public class TextView : View
+    {
+        public TextView(Context context) : base(context)
+        {
+        }
+
+        public bool ShowSoftInputOnFocus { get; set; } = true;
+
+        // A text view that gets the focus opens the soft keyboard, unless it is told not to.
+        internal override void OnFocusChanged(bool gainFocus)
+        {
+            if (gainFocus && ShowSoftInputOnFocus)
+                ((Android.Views.InputMethods.InputMethodManager)Context.GetSystemService(Context.InputMethodService)).ShowSoftInput(this, 0);
+            base.OnFocusChanged(gainFocus);
+        }
+    }
+
+    public class EditText : TextView
+    {
+        public EditText(Context context) : base(context)
+        {
         }
     }
 

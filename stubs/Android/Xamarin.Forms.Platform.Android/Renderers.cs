@@ -1,5 +1,6 @@
-// Stand-in for Xamarin.Forms.Platform.Android's renderer types the head calls: ExportRenderer, ViewRenderer, ElementChangedEventArgs, Platform.GetRenderer/SetRenderer.
+// Stand-in for Xamarin.Forms.Platform.Android's renderer types the head calls: ExportRenderer, ViewRenderer (with the focus between element and native view), EntryRenderer, ElementChangedEventArgs, Platform.GetRenderer/SetRenderer.
 using System;
+using System.Reflection;
 using Android.Content;
 
 namespace Xamarin.Forms
@@ -65,11 +66,32 @@ namespace Xamarin.Forms.Platform.Android
         public void SetElement(VisualElement element)
         {
             var oldElement = Element;
+            if (oldElement != null)
+                oldElement.FocusChangeRequested -= OnFocusChangeRequested;
             Element = (TView)element;
             if (element != null)
+            {
                 Platform.SetRenderer(element, this);
+                element.FocusChangeRequested += OnFocusChangeRequested;
+            }
             OnElementChanged(new ElementChangedEventArgs<TView>(oldElement, Element));
         }
+
+        static readonly BindablePropertyKey IsFocusedKey = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
+
+        // Focus() and Unfocus() of the element move the native focus; the element follows the native view's focus.
+        void OnFocusChangeRequested(object sender, VisualElement.FocusRequestArgs e)
+        {
+            if (Control == null)
+                return;
+            e.Result = true;
+            if (e.Focus)
+                Control.RequestFocus();
+            else
+                Control.ClearFocus();
+        }
+
+        void OnNativeFocusChange(object sender, FocusChangeEventArgs e) => ((IVisualElementController)Element)?.SetValueFromRenderer(IsFocusedKey, e.HasFocus);
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TView> e)
         {
@@ -78,12 +100,36 @@ namespace Xamarin.Forms.Platform.Android
         protected void SetNativeControl(TNativeView control)
         {
             Control = control;
+            control.FocusChange += OnNativeFocusChange;
             AddView(control);
         }
 
         protected override void OnLayout(bool changed, int l, int t, int r, int b)
         {
             Control?.Layout(0, 0, r - l, b - t);
+        }
+    }
+
+    // The native field of an Entry.
+    public class FormsEditText : global::Android.Widget.EditText
+    {
+        public FormsEditText(Context context) : base(context)
+        {
+        }
+    }
+
+    // An Entry's renderer: its native control is a FormsEditText; the text stays the element's, which the host's screen shows and types into.
+    public class EntryRenderer : ViewRenderer<Entry, FormsEditText>
+    {
+        public EntryRenderer(Context context) : base(context)
+        {
+        }
+
+        protected override void OnElementChanged(ElementChangedEventArgs<Entry> e)
+        {
+            base.OnElementChanged(e);
+            if (Control == null && e.NewElement != null)
+                SetNativeControl(new FormsEditText(Context));
         }
     }
 }
