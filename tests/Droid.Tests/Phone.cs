@@ -75,7 +75,8 @@ namespace Droid.Tests
             {
                 if (!lines.TryTake(out var line, TimeSpan.FromSeconds(60)))
                     throw new TimeoutException("no screen from the host; so far:\n" + text);
-                if (line == "----" && text.ToString().Contains("===="))
+                // A screen, or the file picker waiting for its answer.
+                if (line == "----" && (text.ToString().Contains("====") || text.ToString().Contains("(file picker)")))
                     return text.ToString();
                 text.AppendLine(line);
             }
