@@ -181,6 +181,9 @@ namespace AndroidHost
 
         Application App => activity?.Application;
 
+        // The phone's soft keyboard.
+        Android.Views.InputMethods.InputMethodManager Keyboard => (Android.Views.InputMethods.InputMethodManager)activity.GetSystemService(Android.Content.Context.InputMethodService);
+
         Page VisiblePage()
         {
             var main = App?.MainPage;
@@ -220,7 +223,7 @@ namespace AndroidHost
             {
                 shownPage?.SendDisappearing();
                 // Forms' navigation hides the soft keyboard when another page comes on screen.
-                ((Android.Views.InputMethods.InputMethodManager)activity.GetSystemService(Android.Content.Context.InputMethodService)).HideSoftInputFromWindow(null, 0);
+                Keyboard.HideSoftInputFromWindow(null, 0);
                 shownPage = page;
                 page?.SendAppearing();
             }
@@ -345,7 +348,7 @@ namespace AndroidHost
                 }
                 Lines(text, Walk(page), "");
             }
-            if (((Android.Views.InputMethods.InputMethodManager)activity.GetSystemService(Android.Content.Context.InputMethodService)).IsAcceptingText)
+            if (Keyboard.IsAcceptingText)
                 text.AppendLine("(keyboard) up");
             List<BasePopup> openPopups;
             List<Dialog> openDialogs;
@@ -586,61 +589,41 @@ namespace AndroidHost
             return null;
         }
 
-        // A tap on a view reaches the nearest tap gesture of the view or of a view around it.
-        static Action TapOf(View view)
+        // The action that the view, or else the nearest view around it, gives (a gesture or command it holds).
+        static Action Nearest(View view, Func<View, Action> actionOf)
         {
             for (Element element = view; element is View candidate; element = element.Parent)
             {
-                var gesture = candidate.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();
-                if (gesture != null)
-                    return () => gesture.SendTapped(candidate);
+                var action = actionOf(candidate);
+                if (action != null)
+                    return action;
             }
             return null;
         }
+
+        // A tap on a view reaches the nearest tap gesture of the view or of a view around it.
+        static Action TapOf(View view) => Nearest(view, candidate =>
+            candidate.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer gesture ? () => gesture.SendTapped(candidate) : (Action)null);
 
         // A long press reaches the nearest long-press command (TouchEffect) of the view or of a view around it.
-        static Action HoldOf(View view)
-        {
-            for (Element element = view; element is View candidate; element = element.Parent)
+        static Action HoldOf(View view) => Nearest(view, candidate =>
+            Xamarin.CommunityToolkit.Effects.TouchEffect.GetLongPressCommand(candidate) is System.Windows.Input.ICommand command ? () =>
             {
-                var command = Xamarin.CommunityToolkit.Effects.TouchEffect.GetLongPressCommand(candidate);
-                if (command != null)
-                    return () =>
-                    {
-                        if (command.CanExecute(null))
-                            command.Execute(null);
-                    };
-            }
-            return null;
-        }
+                if (command.CanExecute(null))
+                    command.Execute(null);
+            } : (Action)null);
 
         // A drag starts at the nearest drag gesture of the view or of a view around it; the host keeps what it carries until the drop.
-        Action DragOf(View view)
-        {
-            for (Element element = view; element is View candidate; element = element.Parent)
-            {
-                var gesture = candidate.GestureRecognizers.OfType<DragGestureRecognizer>().FirstOrDefault(g => g.CanDrag);
-                if (gesture != null)
-                    return () => dragged = gesture.SendDragStarting(candidate);
-            }
-            return null;
-        }
+        Action DragOf(View view) => Nearest(view, candidate =>
+            candidate.GestureRecognizers.OfType<DragGestureRecognizer>().FirstOrDefault(g => g.CanDrag) is DragGestureRecognizer gesture ? () => dragged = gesture.SendDragStarting(candidate) : (Action)null);
 
         // A drag that ends here passes over the nearest drop gesture of the view or of a view around it and drops there.
-        Action DropOf(View view)
-        {
-            for (Element element = view; element is View candidate; element = element.Parent)
+        Action DropOf(View view) => Nearest(view, candidate =>
+            candidate.GestureRecognizers.OfType<DropGestureRecognizer>().FirstOrDefault(g => g.AllowDrop) is DropGestureRecognizer gesture ? () =>
             {
-                var gesture = candidate.GestureRecognizers.OfType<DropGestureRecognizer>().FirstOrDefault(g => g.AllowDrop);
-                if (gesture != null)
-                    return () =>
-                    {
-                        gesture.SendDragOver(new DragEventArgs(dragged.Data));
-                        gesture.SendDrop(new DropEventArgs(dragged.Data.View));
-                    };
-            }
-            return null;
-        }
+                gesture.SendDragOver(new DragEventArgs(dragged.Data));
+                gesture.SendDrop(new DropEventArgs(dragged.Data.View));
+            } : (Action)null);
 
         static readonly BindablePropertyKey IsFocusedKey = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
 
