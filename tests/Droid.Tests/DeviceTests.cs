@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -7,8 +6,6 @@ namespace Droid.Tests
     // Scanning with the other scanner devices: a keyboard-wedge PDA and a Bluetooth scanner.
     public class DeviceTests
     {
-        static bool HasLine(string screen, string code) => screen.Split('\n').Any(l => l.Contains("| " + code + " |"));
-
         [Fact]
         public void KeyboardWedgeTypesScansAndTheKeyboardButtonShowsAndHidesTheSoftKeyboard()
         {
@@ -17,7 +14,7 @@ namespace Droid.Tests
                 phone.OpenNewScanList("Shelf K");
                 phone.Send("type Line feed input = 4006381333931");
                 var scanned = phone.Send("enter");
-                Assert.True(HasLine(scanned, "4006381333931"));
+                Assert.NotNull(Phone.Row(scanned, "4006381333931"));
                 Assert.DoesNotContain("(keyboard) up", scanned);
 
                 Assert.Contains("(keyboard) up", phone.Send("tap keyboard64"));
@@ -39,7 +36,7 @@ namespace Droid.Tests
                 phone.Send("tap KDC280");
                 Assert.Contains("Device Connected", phone.Send("tap Connect"));
 
-                Assert.True(HasLine(phone.Send("bt 4006381333931"), "4006381333931"));
+                Assert.NotNull(Phone.Row(phone.Send("bt 4006381333931"), "4006381333931"));
 
                 var typed = phone.Send("tap KDC280");
                 Assert.Contains("(bluetooth) wrote W\n(bluetooth) wrote M", typed.Replace("\r", ""));

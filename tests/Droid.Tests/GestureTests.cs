@@ -5,18 +5,12 @@ namespace Droid.Tests
     // The barcode master's long press and drag and drop.
     public class MasterGestureTests
     {
-        static void OpenMaster(Phone phone)
-        {
-            phone.Send("flyout");
-            phone.Send("tap Barcode Master");
-        }
-
         [Fact]
         public void LongPressOnABarcodeDeletesAllOfTheMaster()
         {
             using (var phone = new Phone())
             {
-                OpenMaster(phone);
+                phone.OpenFromFlyout("Barcode Master");
                 foreach (var (code, name) in new[] { ("111", "Apple"), ("222", "Pear") })
                 {
                     phone.Send("tap plus64");
@@ -36,15 +30,10 @@ namespace Droid.Tests
         {
             using (var phone = new Phone())
             {
-                OpenMaster(phone);
+                phone.OpenFromFlyout("Barcode Master");
                 phone.Send("tap Measurement");
-                foreach (var (name, type) in new[] { ("Size", "Text"), ("Weight", "Numeric") })
-                {
-                    phone.Send("tap plus64");
-                    phone.Send("type Column Name = " + name);
-                    phone.Send("pick Column Type = " + type);
-                    phone.Send("tap OKAY");
-                }
+                phone.AddCustomColumn("Size", "Text");
+                phone.AddCustomColumn("Weight", "Numeric");
                 phone.Send("drag Weight onto Size");
                 phone.Send("back");
                 var reopened = phone.Send("tap Measurement");

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using NPOI.XSSF.UserModel;
 using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.PixelFormats;
@@ -13,7 +12,6 @@ namespace Droid.Tests
     // Excel import, custom columns and scanner settings, through the app on the stand-in host.
     public class JobTests : IDisposable
     {
-        static readonly string Ean13 = Path.Combine(AppContext.BaseDirectory, "ean13.png");
         readonly string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "droid-jobs-" + Guid.NewGuid().ToString("N"))).FullName;
 
         // An .xlsx whose first sheet has these rows (cells split at commas), the first one the header.
@@ -45,8 +43,6 @@ namespace Droid.Tests
             return path;
         }
 
-        static string Row(string screen, string barcode) => screen.Split('\n').FirstOrDefault(l => l.Contains("| " + barcode + " |"));
-
         static string Import(Phone phone, string file)
         {
             phone.Send("tap import64");
@@ -67,19 +63,19 @@ namespace Droid.Tests
                 phone.Send("tap Check");
 
                 var three = Import(phone, Xlsx("Barcode,Name,Qty", "4006381333931,Pen,2"));
-                Assert.Contains("| 4006381333931 | Pen | 0 | [minus64] | (field)  = \"2\"", Row(three, "4006381333931"));
+                Assert.Contains("| 4006381333931 | Pen | 0 | [minus64] | (field)  = \"2\"", Phone.Row(three, "4006381333931"));
                 var nine = Import(phone, Xlsx("Barcode,Name,Qty,InstructQty,Location,ExpiryDate,Comment,ScanDate,ModifyDate", "123456,Cup,5,10,A1,2027-01-31,fragile,,"));
-                Assert.Contains("| 123456 | fragile | Cup | 10 | A1 | 2027-01-31 | [minus64] | (field)  = \"5\"", Row(nine, "123456"));
+                Assert.Contains("| 123456 | fragile | Cup | 10 | A1 | 2027-01-31 | [minus64] | (field)  = \"5\"", Phone.Row(nine, "123456"));
                 Assert.Contains("==== (2/0) Check ====", nine);
 
-                var scanned = phone.Send("camera " + Ean13);
+                var scanned = phone.Send("camera " + Phone.Ean13);
                 Assert.Contains("==== (2/1) Check ====", scanned);
-                Assert.Contains("(field)  = \"3\"", Row(scanned, "4006381333931"));
+                Assert.Contains("(field)  = \"3\"", Phone.Row(scanned, "4006381333931"));
 
                 phone.Send("wait 1"); // the continuous scanning period
                 var other = phone.Send("camera " + Code128("ABC123"));
                 Assert.Contains("(dialog) ABC123:", other);
-                Assert.Null(Row(other, "ABC123"));
+                Assert.Null(Phone.Row(other, "ABC123"));
             }
         }
 
@@ -88,8 +84,7 @@ namespace Droid.Tests
         {
             using (var phone = new Phone())
             {
-                phone.Send("flyout");
-                phone.Send("tap Barcode Master");
+                phone.OpenFromFlyout("Barcode Master");
                 Assert.Contains("- 111 | Apple |", Import(phone, Xlsx("Barcode,Name", "111,Apple")));
                 Assert.Contains("- 333 | Cherry | Fruit | B2 |", Import(phone, Xlsx("Barcode,Name,Category,Location,Comment", "333,Cherry,Fruit,B2,fresh")));
                 Import(phone, Xlsx("Barcode,Name,Category,Location,Comment,AlterBarcode,AlterQty", "4006381333931,Pen box,Office,C3,box,PENBOX,12"));
@@ -107,15 +102,10 @@ namespace Droid.Tests
         {
             using (var phone = new Phone())
             {
-                phone.Send("flyout");
-                phone.Send("tap Barcode Master");
+                phone.OpenFromFlyout("Barcode Master");
                 phone.Send("tap (Measurement, direct input, etc.).");
-                phone.Send("tap plus64");
-                phone.Send("type Column Name = Color");
-                phone.Send("pick Column Type = Text");
-                Assert.Contains("- Color | TEXT |", phone.Send("tap OKAY"));
-                phone.Send("flyout");
-                phone.Send("tap Screen View Barcode Scan");
+                Assert.Contains("- Color | TEXT |", phone.AddCustomColumn("Color", "Text"));
+                phone.OpenFromFlyout("Screen View Barcode Scan");
                 phone.OpenNewScanList("Colors");
 
                 Import(phone, Xlsx("Barcode,Name,Qty,InstructQty,Location,ExpiryDate,Comment,ScanDate,ModifyDate,Color", "777,Kiwi,1,4,E5,,,,,Brown"));
@@ -133,8 +123,7 @@ namespace Droid.Tests
         {
             using (var phone = new Phone())
             {
-                phone.Send("flyout");
-                phone.Send("tap Scanner Setting");
+                phone.OpenFromFlyout("Scanner Setting");
                 phone.Send("tap Barcode Type Select");
                 phone.Send("tick EAN_13");
                 phone.Send("tap setting64");
@@ -142,17 +131,16 @@ namespace Droid.Tests
                 phone.Send("type Barcode Length = 6");
                 phone.Send("tap OK");
                 phone.Send("back");
-                phone.Send("flyout");
-                phone.Send("tap Screen View Barcode Scan");
+                phone.OpenFromFlyout("Screen View Barcode Scan");
                 phone.OpenNewScanList("Types");
 
-                Assert.Null(Row(phone.Send("camera " + Ean13), "4006381333931"));
+                Assert.Null(Phone.Row(phone.Send("camera " + Phone.Ean13), "4006381333931"));
                 var eight = phone.Send("camera " + Code128("ABCD1234"));
                 Assert.DoesNotContain("(sound)", eight);
-                Assert.Null(Row(eight, "ABCD1234"));
+                Assert.Null(Phone.Row(eight, "ABCD1234"));
                 var six = phone.Send("camera " + Code128("ABC123"));
                 Assert.Contains("(sound) beep07.mp3", six);
-                Assert.NotNull(Row(six, "ABC123"));
+                Assert.NotNull(Phone.Row(six, "ABC123"));
             }
         }
 
@@ -161,13 +149,11 @@ namespace Droid.Tests
         {
             using (var phone = new Phone())
             {
-                phone.Send("flyout");
-                phone.Send("tap Scanner Setting");
+                phone.OpenFromFlyout("Scanner Setting");
                 phone.Send("tick Scan Default Qty 0");
-                phone.Send("flyout");
-                phone.Send("tap Screen View Barcode Scan");
+                phone.OpenFromFlyout("Screen View Barcode Scan");
                 phone.OpenNewScanList("Zero");
-                Assert.Contains("(field)  = \"0\"", Row(phone.Send("camera " + Ean13), "4006381333931"));
+                Assert.Contains("(field)  = \"0\"", Phone.Row(phone.Send("camera " + Phone.Ean13), "4006381333931"));
             }
         }
     }

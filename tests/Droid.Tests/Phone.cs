@@ -51,6 +51,28 @@ namespace Droid.Tests
 
         public string Screen { get; private set; }
 
+        // The EAN-13 image (4006381333931) the tests point the camera at.
+        public static readonly string Ean13 = Path.Combine(AppContext.BaseDirectory, "ean13.png");
+
+        // The list row that shows the barcode, or null.
+        public static string Row(string screen, string barcode) => screen.Split('\n').FirstOrDefault(l => l.Contains("| " + barcode + " |"));
+
+        // A page opened from the flyout.
+        public string OpenFromFlyout(string item)
+        {
+            Send("flyout");
+            return Send("tap " + item);
+        }
+
+        // A custom column added on the barcode master's column page.
+        public string AddCustomColumn(string name, string type)
+        {
+            Send("tap plus64");
+            Send("type Column Name = " + name);
+            Send("pick Column Type = " + type);
+            return Send("tap OKAY");
+        }
+
         // A new scan list, opened with the phone camera (the default scanner device).
         public string OpenNewScanList(string title)
         {

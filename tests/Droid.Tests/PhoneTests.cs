@@ -19,9 +19,7 @@ namespace Droid.Tests
             }
         }
 
-        static readonly string Image = Path.Combine(AppContext.BaseDirectory, "ean13.png");
-
-        static bool HasLine(string screen) => screen.Split('\n').Any(l => l.Contains("| 4006381333931 |"));
+        static bool HasLine(string screen) => Phone.Row(screen, "4006381333931") != null;
 
         [Fact]
         public void CameraScanAddsALineToANewScanList()
@@ -30,7 +28,7 @@ namespace Droid.Tests
             {
                 Assert.Contains("(camera) sees nothing", phone.OpenNewScanList("Shelf A"));
 
-                var scanned = phone.Send("camera " + Image);
+                var scanned = phone.Send("camera " + Phone.Ean13);
                 Assert.Contains("(drawn) text \"4006381333931\"", scanned);
                 Assert.Contains("(sound) beep07.mp3", scanned);
                 Assert.Contains(scanned.Split('\n'), l => l.StartsWith("* ") && l.Contains("| 4006381333931 |"));
@@ -49,7 +47,7 @@ namespace Droid.Tests
                 phone.OpenNewScanList("Shelf B");
                 var closed = phone.Send("tap exitButton");
                 Assert.DoesNotContain("(camera)", closed);
-                Assert.False(HasLine(phone.Send("camera " + Image)));
+                Assert.False(HasLine(phone.Send("camera " + Phone.Ean13)));
             }
         }
 
@@ -60,10 +58,10 @@ namespace Droid.Tests
             {
                 phone.OpenNewScanList("Shelf C");
                 phone.Send("tap Sort");
-                Assert.False(HasLine(phone.Send("camera " + Image)));
+                Assert.False(HasLine(phone.Send("camera " + Phone.Ean13)));
                 phone.Send("tap Cancel");
                 phone.Send("camera");
-                Assert.True(HasLine(phone.Send("camera " + Image)));
+                Assert.True(HasLine(phone.Send("camera " + Phone.Ean13)));
             }
         }
 
@@ -73,7 +71,7 @@ namespace Droid.Tests
             using (var phone = new Phone("IsScannerCoutinue=False"))
             {
                 phone.OpenNewScanList("Shelf D");
-                var scanned = phone.Send("camera " + Image);
+                var scanned = phone.Send("camera " + Phone.Ean13);
                 Assert.True(HasLine(scanned));
                 Assert.Contains("(camera off)", scanned);
                 Assert.Contains("(camera) sees ean13.png", phone.Send("tap Scan"));

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using Xunit;
 
 namespace Droid.Tests
@@ -14,8 +13,7 @@ namespace Droid.Tests
         // Creates a team on the Team Settings page; its admin is signed in on this phone.
         static string CreateTeam(Phone phone, string team, string accessKey)
         {
-            phone.Send("flyout");
-            phone.Send("tap Team Settings");
+            phone.OpenFromFlyout("Team Settings");
             phone.Send("tap Premium Team New");
             phone.Send("type Team Name = " + team);
             phone.Send("type Access Key = " + accessKey);
@@ -37,8 +35,7 @@ namespace Droid.Tests
             }
             using (var member = new Phone())
             {
-                member.Send("flyout");
-                member.Send("tap Team Settings");
+                member.OpenFromFlyout("Team Settings");
                 member.Send("type Team Name = " + team);
                 member.Send("type Access Key = key1");
                 member.Send("type Team User Name = joe");
@@ -54,8 +51,7 @@ namespace Droid.Tests
             using (var phone = new Phone())
             {
                 CreateTeam(phone, NewTeamName(), "key2");
-                phone.Send("flyout");
-                phone.Send("tap Payment Team");
+                phone.OpenFromFlyout("Payment Team");
                 // The Team-5 plan's button (its price text is empty: the store has no products).
                 var refused = phone.Send("tap image");
                 Assert.Contains("(dialog) PaymentNotAllowed: Payment does not seem to be enabled/allowed", refused);
@@ -70,7 +66,7 @@ namespace Droid.Tests
             {
                 var title = "Shelf " + NewTeamName();
                 phone.OpenNewScanList(title);
-                phone.Send("camera " + Path.Combine(AppContext.BaseDirectory, "ean13.png"));
+                phone.Send("camera " + Phone.Ean13);
                 phone.Send("camera");
                 Assert.Contains("(dialog) Send: 1 lines of \"" + title + "\" received", phone.Send("tap send64"));
             }
