@@ -156,5 +156,26 @@ namespace Droid.Tests
                 Assert.Contains("(field)  = \"0\"", Phone.Row(phone.Send("camera " + Phone.Ean13), "4006381333931"));
             }
         }
+
+        [Fact]
+        public void WithDecimalPointAQuantityFieldSettlesOnItsNumberAndKeepsATypedPoint()
+        {
+            using (var phone = new Phone())
+            {
+                phone.OpenFromFlyout("Scanner Setting");
+                phone.Send("tick Decimal Point");
+                phone.OpenFromFlyout("Screen View Barcode Scan");
+                phone.OpenNewScanList("Decimal");
+                phone.Send("camera " + Phone.Ean13);
+                phone.Send("camera");
+
+                Assert.Contains("(field)  = \"7\"", Phone.Row(phone.Send("type 07"), "4006381333931"));
+                phone.Send("type 2");
+                Assert.Contains("(field)  = \"2.\"", Phone.Row(phone.Send("type 2."), "4006381333931"));
+                phone.Send("type 2.5");
+                phone.Send("back");
+                Assert.Contains("(field)  = \"2.5\"", Phone.Row(phone.Send("tap Decimal"), "4006381333931"));
+            }
+        }
     }
 }

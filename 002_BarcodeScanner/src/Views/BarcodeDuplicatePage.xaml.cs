@@ -2,6 +2,7 @@ using BarcodeScanner.Helpers;
 using BarcodeScanner.Models;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading.Tasks;
 
 using Xamarin.CommunityToolkit.UI.Views;
@@ -66,7 +67,8 @@ namespace BarcodeScanner.Views
                     {
                         if (double.TryParse(e.NewTextValue, out double orderQty))
                         {
-                            ((Entry)sender).Text = e.NewTextValue;
+                            if (!e.NewTextValue.Contains(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator))
+                                ((Entry)sender).Text = orderQty.ToString();
 
                             OrderQtyDisplay.Text = string.Format("{0} + {1} = {2}", _productListItem.OrderQty, orderQty, _productListItem.OrderQty + orderQty);
                         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using BarcodeScanner.Controls;
 using BarcodeScanner.Helpers;
@@ -108,7 +109,8 @@ namespace BarcodeScanner.Views
                 if (!string.IsNullOrWhiteSpace(e.NewTextValue))
                 {
                     bool isValid = double.TryParse(e.NewTextValue, out double val);
-                    ((Entry)sender).Text = isValid ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
+                    if (!isValid || !e.NewTextValue.Contains(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator))
+                        ((Entry)sender).Text = isValid ? val.ToString() : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
                 }
             }
             else

@@ -4,6 +4,7 @@ using BarcodeScanner.Interfaces;
 using BarcodeScanner.Models;
 using Plugin.SimpleAudioPlayer;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
@@ -141,7 +142,8 @@ namespace BarcodeScanner.Views
                     if (!string.IsNullOrWhiteSpace(e.NewTextValue))
                     {
                         bool isValid = double.TryParse(e.NewTextValue, out double outValue);
-                        ((Entry)sender).Text = isValid ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
+                        if (!isValid || !e.NewTextValue.Contains(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator))
+                            ((Entry)sender).Text = isValid ? outValue.ToString() : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
                     }
                 }
                 else

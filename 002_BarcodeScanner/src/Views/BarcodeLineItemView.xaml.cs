@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using BarcodeScanner.Helpers;
 using BarcodeScanner.ViewModels;
@@ -120,7 +121,8 @@ namespace BarcodeScanner.Views
                     if (!string.IsNullOrWhiteSpace(e.NewTextValue))
                     {
                         var isValid = double.TryParse(e.NewTextValue, out var value);
-                        ((Entry) sender).Text = isValid ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length-1);
+                        if (!isValid || !e.NewTextValue.Contains(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator))
+                            ((Entry) sender).Text = isValid ? value.ToString() : e.NewTextValue.Remove(e.NewTextValue.Length-1);
                     }
                 }
                 else

@@ -5,6 +5,7 @@ using BarcodeScanner.Triggers;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Xamarin.CommunityToolkit.Behaviors;
 using Xamarin.CommunityToolkit.Extensions;
@@ -208,7 +209,8 @@ namespace BarcodeScanner.Views
                     {
                         double result;
                         bool isValid = double.TryParse(e.NewTextValue, out result);
-                        ((Entry)sender).Text = isValid ? e.NewTextValue : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
+                        if (!isValid || !e.NewTextValue.Contains(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator))
+                            ((Entry)sender).Text = isValid ? result.ToString() : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
                     }
                 }
                 else

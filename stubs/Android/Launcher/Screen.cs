@@ -627,7 +627,7 @@ namespace AndroidHost
 
         static readonly BindablePropertyKey IsFocusedKey = (BindablePropertyKey)typeof(VisualElement).GetField("IsFocusedPropertyKey", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).GetValue(null);
 
-        // Typing: the field gets the focus and the text, and loses the focus; "enter" then presses the keyboard's done key.
+        // Typing: the field gets the focus and the text (its first MaxLength characters, as on a phone), and loses the focus; "enter" then presses the keyboard's done key.
         // A field with a renderer gets the focus through its native view (whose soft keyboard may open on focus).
         void Type(InputView input, string text, Action done)
         {
@@ -637,7 +637,7 @@ namespace AndroidHost
                 input.Focus();
             else
                 controller.SetValueFromRenderer(IsFocusedKey, true);
-            input.Text = text;
+            input.Text = text.Length > input.MaxLength ? text.Remove(input.MaxLength) : text;
             if (native)
                 input.Unfocus();
             else
