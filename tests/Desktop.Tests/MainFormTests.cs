@@ -195,6 +195,8 @@ public sealed class LanguageTests
         Sprache.Einstellung = "en";
         using (var host = new FormHost<MainForm>(() => new MainForm()))
         {
+            // the camera search at the start writes the status when it ends
+            host.Until(() => host.Field<Button>("_refreshButton").Enabled, "the camera search");
             var handle = typeof(MainForm).GetMethod("HandleResult", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)!;
             host.Ui(() => handle.Invoke(host.Form, new object[] { new Result("x", null, null, BarcodeFormat.QR_CODE) }));
             Assert.Equal("QR code", host.Ui(() => host.Field<ListView>("_history").Items[0].SubItems[1].Text));
