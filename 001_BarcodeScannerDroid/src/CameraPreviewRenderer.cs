@@ -36,6 +36,7 @@ namespace BarcodeScanner.Droid
                 var file = assets.OpenFd("beep07.mp3");
                 _playerBeep = new MediaPlayer();
                 _playerBeep.SetDataSource(file.FileDescriptor, file.StartOffset, file.Length);
+                file.Close();
                 _playerBeep.Prepare();
             }
             catch (Exception ex)
@@ -53,6 +54,11 @@ namespace BarcodeScanner.Droid
             {
                 buttonFlash.Click -= ButtonFlash_Click;
                 exitButton.Click -= ExitButton_Click;
+
+                if (e.OldElement != null)
+                {
+                    e.OldElement.OnToggleScanning -= Element_OnToggleScanning;
+                }
 
                 return;
             }

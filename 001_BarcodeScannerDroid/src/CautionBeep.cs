@@ -16,6 +16,7 @@ namespace BarcodeScanner.Droid
                 var file = Android.App.Application.Context.Assets.OpenFd("beep07.mp3");
                 var player = new MediaPlayer();
                 player.SetDataSource(file.FileDescriptor, file.StartOffset, file.Length);
+                file.Close();
                 player.Prepare();
                 player.Start();
             }

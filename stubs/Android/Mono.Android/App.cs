@@ -280,6 +280,11 @@ namespace Android.Content.Res
         public long StartOffset { get; }
 
         public long Length { get; }
+
+        // The stand-in holds no open handle: a path is all it keeps.
+        public void Close()
+        {
+        }
     }
 }
 
