@@ -66,6 +66,20 @@ namespace Droid.Tests
         }
 
         [Fact]
+        public void CancellingTheSortDialogKeepsTheSortInForce()
+        {
+            using (var phone = new Phone())
+            {
+                phone.OpenNewScanList("Shelf E");
+                phone.Send("tap Sort");
+                phone.Send("tick BarcodeDesc");
+                phone.Send("tap Sort");
+                phone.Send("tap Cancel");
+                Assert.Contains("(o) BarcodeDesc", phone.Send("tap Sort"));
+            }
+        }
+
+        [Fact]
         public void WithoutContinuousScanningTheCameraStopsAfterACodeUntilScanIsTapped()
         {
             using (var phone = new Phone("IsScannerCoutinue=False"))

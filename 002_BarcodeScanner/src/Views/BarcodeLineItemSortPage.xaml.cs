@@ -94,7 +94,7 @@ namespace BarcodeScanner.Views
 
         void Cancel_Clicked(System.Object sender, System.EventArgs e)
         {
-            ClosedEvent?.Invoke(SortingType.None);
+            ClosedEvent?.Invoke(_sortingType);
             Dismiss(false);
         }
 
