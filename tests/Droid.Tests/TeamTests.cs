@@ -60,6 +60,23 @@ namespace Droid.Tests
         }
 
         [Fact]
+        public void AListMadeBeforeTeamDataSharingTakesANewTitle()
+        {
+            using (var phone = new Phone())
+            {
+                phone.Send("tap plus64");
+                phone.Send("type Local");
+                phone.Send("tap OK");
+                CreateTeam(phone, NewTeamName(), "key3");
+                phone.Send("tick Enable team data sharing");
+                phone.OpenFromFlyout("Screen View Barcode Scan");
+                phone.Send("tap pencil64");
+                phone.Send("type Barcode Scan = Renamed");
+                Assert.Contains("(0)Renamed |", phone.Send("tap OK"));
+            }
+        }
+
+        [Fact]
         public void SendToPcPushesTheListsLinesToThePeer()
         {
             using (var phone = new Phone())

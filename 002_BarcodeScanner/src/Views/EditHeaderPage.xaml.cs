@@ -146,6 +146,12 @@ namespace BarcodeScanner.Views
                         }
 
                     }
+                    else
+                    {
+                        result = await (await BarcodeDatabase.Instance).UpdateAsync<BarcodeHeaderModel>(header);
+
+                        ClosedEditEvent?.Invoke(header);
+                    }
                 }
                 else
                 {
