@@ -158,6 +158,25 @@ namespace Droid.Tests
         }
 
         [Fact]
+        public void ALineWhoseMasterHasNoNameOrLocationIsEdited()
+        {
+            using (var peer = new PcPeer(folder, "[{\"Barcode\":\"4006381333931\"}]"))
+            using (var phone = new Phone("Port=" + peer.Port))
+            {
+                phone.OpenFromFlyout("Barcode Master");
+                phone.Send("tap send64");
+                phone.OpenFromFlyout("Screen View Barcode Scan");
+                phone.OpenNewScanList("Pulled");
+                phone.Send("camera " + Phone.Ean13);
+                phone.Send("camera");
+
+                phone.Send("tap pencil64");
+                phone.Send("type Comment = boxed");
+                Assert.Contains("| boxed |", Phone.Row(phone.Send("tap OK"), "4006381333931"));
+            }
+        }
+
+        [Fact]
         public void WithDecimalPointAQuantityFieldSettlesOnItsNumberAndKeepsATypedPoint()
         {
             using (var phone = new Phone())

@@ -55,10 +55,10 @@ namespace BarcodeScanner.Views
             _productListItem = _listItemToEdit.FirstOrDefault(i => i.ID == itemIndex);
 
             barocde.Text = _productListItem.Barcode;
-            barcodeName.Text = _productListItem.BarcodeName;
-            Location.Text = _productListItem.Location;
+            barcodeName.Text = _productListItem.BarcodeName ?? "";
+            Location.Text = _productListItem.Location ?? "";
             ExpiryDate.Text = _productListItem.ExpiryDate;
-            Comment.Text = _productListItem.Comment;
+            Comment.Text = _productListItem.Comment ?? "";
             InstructQty.Text = _productListItem.InstructQty.ToString();
 
             for (int i = 0; i < _listItemToEdit.Count; i++)

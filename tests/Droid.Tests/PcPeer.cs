@@ -1,0 +1,39 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+
+namespace Droid.Tests
+{
+    // The PC peer stand-in (stubs/PcPeer) of a test's own, on a free port, serving a barcode master file.
+    sealed class PcPeer : IDisposable
+    {
+        readonly Process process;
+
+        public int Port { get; }
+
+        public PcPeer(string folder, string masterJson)
+        {
+            var master = Path.Combine(folder, "barcode-master.json");
+            File.WriteAllText(master, masterJson);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            var build = AppContext.BaseDirectory.TrimEnd('/').Split('/');
+            var dll = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/PcPeer/bin", build[build.Length - 2], "net10.0/PcPeer.dll");
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+            foreach (var arg in new[] { dll, Port.ToString(), master, Path.Combine(folder, "pushed") })
+                start.ArgumentList.Add(arg);
+            process = Process.Start(start);
+            process.StandardOutput.ReadLine(); // "PC peer listening on ..."
+        }
+
+        public void Dispose()
+        {
+            process.Kill();
+            process.Dispose();
+        }
+    }
+}
