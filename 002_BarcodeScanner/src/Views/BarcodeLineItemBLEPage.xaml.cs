@@ -71,11 +71,14 @@ namespace BarcodeScanner.Views
             try
             {
                 await vm.TeamDataSync();
-                await vm.BleDisconnect();
-
-                Closed?.Invoke(_barcodeHeaderModel);
             }
-            catch (Exception) { }
+            catch (Exception ex)
+            {
+                await Application.Current.MainPage.DisplayAlert("Warning", ex.Message, "OK");
+            }
+            await vm.BleDisconnect();
+
+            Closed?.Invoke(_barcodeHeaderModel);
         }
 
         private void BarcodeItem_Tapped(object sender, EventArgs e)

@@ -65,11 +65,12 @@ namespace BarcodeScanner.Views
             {
                 _isDisappearing = true;
                 await vm.TeamDataSync();
-                Closed?.Invoke(_barcodeHeaderModel);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                await Application.Current.MainPage.DisplayAlert("Warning", ex.Message, "OK");
             }
+            Closed?.Invoke(_barcodeHeaderModel);
 
         }
 
