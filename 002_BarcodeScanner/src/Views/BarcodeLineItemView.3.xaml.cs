@@ -84,7 +84,7 @@ namespace BarcodeScanner.Views
                     BarcodeLineItemViewModel currentBarcodeViewModel = ((BarcodeLineItemViewModel)this.BindingContext);
 
 
-                    if (currentBarcodeViewModel.OrderQty.Equals(0))
+                    if (currentBarcodeViewModel.OrderQty.Equals(0) || currentBarcodeViewModel.InstructQty.Equals(0))
                     {
                         currentBarcodeViewModel.OrderQty += 1;
                     }
@@ -114,16 +114,16 @@ namespace BarcodeScanner.Views
 
                     BarcodeLineItemViewModel currentBarcodeViewModel = ((BarcodeLineItemViewModel)this.BindingContext);
 
-                    if (currentBarcodeViewModel.OrderQty.Equals(1))
+                    if (currentBarcodeViewModel.OrderQty.Equals(1) || (currentBarcodeViewModel.InstructQty.Equals(0) && currentBarcodeViewModel.OrderQty > 1))
                     {
                         currentBarcodeViewModel.OrderQty -= 1;
                     }
-                    else if (currentBarcodeViewModel.OrderQty > currentBarcodeViewModel.InstructQty)
+                    else if (currentBarcodeViewModel.OrderQty > 1)
                     {
                         int remainder;
                         int OrderQty = Math.DivRem((int)currentBarcodeViewModel.OrderQty, (int)currentBarcodeViewModel.InstructQty, out remainder);
 
-                        int newOrderQty = (OrderQty - 1) * (int)currentBarcodeViewModel.InstructQty;
+                        int newOrderQty = (remainder == 0 ? OrderQty - 1 : OrderQty) * (int)currentBarcodeViewModel.InstructQty;
 
                         currentBarcodeViewModel.OrderQty = newOrderQty;
 

@@ -87,7 +87,7 @@ namespace BarcodeScanner.Views
 
                 OrderQtyEntryUpdateCommandParameter = (int.Parse(entry.ClassId));
 
-                text_order_qty_before_update = Convert.ToDouble(entry.Text);
+                text_order_qty_before_update = double.TryParse(entry.Text, out var qty) ? qty : 0;
 
                     double numbers = 0;
 
@@ -102,7 +102,7 @@ namespace BarcodeScanner.Views
                         numbers = 1;
                     }
                 _disable_text_changed_event = true;
-                    entry.Text = (Convert.ToDouble(entry.Text) + numbers).ToString();
+                    entry.Text = (qty + numbers).ToString();
                 entry.ReturnCommandParameter = int.Parse(entry.ClassId);
                 _disable_text_changed_event = false;
             }
@@ -120,7 +120,7 @@ namespace BarcodeScanner.Views
             if (((ExtendedEntryNumber)sender).ClassId == null) return;
 
             OrderQtyEntryUpdateCommandParameter = (int.Parse(((ExtendedEntryNumber)sender).ClassId));
-            OrderQtyEntryNewValue = (Convert.ToDouble(((ExtendedEntryNumber)sender).Text));
+            OrderQtyEntryNewValue = double.TryParse(((ExtendedEntryNumber)sender).Text, out var qty) ? qty : 0;
 
             view_focused = true;
 
