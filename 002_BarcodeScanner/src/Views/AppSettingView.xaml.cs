@@ -5,6 +5,7 @@ using BarcodeScanner.Resources;
 using BarcodeScanner.ViewModels;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -154,7 +155,7 @@ namespace BarcodeScanner.Views
             {
                 Console.WriteLine(result.FullPath);
                 Console.WriteLine(result.ContentType);
-                if (!result.ContentType.Equals("application/octet-stream"))
+                if (!customFileType.Value.Contains(result.ContentType))
                     return;
                 string dstPath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "barcodedsit.db3");
                 try
@@ -164,6 +165,7 @@ namespace BarcodeScanner.Views
                 catch (Exception e1)
                 {
                     Console.WriteLine(e1.Message);
+                    await Application.Current.MainPage.DisplayAlert("Err", e1.Message, "OK");
                 }
             }
         }
@@ -250,7 +252,7 @@ namespace BarcodeScanner.Views
             {
                 Console.WriteLine(result.FullPath);
                 Console.WriteLine(result.ContentType);
-                if (!result.ContentType.Equals("application/octet-stream"))
+                if (!customFileType.Value.Contains(result.ContentType))
                     return;
                 string dstPath = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData), "barcodedsit.db3");
                 try
@@ -260,6 +262,7 @@ namespace BarcodeScanner.Views
                 catch (Exception e1)
                 {
                     Console.WriteLine(e1.Message);
+                    await Application.Current.MainPage.DisplayAlert("Err", e1.Message, "OK");
                 }
             }
         }

@@ -124,13 +124,13 @@ namespace BarcodeScanner.Views
                 {
                     var result = new BarcodeAddColumnDto
                     {
-                        ColumnName = txtColumnName.Text,
+                        ColumnName = txtColumnName.Text.Trim(),
                         ColumnType = (pickerColumnType.SelectedItem as TypeModel).Code,
                         RowNumber = rowCount,
                     };
                     var addColumn = new BarcodeAddColumnModel
                     {
-                        ColumnName = txtColumnName.Text,
+                        ColumnName = txtColumnName.Text.Trim(),
                         ColumnType = (pickerColumnType.SelectedItem as TypeModel).Code,
                         RowNumber = rowCount,
                     };
@@ -155,14 +155,14 @@ namespace BarcodeScanner.Views
                     {
                         ID = _barcodeAddColumnDto.ID,
                         RowNumber = _barcodeAddColumnDto.RowNumber,
-                        ColumnName = txtColumnName.Text,
+                        ColumnName = txtColumnName.Text.Trim(),
                         ColumnType = _barcodeAddColumnDto.ColumnType
                     };
                     var updateResult = new BarcodeAddColumnModel
                     {
                         ID = _barcodeAddColumnDto.ID,
                         RowNumber = _barcodeAddColumnDto.RowNumber,
-                        ColumnName = txtColumnName.Text,
+                        ColumnName = txtColumnName.Text.Trim(),
                         ColumnType = _barcodeAddColumnDto.ColumnType
                     };
                     var addResult = await database.UpdateAsync(updateResult);

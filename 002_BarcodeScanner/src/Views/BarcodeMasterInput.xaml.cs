@@ -308,6 +308,7 @@ namespace BarcodeScanner.Views
             }
             catch (Exception ex)
             {
+                await Application.Current.MainPage.DisplayAlert("Err", ex.Message, "OK");
             }
         }
 
