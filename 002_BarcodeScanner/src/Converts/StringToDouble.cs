@@ -34,9 +34,9 @@ namespace BarcodeScanner.Converts
 
             if (!Settings.DecimalPoint)
             {
-                // Convert.ToInt32 rounds halves to even, so 2.5 gives 2 and 3.7 gives 4. Values
-                // outside the int range throw.
-                actualAmount = Convert.ToDouble(Convert.ToInt32(actualAmount));
+                // Math.Round rounds halves to even, so 2.5 gives 2 and 3.7 gives 4. Values outside
+                // the int range are rounded too.
+                actualAmount = Math.Round(actualAmount);
             }
 
             return actualAmount;
