@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using BarcodeScanner.Data;
 using BarcodeScanner.Helpers;
 using BarcodeScanner.Models;
+using SQLite;
 
 namespace Phone.Tests;
 
@@ -113,5 +114,36 @@ public class BarcodeDatabaseTests
         Assert.Equal(2, (await db.GetBarcodeListAsync("")).Count);
         Assert.Equal("Cup", Assert.Single(await db.GetBarcodeListAsync("cu")).BarcodeName);
         Assert.Null(await db.GetBarcodeAsync("999"));
+    }
+
+    [Fact]
+    public async Task ColumnCheckFindsAColumnOfTheTable()
+    {
+        var db = await EmptyDatabase();
+
+        Assert.True(db.AddColumnIfExist("BarcodeModel", "AlterQty"));
+        Assert.False(db.AddColumnIfExist("BarcodeModel", "Weight"));
+    }
+
+    // A batch save that fails keeps nothing, and says -1 rather than a count of rows as if saved:
+    // one whose second row can't be written, and ones made while another connection writes.
+    [Fact]
+    public async Task BatchSavesThatFailReportMinusOne()
+    {
+        var db = await EmptyDatabase();
+        var size = new BarcodeAddColumnModel { ColumnName = "Size", ColumnType = "Text", RowNumber = 1 };
+        await db.InsertAsync(size);
+        var tea = new BarcodeModel { Barcode = "111", BarcodeName = "Tea", Category = "", Location = "", Comment = "", AddInfo = "" };
+
+        Assert.Equal(-1, db.SaveBarcodeMaster2Async(new List<BarcodeModel> { tea, new BarcodeModel { Barcode = "222", BarcodeName = "Cup" } }));
+        using (var writer = new SQLiteConnection(Constants.DatabasePath))
+        {
+            writer.BeginTransaction();
+            writer.Execute("DELETE FROM BarcodeModel WHERE ID = -1");
+            Assert.Equal(-1, db.SaveBarcodeMasterTvpAsync(new List<BarcodeModel> { tea }));
+            Assert.Equal(-1, db.UpdateBarcodeAddColumnModel(new List<BarcodeAddColumnDto> { new BarcodeAddColumnDto { ID = size.ID, ColumnName = "Size", ColumnType = "Text" } }));
+            writer.Rollback();
+        }
+        Assert.Empty(await db.GetBarcodeListAsync(""));
     }
 }

@@ -176,7 +176,7 @@ namespace BarcodeScanner.Data
                     conn.Commit();
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { rowResult = -1; }
 
             return rowResult;
         }
@@ -735,6 +735,7 @@ namespace BarcodeScanner.Data
                     catch (Exception)
                     {
                         conn.Rollback();
+                        throw;
                     }
                 }
 
@@ -816,6 +817,7 @@ namespace BarcodeScanner.Data
                         catch (Exception)
                         {
                             transaction.Rollback();
+                            throw;
                         }
                     }
                 }
@@ -840,8 +842,9 @@ namespace BarcodeScanner.Data
             using (SQLiteConnection conn = new SQLiteConnection(Constants.DatabasePath, true))
             {
                 SQLiteCommand cmd = new SQLiteCommand(conn);
-                cmd.CommandText = "PRAGMA table_info(" + table + ");";
-                List<string> columns = cmd.ExecuteQuery<string>();
+                cmd.CommandText = "SELECT name FROM pragma_table_info(@table);";
+                cmd.Bind("@table", table);
+                List<string> columns = new List<string>(cmd.ExecuteQueryScalars<string>());
 
                 foreach (string c in columns)
                 {
