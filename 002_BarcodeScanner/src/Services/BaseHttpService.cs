@@ -31,17 +31,17 @@ namespace BarcodeScanner.Services
             new HttpClient { DefaultRequestHeaders = { Accept = { new MediaTypeWithQualityHeaderValue("application/json") } } },
             LazyThreadSafetyMode.ExecutionAndPublication);
 
-        private static HttpClient GetOrCreateHttpClient(string token = "")
+        private static HttpClient GetOrCreateHttpClient(HttpRequestMessage httpMsg, string token = "")
         {
             var httpClient = _httpClient.Value;
 
             if (!string.IsNullOrEmpty(token))
             {
-                httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", token);
+                httpMsg.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
             }
             else
             {
-                httpClient.DefaultRequestHeaders.Authorization = null;
+                httpMsg.Headers.Authorization = null;
             }
             return httpClient;
         }
@@ -60,9 +60,9 @@ namespace BarcodeScanner.Services
             {
                 System.Diagnostics.Debug.WriteLine("baseHttp-SendRequestAsync-url:{0}", url.AbsoluteUri);
 
-                var httpClient = GetOrCreateHttpClient(signedJwtToken);
-
                 var httpMsg = new HttpRequestMessage(method, url);
+
+                var httpClient = GetOrCreateHttpClient(httpMsg, signedJwtToken);
 
                 if (requestData != null)
                 {
