@@ -18,6 +18,7 @@ using NPOI.HPSF;
 using NPOI.HSSF.Util;
 using NPOI.HSSF.UserModel;
 using NPOI.SS.UserModel;
+using NPOI.SS.Util;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -70,8 +71,8 @@ namespace BarcodeScanner.Helpers
 
         /// <summary>
         /// Exports one title's products. Unlike the other overloads, an empty list still produces a
-        /// file holding only the header row. The path is returned whether or not the write
-        /// succeeded, because the catch only shows an alert.
+        /// file holding only the header row. A failed write shows an alert and returns an empty
+        /// string.
         /// </summary>
         public async Task<string> ToExcel(System.Collections.Generic.IList<ProductListItem> listExcel, string title)
         {
@@ -89,14 +90,14 @@ namespace BarcodeScanner.Helpers
             date = date.Replace("/", "_");
             // File.Create later replaces any file with this name, so two exports of the same title
             // on one day keep only the last one.
-            path = Path.Combine(FileSystem.CacheDirectory, title + "_" + date + ".xlsx");
+            path = Path.Combine(FileSystem.CacheDirectory, string.Join("_", title.Split(Path.GetInvalidFileNameChars())) + "_" + date + ".xlsx");
 
             // XSSFWorkbook writes the .xlsx format that matches the extension; HSSFDataFormat
             // below is used only to look up a built-in format index.
             IWorkbook workbook = new NPOI.XSSF.UserModel.XSSFWorkbook();
             try
             {
-                ISheet sheet1 = workbook.CreateSheet(title);
+                ISheet sheet1 = workbook.CreateSheet(WorkbookUtil.CreateSafeSheetName(title));
                 // Widths are in 1/256 of a character width, so 5000 is about 19.5 characters and
                 // 3000 about 11.7.
                 sheet1.SetColumnWidth(0, 5000);
@@ -236,8 +237,9 @@ namespace BarcodeScanner.Helpers
             catch (Exception ex)
             {
                 // Any failure is shown to the user as an alert with the exception message; the
-                // caller is not told about it.
+                // caller gets an empty path.
                 await Application.Current.MainPage.DisplayAlert("Err", ex.Message, "OK");
+                path = string.Empty;
             }
             finally
             {
@@ -381,9 +383,9 @@ namespace BarcodeScanner.Helpers
                 }
                 catch (Exception ex)
                 {
-                    // Errors surface only as an alert; the caller still receives the computed
-                    // path.
+                    // Errors surface as an alert; the caller receives an empty path.
                     await Application.Current.MainPage.DisplayAlert("Err", ex.Message, "OK");
+                    path = string.Empty;
                 }
                 finally
                 {
@@ -539,8 +541,9 @@ namespace BarcodeScanner.Helpers
                 }
                 catch (Exception ex)
                 {
-                    // Failures are reported only through this alert.
+                    // Failures are reported through this alert and an empty path.
                     await Application.Current.MainPage.DisplayAlert("Err", ex.Message, "OK");
+                    path = string.Empty;
                 }
                 finally
                 {
@@ -548,8 +551,8 @@ namespace BarcodeScanner.Helpers
                 }
             }
 
-            // This is empty when the list was empty; otherwise it is the built path, whether or
-            // not the write succeeded.
+            // This is empty when the list was empty or the write failed; otherwise it is the built
+            // path.
             return path;
 
 
