@@ -39,7 +39,7 @@ namespace BarCodeScanner.Tests
         }
 
         [Fact]
-        public void DatabaseListFillsFromServerAndWrongPasswordListsNothing()
+        public void DatabaseListFillsFromServerAndWrongPasswordShowsServerError()
         {
             Sta(login =>
             {
@@ -50,9 +50,11 @@ namespace BarCodeScanner.Tests
             Sta(login =>
             {
                 Set(login, "textPwd", "wrong");
-                Call(login, "cbxDatabase_DropDown");
+                Assert.Contains("Access denied for user 'root'", Answer(() => Call(login, "cbxDatabase_DropDown")));
                 Assert.Empty(Items(login));
             });
+            // the fields as they come (an empty password) ask the server too
+            Sta(login => Assert.Contains("(using password: NO)", Answer(() => Call(login, "cbxDatabase_DropDown"))));
         }
 
         [Fact]
@@ -77,6 +79,28 @@ namespace BarCodeScanner.Tests
                 string message = Connect(login, "wrong");
                 Assert.Contains("Access denied for user 'root'", message);
                 Assert.False(Get<Button>(login, "btnOK").Enabled);
+            });
+        }
+
+        [Fact]
+        public void LoginStaysOnTheTestedCourse()
+        {
+            Sta(login =>
+            {
+                Connect(login, Password);
+                AddCourse(login);
+                // the list opened again after the test keeps the tested course
+                Call(login, "cbxDatabase_DropDown");
+                Scan(OpenCounter(login), "4006381333931");
+                Assert.Equal(new[] { "4006381333931:1" }, Counts(Sql("SELECT barcode, counted FROM barcodes;")));
+            });
+            Sta(login =>
+            {
+                // another database picked after the test needs a test of its own
+                Connect(login, Password);
+                Get<ComboBox>(login, "cbxDatabase").SelectedItem = "mysql";
+                Assert.False(Get<Button>(login, "btnOK").Enabled);
+                Assert.False(Get<Button>(login, "btnNew").Enabled);
             });
         }
 
@@ -161,7 +185,7 @@ namespace BarCodeScanner.Tests
         private static string Connect(Login login, string pwd)
         {
             Set(login, "textPwd", pwd);
-            Call(login, "cbxDatabase_DropDown");
+            Answer(() => Call(login, "cbxDatabase_DropDown"));
             Get<ComboBox>(login, "cbxDatabase").SelectedItem = Course;
             Assert.True(Get<Button>(login, "btnTest").Enabled);
             return Answer(() => Call(login, "btnTest_Click"));

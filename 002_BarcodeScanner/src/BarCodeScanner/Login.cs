@@ -37,7 +37,7 @@ namespace BarCodeScanner
         private Label labelSwitchMode;
         private Panel panel1;
         private int loginMode = 1;
-        private bool databaseChanged = false;
+        private bool databaseChanged = true;
 
         public Login()
         {
@@ -49,6 +49,9 @@ namespace BarCodeScanner
             try
             {
                 this.database = this.cbxDatabase.Text.Trim();
+                this.dsn = this.textDsn.Text.Trim();
+                this.pwd = this.textPwd.Text.Trim();
+                this.driver = this.cbxDriver.Text.Trim();
                 this.passwordString = this.pwd;
                 this.connstr = "Driver={" + this.driver + "};Dsn=" + this.dsn + ";UID=root;PWD=" + this.pwd + ";Database=" + this.database;
                 this.conn = new OdbcConnection(this.connstr);
@@ -57,6 +60,7 @@ namespace BarCodeScanner
                 this.conn.Close();
                 this.btnOK.Enabled = true;
                 this.btnNew.Enabled = true;
+                this.databaseChanged = false;
                 this.btnOK.Focus();
             }
             catch (Exception exception)
@@ -124,10 +128,12 @@ namespace BarCodeScanner
                     {
                         this.cbxDatabase.Items.Add(this.ds.Tables[0].Rows[i][0].ToString());
                     }
+                    this.databaseChanged = false;
                 }
                 catch (Exception exception)
                 {
                     this.errorMessage = exception.Message;
+                    MessageBox.Show(this.errorMessage, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
             }
         }
@@ -158,6 +164,8 @@ namespace BarCodeScanner
             else
             {
                 this.btnTest.Enabled = true;
+                this.btnOK.Enabled = false;
+                this.btnNew.Enabled = false;
             }
         }
 
