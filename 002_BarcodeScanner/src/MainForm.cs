@@ -525,9 +525,10 @@ public sealed class MainForm : Form
         if (dlg.ShowDialog(this) != DialogResult.OK)
             return;
 
+        CapturedFrame? frame = null;
         try
         {
-            CapturedFrame? frame = CameraService.LoadImage(dlg.FileName);
+            frame = CameraService.LoadImage(dlg.FileName);
             if (frame == null)
             {
                 _status.Text = Sprache.T("Bild konnte nicht gelesen werden.", "The image could not be read.");
@@ -547,6 +548,8 @@ public sealed class MainForm : Form
         }
         catch (Exception ex)
         {
+            if (frame != null && _preview.Image != frame.Image)
+                frame.Image.Dispose();
             MessageBox.Show(this, Sprache.T("Fehler beim Lesen des Bildes:\n", "Error reading the image:\n") + ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
         }
     }
