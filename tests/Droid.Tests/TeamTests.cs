@@ -1,4 +1,8 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Droid.Tests
@@ -21,6 +25,28 @@ namespace Droid.Tests
             phone.Send("type Admin Password = secret");
             phone.Send("type team Admin Email = boss@example.com");
             return phone.Send("tap Save");
+        }
+
+        // A backend that gives every function the same answer, one the stand-in never gives.
+        static HttpListener Answering(string body, out string apiUri)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            apiUri = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(apiUri);
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var context = await listener.GetContextAsync();
+                    await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(body));
+                    context.Response.Close();
+                }
+            });
+            return listener;
         }
 
         [Fact]
@@ -69,6 +95,19 @@ namespace Droid.Tests
                 phone.Send("camera " + Phone.Ean13);
                 phone.Send("camera");
                 Assert.Contains("(dialog) Send: 1 lines of \"" + title + "\" received", phone.Send("tap send64"));
+            }
+        }
+
+        [Fact]
+        public void PullingTheMasterFromTheTeamAndThePcKeepsTheTeamsBarcodes()
+        {
+            // The scan lists' page asks for the team's lists first: there are none.
+            var master = "{\"Code\":\"00\",\"BarcodeHeaders\":[],\"BarcodeModels\":[{\"Barcode\":\"C111\",\"BarcodeName\":\"Cloud apple\"}]}";
+            using (Answering(master, out var apiUri))
+            using (var phone = new Phone("ApiUri=" + apiUri, "TeamInfo=T", "AccessKey=key", "IsTeamMode=true", "IsTeam=true", "IsTeamDataShare=true", "IsBarcodeMasterDeleteInsert=true"))
+            {
+                phone.OpenFromFlyout("Barcode Master");
+                Assert.Contains("- C111 | Cloud apple |", phone.Send("tap send64"));
             }
         }
     }

@@ -164,6 +164,7 @@ namespace BarcodeScanner.ViewModels
             (SendToPCCommand as Command).ChangeCanExecute();
 
             var database = await BarcodeDatabase.Instance;
+            var isDeleteInsert = Settings.IsBarcodeMasterDeleteInsert;
 
             //クラウドの全バーコード取得
             if (Settings.IsTeamMode && Settings.IsTeam && Settings.IsTeamDataShare)
@@ -171,10 +172,12 @@ namespace BarcodeScanner.ViewModels
                 var res = await AzureFunctionService.Instance.GetBarcodeMaster(_source.Token);
                 if (res != null && res.Code == "00")
                 {
-                    if (Settings.IsBarcodeMasterDeleteInsert)
+                    if (isDeleteInsert)
                     {
                         SearchResult.Clear();
                         await database.DeleteAllAsync<BarcodeModel>();
+                        //PCのバーコードはクラウドのバーコードに追加
+                        isDeleteInsert = false;
                     }
                     database.SaveBarcodeMasterTvpAsync(res.BarcodeModels);
                 }
@@ -182,7 +185,7 @@ namespace BarcodeScanner.ViewModels
 
             if (!string.IsNullOrEmpty(Settings.ServerIP))
             {
-                if (Settings.IsBarcodeMasterDeleteInsert)
+                if (isDeleteInsert)
                 {
                     SearchResult.Clear();
                     await database.DeleteAllAsync<BarcodeModel>();
