@@ -98,6 +98,23 @@ namespace Droid.Tests
             }
         }
 
+        // The team edit opens on the admin's info only: a success without it, or an error with it, is a warning.
+        [Theory]
+        [InlineData("{\"Code\":\"00\"}", "(dialog) Warning: 00,")]
+        [InlineData("{\"Code\":\"24\",\"TeamInfoAdmin\":{\"UserName\":\"boss\"}}", "(dialog) Warning: 24,")]
+        public void TeamEditWarnsOnAnAnswerWithoutTheAdminsInfo(string answer, string warning)
+        {
+            using (Answering(answer, out var apiUri))
+            using (var phone = new Phone("ApiUri=" + apiUri, "TeamInfo=T", "AccessKey=key", "AdminPassword=secret", "TeamUserName=boss", "IsTeamAdmin=true", "IsTeam=true", "IsTeamMode=true"))
+            {
+                phone.OpenFromFlyout("Team Settings");
+                phone.Send("wait 1"); // the page's own team check
+                var edit = phone.Send("tap Premium Team Edit");
+                Assert.Contains(warning, edit);
+                Assert.DoesNotContain("(popup)", edit);
+            }
+        }
+
         [Fact]
         public void PullingTheMasterFromTheTeamAndThePcKeepsTheTeamsBarcodes()
         {

@@ -590,21 +590,21 @@ namespace BarcodeScanner.ViewModels
             TeamInfo teamInfo = new TeamInfo { Team = Team, AccessKey = AccessKey, AdminPassword = AdminPassword,UserName=UserName };
             TeamAdminGetRes teamAdminGetRes = await AzureFunctionService.Instance.GetTeamAdmin(teamInfo, _source.Token);
 
-            if(teamAdminGetRes?.TeamInfoAdmin== null && teamAdminGetRes.Code != "00")
+            if(teamAdminGetRes?.TeamInfoAdmin== null || teamAdminGetRes.Code != "00")
             {
-                if (teamAdminGetRes.Code == "22")
+                if (teamAdminGetRes?.Code == "22")
                 {
                     TranslateExtension translateExtension22 = new TranslateExtension { Text = AppResources.TeamMsg22 };
                     await DisplayAlert("Warning", $"{teamAdminGetRes.Code},{translateExtension22.Text}");
                 }
-                else if (teamAdminGetRes.Code == "24")
+                else if (teamAdminGetRes?.Code == "24")
                 {
                     TranslateExtension translateExtension24 = new TranslateExtension { Text = AppResources.TeamMsg24 };
                     await DisplayAlert("Warning", $"{teamAdminGetRes.Code},{translateExtension24.Text}");
                 }
                 else
                 {
-                    await DisplayAlert("Warning", $"{teamAdminGetRes.Code},{teamAdminGetRes.Message}");
+                    await DisplayAlert("Warning", $"{teamAdminGetRes?.Code},{teamAdminGetRes?.Message}");
                 }
                 IsControlEnable = true; IsBusy = false;
                 (EditTeamCommand as Command).ChangeCanExecute();
