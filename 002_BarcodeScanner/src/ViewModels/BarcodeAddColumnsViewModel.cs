@@ -59,6 +59,7 @@ namespace BarcodeScanner.ViewModels
             IsControlEnable = false;
             IsBusy = true;
             (EditTappedCommand as Command).ChangeCanExecute();
+            (DeleteTappedCommand as Command).ChangeCanExecute();
             var DeleteQuestion = new TranslateExtension();
             DeleteQuestion.Text = AppResources.DeleteQuestion;
             var answer = await Application.Current.MainPage.DisplayAlert("Delete", DeleteQuestion.Text, "OK", "CANCEL");
@@ -73,6 +74,7 @@ namespace BarcodeScanner.ViewModels
             IsControlEnable = true;
             IsBusy = false;
             (EditTappedCommand as Command).ChangeCanExecute();
+            (DeleteTappedCommand as Command).ChangeCanExecute();
         }
         #region Private Methods
         private async Task RefreshAsync()

@@ -331,13 +331,13 @@ namespace BarcodeScanner.ViewModels
                 {
                     string MSG = string.Empty;
 
-                    if (res.Code == "21")
+                    if (res?.Code == "21")
                     {
                         var translation = new TranslateExtension { Text = AppResources.TeamMsg21 };
 
                         MSG = string.Format("{0},{1}", res.Code, translation.Text);
                     }
-                    else if (res.Code == "26")
+                    else if (res?.Code == "26")
                     {
                         var translation = new TranslateExtension { Text = AppResources.TeamMsg26 };
 
@@ -347,7 +347,7 @@ namespace BarcodeScanner.ViewModels
                     {
                         var translation = new TranslateExtension { Text = AppResources.TeamWarning };
 
-                        MSG = string.Format("{0},{1}", res.Code, translation.Text);
+                        MSG = string.Format("{0},{1}", res?.Code, translation.Text);
                     }
 
                     await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Warning", MSG, "OK");
