@@ -1,4 +1,8 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Droid.Tests
@@ -21,6 +25,28 @@ namespace Droid.Tests
             phone.Send("type Admin Password = secret");
             phone.Send("type team Admin Email = boss@example.com");
             return phone.Send("tap Save");
+        }
+
+        // A backend that gives every function the same answer, one the stand-in never gives.
+        static HttpListener Answering(string body, out string apiUri)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            apiUri = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(apiUri);
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var context = await listener.GetContextAsync();
+                    await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(body));
+                    context.Response.Close();
+                }
+            });
+            return listener;
         }
 
         [Fact]
@@ -86,6 +112,36 @@ namespace Droid.Tests
                 phone.Send("camera " + Phone.Ean13);
                 phone.Send("camera");
                 Assert.Contains("(dialog) Send: 1 lines of \"" + title + "\" received", phone.Send("tap send64"));
+            }
+        }
+
+        // The team edit opens on the admin's info only: a success without it, or an error with it, is a warning.
+        [Theory]
+        [InlineData("{\"Code\":\"00\"}", "(dialog) Warning: 00,")]
+        [InlineData("{\"Code\":\"24\",\"TeamInfoAdmin\":{\"UserName\":\"boss\"}}", "(dialog) Warning: 24,")]
+        public void TeamEditWarnsOnAnAnswerWithoutTheAdminsInfo(string answer, string warning)
+        {
+            using (Answering(answer, out var apiUri))
+            using (var phone = new Phone("ApiUri=" + apiUri, "TeamInfo=T", "AccessKey=key", "AdminPassword=secret", "TeamUserName=boss", "IsTeamAdmin=true", "IsTeam=true", "IsTeamMode=true"))
+            {
+                phone.OpenFromFlyout("Team Settings");
+                phone.Send("wait 1"); // the page's own team check
+                var edit = phone.Send("tap Premium Team Edit");
+                Assert.Contains(warning, edit);
+                Assert.DoesNotContain("(popup)", edit);
+            }
+        }
+
+        [Fact]
+        public void PullingTheMasterFromTheTeamAndThePcKeepsTheTeamsBarcodes()
+        {
+            // The scan lists' page asks for the team's lists first: there are none.
+            var master = "{\"Code\":\"00\",\"BarcodeHeaders\":[],\"BarcodeModels\":[{\"Barcode\":\"C111\",\"BarcodeName\":\"Cloud apple\"}]}";
+            using (Answering(master, out var apiUri))
+            using (var phone = new Phone("ApiUri=" + apiUri, "TeamInfo=T", "AccessKey=key", "IsTeamMode=true", "IsTeam=true", "IsTeamDataShare=true", "IsBarcodeMasterDeleteInsert=true"))
+            {
+                phone.OpenFromFlyout("Barcode Master");
+                Assert.Contains("- C111 | Cloud apple |", phone.Send("tap send64"));
             }
         }
     }

@@ -164,6 +164,7 @@ namespace BarcodeScanner.ViewModels
             (SendToPCCommand as Command).ChangeCanExecute();
 
             var database = await BarcodeDatabase.Instance;
+            var isDeleteInsert = Settings.IsBarcodeMasterDeleteInsert;
 
             //クラウドの全バーコード取得
             if (Settings.IsTeamMode && Settings.IsTeam && Settings.IsTeamDataShare)
@@ -171,10 +172,12 @@ namespace BarcodeScanner.ViewModels
                 var res = await AzureFunctionService.Instance.GetBarcodeMaster(_source.Token);
                 if (res != null && res.Code == "00")
                 {
-                    if (Settings.IsBarcodeMasterDeleteInsert)
+                    if (isDeleteInsert)
                     {
                         SearchResult.Clear();
                         await database.DeleteAllAsync<BarcodeModel>();
+                        //PCのバーコードはクラウドのバーコードに追加
+                        isDeleteInsert = false;
                     }
                     database.SaveBarcodeMasterTvpAsync(res.BarcodeModels);
                 }
@@ -182,7 +185,7 @@ namespace BarcodeScanner.ViewModels
 
             if (!string.IsNullOrEmpty(Settings.ServerIP))
             {
-                if (Settings.IsBarcodeMasterDeleteInsert)
+                if (isDeleteInsert)
                 {
                     SearchResult.Clear();
                     await database.DeleteAllAsync<BarcodeModel>();
@@ -715,15 +718,15 @@ namespace BarcodeScanner.ViewModels
 
                                     //追加列とExcelの列マッチング
                                     //追加列,Excelの列
-                                    //ID   ,Excel開始列位置７番目から
+                                    //ID   ,同じ列名のExcelの列（開始列位置７番目から）
                                     int i = 7;
 
                                     foreach (var data in dataLength)
                                     {
-                                        if (!string.IsNullOrEmpty(newDataSet.Tables[0].Columns[data.ColumnName].ColumnName))
+                                        if (!string.IsNullOrEmpty(newDataSet.Tables[0].Columns[data.ColumnName]?.ColumnName))
                                         {
                                             //ID=Key string Value
-                                            dicData.Add(data.ID, t[i].ToString());
+                                            dicData.Add(data.ID, t[data.ColumnName].ToString());
                                         }
                                         i++;
                                     }
