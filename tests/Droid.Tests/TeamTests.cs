@@ -1,4 +1,10 @@
 using System;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Droid.Tests
@@ -56,6 +62,74 @@ namespace Droid.Tests
                 var refused = phone.Send("tap image");
                 Assert.Contains("(dialog) PaymentNotAllowed: Payment does not seem to be enabled/allowed", refused);
                 Assert.DoesNotContain("The Team is using it.", phone.Send("tap OK"));
+            }
+        }
+
+        // The backend stand-in behind a proxy that answers a scan list's line calls (get and save)
+        // with an empty 200: no response object.
+        sealed class LinelessBackend : IDisposable
+        {
+            readonly HttpListener listener = new HttpListener();
+            readonly HttpClient client = new HttpClient();
+            public readonly string Uri;
+
+            public LinelessBackend()
+            {
+                var free = new TcpListener(IPAddress.Loopback, 0);
+                free.Start();
+                Uri = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/";
+                free.Stop();
+                listener.Prefixes.Add(Uri);
+                listener.Start();
+                Task.Run(async () =>
+                {
+                    while (listener.IsListening)
+                        Answer(await listener.GetContextAsync());
+                });
+            }
+
+            async void Answer(HttpListenerContext context)
+            {
+                var path = context.Request.Url.PathAndQuery;
+                if (!path.Contains("/BarcodeItemsGetFun") && !path.Contains("/BarcodeItemsSetFun"))
+                {
+                    var body = new MemoryStream();
+                    context.Request.InputStream.CopyTo(body);
+                    var request = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:7071" + path) { Content = new ByteArrayContent(body.ToArray()) };
+                    foreach (var key in new[] { "Team", "AccessKey", "AdminPassword" })
+                        request.Headers.TryAddWithoutValidation(key, context.Request.Headers[key]);
+                    var response = await client.SendAsync(request);
+                    context.Response.ContentType = "application/json";
+                    context.Response.OutputStream.Write(await response.Content.ReadAsByteArrayAsync());
+                }
+                context.Response.Close();
+            }
+
+            public void Dispose() => listener.Close();
+        }
+
+        [Fact]
+        public void ASharedListWhoseLinesTheBackendAnswersWithNothingKeepsItsLinesAndSends()
+        {
+            var team = NewTeamName();
+            using (var backend = new LinelessBackend())
+            using (var phone = new Phone("ApiUri=" + backend.Uri, "ScannerDevice=20"))
+            {
+                CreateTeam(phone, team, "key3");
+                phone.Send("tick Enable team data sharing");
+                phone.OpenFromFlyout("Screen View Barcode Scan");
+                var title = "Shelf " + team;
+                Assert.Contains("(dialog) Warning: ,", phone.OpenNewScanList(title));
+                phone.Send("tap OK");
+                phone.Send("type Line feed input = 4006381333931");
+                phone.Send("enter");
+                Assert.Contains("(dialog) Warning: ,", phone.Send("back"));
+                phone.Send("tap OK");
+
+                phone.Send("tap " + title);
+                Assert.NotNull(Phone.Row(phone.Send("tap OK"), "4006381333931"));
+                phone.Send("tap send64");
+                Assert.Contains("(dialog) Send: 1 lines of \"" + title + "\" received", phone.Send("tap OK"));
             }
         }
 

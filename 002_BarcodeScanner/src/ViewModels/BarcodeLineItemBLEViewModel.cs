@@ -931,20 +931,20 @@ namespace BarcodeScanner.ViewModels
 
                     string msg = string.Empty;
 
-                    if (result.Code == "21")
+                    if (result?.Code == "21")
                     {
                         var msg21 = new TranslateExtension { Text = AppResources.TeamMsg21 };
-                        msg = $"{result.Code},{msg21.Text}";
+                        msg = $"{result?.Code},{msg21.Text}";
                     }
-                    else if (result.Code == "26")
+                    else if (result?.Code == "26")
                     {
                         var msg26 = new TranslateExtension { Text = AppResources.TeamMsg26 };
-                        msg = $"{result.Code},{msg26.Text}";
+                        msg = $"{result?.Code},{msg26.Text}";
                     }
                     else
                     {
                         var warningMessage = new TranslateExtension { Text = AppResources.TeamWarning };
-                        msg = $"{result.Code},{warningMessage.Text}";
+                        msg = $"{result?.Code},{warningMessage.Text}";
                     }
 
                     await Application.Current.MainPage.DisplayAlert("Warning", msg, "OK");
@@ -1229,20 +1229,20 @@ namespace BarcodeScanner.ViewModels
 
                     string msg = string.Empty;
 
-                    if (result.Code == "21")
+                    if (result?.Code == "21")
                     {
                         var msg21 = new TranslateExtension { Text = AppResources.TeamMsg21 };
-                        msg = $"{result.Code},{msg21.Text}";
+                        msg = $"{result?.Code},{msg21.Text}";
                     }
-                    else if (result.Code == "26")
+                    else if (result?.Code == "26")
                     {
                         var msg26 = new TranslateExtension { Text = AppResources.TeamMsg26 };
-                        msg = $"{result.Code},{msg26.Text}";
+                        msg = $"{result?.Code},{msg26.Text}";
                     }
                     else
                     {
                         var warningMessage = new TranslateExtension { Text = AppResources.TeamWarning };
-                        msg = $"{result.Code},{warningMessage.Text}";
+                        msg = $"{result?.Code},{warningMessage.Text}";
                     }
 
                     await Application.Current.MainPage.DisplayAlert("Warning", msg, "OK");
@@ -1905,20 +1905,20 @@ namespace BarcodeScanner.ViewModels
                         {
                             string msg = string.Empty;
 
-                            if (result.Code == "21")
+                            if (result?.Code == "21")
                             {
                                 var msg21 = new TranslateExtension { Text = AppResources.TeamMsg21 };
-                                msg = $"{result.Code},{msg21.Text}";
+                                msg = $"{result?.Code},{msg21.Text}";
                             }
-                            else if (result.Code == "26")
+                            else if (result?.Code == "26")
                             {
                                 var msg26 = new TranslateExtension { Text = AppResources.TeamMsg26 };
-                                msg = $"{result.Code},{msg26.Text}";
+                                msg = $"{result?.Code},{msg26.Text}";
                             }
                             else
                             {
                                 var warningMessage = new TranslateExtension { Text = AppResources.TeamWarning };
-                                msg = $"{result.Code},{warningMessage.Text}";
+                                msg = $"{result?.Code},{warningMessage.Text}";
                             }
 
                             await Application.Current.MainPage.DisplayAlert("Warning", msg, "OK");
