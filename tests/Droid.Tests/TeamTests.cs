@@ -145,5 +145,38 @@ namespace Droid.Tests
                 Assert.Contains("(dialog) Send: 1 lines of \"" + title + "\" received", phone.Send("tap send64"));
             }
         }
+
+        // With the camera (10) and the keyboard wedge (20): the page stays in use while the peer
+        // is silent, and shows its answer when it comes.
+        [Theory]
+        [InlineData("10")]
+        [InlineData("20")]
+        public void SendToAPeerThatAnswersLateKeepsThePageInUse(string device)
+        {
+            var peer = new TcpListener(IPAddress.Loopback, 0);
+            peer.Start();
+            try
+            {
+                using (var phone = new Phone("ScannerDevice=" + device, "Port=" + ((IPEndPoint)peer.LocalEndpoint).Port))
+                {
+                    phone.OpenNewScanList("Shelf " + NewTeamName());
+                    Assert.DoesNotContain("(dialog) Send", phone.Send("tap send64"));
+                    using (var client = peer.AcceptTcpClient())
+                    {
+                        var stream = client.GetStream();
+                        var request = "";
+                        var buffer = new byte[8192];
+                        while (!request.Contains("<EOF>"))
+                            request += Encoding.UTF8.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
+                        stream.Write(Encoding.UTF8.GetBytes("{\"CMD\":\"RESPONSE\",\"RESULT\":\"late\"}"));
+                    }
+                    Assert.Contains("(dialog) Send: late", phone.Send("wait 1"));
+                }
+            }
+            finally
+            {
+                peer.Stop();
+            }
+        }
     }
 }

@@ -1268,7 +1268,7 @@ namespace BarcodeScanner.ViewModels
                     };
 
                 var result = Task<string>.Factory.StartNew(() => SocketClient.Instance.Push(requestDic));
-                await Application.Current.MainPage.DisplayAlert("Send", result.Result, "OK");
+                await Application.Current.MainPage.DisplayAlert("Send", await result, "OK");
             }
 
             IsControlEnable = true;

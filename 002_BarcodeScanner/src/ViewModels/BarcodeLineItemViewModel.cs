@@ -762,7 +762,7 @@ namespace BarcodeScanner.ViewModels
                     return SocketClient.Instance.Push(requestDic);
                 });
                 
-                await Application.Current.MainPage.DisplayAlert("Send", response.Result, "OK");
+                await Application.Current.MainPage.DisplayAlert("Send", await response, "OK");
             }
 
             _cameraPreview?.CameraScanningChanged(true);
