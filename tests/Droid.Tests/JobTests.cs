@@ -119,6 +119,23 @@ namespace Droid.Tests
         }
 
         [Fact]
+        public void ImportWithoutOneOfTheCustomColumnsKeepsTheOthers()
+        {
+            using (var phone = new Phone())
+            {
+                phone.OpenFromFlyout("Barcode Master");
+                phone.Send("tap (Measurement, direct input, etc.).");
+                phone.AddCustomColumn("Size", "Text");
+                phone.AddCustomColumn("Color", "Text");
+                phone.OpenFromFlyout("Screen View Barcode Scan");
+                phone.OpenNewScanList("Sizes");
+
+                Import(phone, Xlsx("Barcode,Name,Qty,InstructQty,Location,ExpiryDate,Comment,ScanDate,ModifyDate,Color", "888,Plum,1,4,E5,,,,,Red"));
+                Assert.Contains("(field) Color = \"Red\"", phone.Send("tap pencil64"));
+            }
+        }
+
+        [Fact]
         public void BarcodeTypesAndCode128LengthDecideWhatTheCameraTakes()
         {
             using (var phone = new Phone())

@@ -1673,6 +1673,9 @@ namespace BarcodeScanner.ViewModels
 
                         if (tableCount == 0)
                         {
+                            IsControlEnable = true;
+                            IsBusy = false;
+                            (ImportToExcelCommand as Command).ChangeCanExecute();
                             return;
                         }
 
@@ -1796,11 +1799,11 @@ namespace BarcodeScanner.ViewModels
                                     int columnIndex = 9;
                                     foreach (var item in lstHeaders)
                                     {
-                                        if (!string.IsNullOrEmpty(result.Tables[0].Columns[item.ColumnName].ColumnName))
+                                        if (result.Tables[0].Columns.Contains(item.ColumnName))
                                         {
                                             dicSave.Add(item.ID, dr[columnIndex].ToString());
+                                            columnIndex++;
                                         }
-                                        columnIndex++;
                                     }
                                     string jsonAddInfo = JsonConvert.SerializeObject(dicSave);
 

@@ -1204,7 +1204,7 @@ namespace BarcodeScanner.ViewModels
                     {
                         FallbackEncoding = Encoding.UTF8
                     };
-                    Stream stream = await result.OpenReadAsync();
+                    using (Stream stream = await result.OpenReadAsync())
                     using (IExcelDataReader excelDataReader = ExcelReaderFactory.CreateReader(stream, configuration))
                     {
                         ExcelDataSetConfiguration ds = new ExcelDataSetConfiguration()
@@ -1335,11 +1335,11 @@ namespace BarcodeScanner.ViewModels
                                     int columnValueIndex = 9;
                                     foreach (var colname in columns)
                                     {
-                                        if (!string.IsNullOrEmpty(resultDataSet.Tables[0].Columns[colname.ColumnName].ColumnName))
+                                        if (resultDataSet.Tables[0].Columns.Contains(colname.ColumnName))
                                         {
                                             dic.Add(colname.ID, dr[columnValueIndex].ToString());
+                                            columnValueIndex += 1;
                                         }
-                                        columnValueIndex += 1;
                                     }
 
                                     var jsonDic = JsonConvert.SerializeObject(dic);
