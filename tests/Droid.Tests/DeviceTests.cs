@@ -42,5 +42,29 @@ namespace Droid.Tests
                 Assert.Contains("(bluetooth) wrote W\n(bluetooth) wrote M", typed.Replace("\r", ""));
             }
         }
+
+        [Fact]
+        public void ConnectWithNoScannerSelectedLeavesTheSearchFindingScanners()
+        {
+            using (var phone = new Phone("ScannerDevice=30"))
+            {
+                phone.OpenNewScanList("Shelf N");
+                phone.Send("tap bluetooth64");
+                Assert.Contains("(dialog) Notice:", phone.Send("tap Connect"));
+                phone.Send("tap OK");
+                Assert.Contains("KDC280 | Disconnected", phone.Send("tap Search"));
+            }
+        }
+
+        [Fact]
+        public void WithTheQuantityPopupANewCodeOpensItsLine()
+        {
+            using (var phone = new Phone("ScannerDevice=20", "IsQuantityInputPopup=True"))
+            {
+                phone.OpenNewScanList("Shelf Q");
+                phone.Send("type Line feed input = 4006381333931");
+                Assert.Contains("(popup)\n  4006381333931\n", phone.Send("enter").Replace("\r", ""));
+            }
+        }
     }
 }

@@ -357,9 +357,12 @@ namespace BarcodeScanner.ViewModels
             {
                 TranslateExtension Notice = new TranslateExtension() { Text = BarcodeScanner.Resources.AppResources.PleaseSelectScanner };
                 await Application.Current.MainPage.DisplayAlert("Notice", Notice.Text, "OK");
+                // No choice was made and the popup stays open: a new search lists its results.
+                _adapter.DeviceDiscovered += Adapter_DeviceDiscovered;
             }
             else
             {
+                _adapter.ScanTimeoutElapsed -= _adapter_ScanTimeoutElapsed;
                 // obj must be the hosting Popup. Dismissing with true signals that a device was
                 // chosen, while Close dismisses with false.
                 ConnectEvent?.Invoke(DeviceSelectedItem);
@@ -398,6 +401,7 @@ namespace BarcodeScanner.ViewModels
             }
             DisConnectEvent?.Invoke();
             _adapter.DeviceDiscovered -= Adapter_DeviceDiscovered;
+            _adapter.ScanTimeoutElapsed -= _adapter_ScanTimeoutElapsed;
             (obj as Popup).Dismiss(true);
             IsControlEnable = true;
             IsBusy = false;
@@ -414,6 +418,7 @@ namespace BarcodeScanner.ViewModels
             IsBusy = true;
             (CloseCommand as Command).ChangeCanExecute();
             _adapter.DeviceDiscovered -= Adapter_DeviceDiscovered;
+            _adapter.ScanTimeoutElapsed -= _adapter_ScanTimeoutElapsed;
             (obj as Popup).Dismiss(false);
             IsBusy = false;
             IsControlEnable = true;
