@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 
 namespace Droid.Tests
 {
@@ -17,10 +15,7 @@ namespace Droid.Tests
         {
             var master = Path.Combine(folder, "barcode-master.json");
             File.WriteAllText(master, masterJson);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            Port = Phone.FreePort();
             var build = AppContext.BaseDirectory.TrimEnd('/').Split('/');
             var dll = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/PcPeer/bin", build[build.Length - 2], "net10.0/PcPeer.dll");
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };

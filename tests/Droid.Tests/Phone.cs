@@ -3,6 +3,8 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 
 namespace Droid.Tests
@@ -53,6 +55,16 @@ namespace Droid.Tests
 
         // The EAN-13 image (4006381333931) the tests point the camera at.
         public static readonly string Ean13 = Path.Combine(AppContext.BaseDirectory, "ean13.png");
+
+        // A port of this machine that nothing listens on.
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
 
         // The list row that shows the barcode, or null.
         public static string Row(string screen, string barcode) => screen.Split('\n').FirstOrDefault(l => l.Contains("| " + barcode + " |"));

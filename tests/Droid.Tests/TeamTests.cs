@@ -1,5 +1,7 @@
 using System;
+using System.IO;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
@@ -27,27 +29,48 @@ namespace Droid.Tests
             return phone.Send("tap Save");
         }
 
-        // A backend that gives every function the same answer, one the stand-in never gives.
-        static HttpListener Answering(string body, out string apiUri)
+        // A backend of the test's own on a free port: it hands each request to answer.
+        static HttpListener Backend(Func<HttpListenerContext, Task> answer, out string apiUri)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            apiUri = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
+            apiUri = "http://127.0.0.1:" + Phone.FreePort() + "/";
             var listener = new HttpListener();
             listener.Prefixes.Add(apiUri);
             listener.Start();
             Task.Run(async () =>
             {
-                while (true)
+                while (listener.IsListening)
                 {
                     var context = await listener.GetContextAsync();
-                    await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(body));
+                    await answer(context);
                     context.Response.Close();
                 }
             });
             return listener;
         }
+
+        // One that gives every function the same answer, one the stand-in never gives.
+        static HttpListener Answering(string body, out string apiUri) =>
+            Backend(context => context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(body)).AsTask(), out apiUri);
+
+        // The backend stand-in behind one that answers a scan list's line calls (get and save)
+        // with an empty 200: no response object.
+        static HttpListener LinelessBackend(out string apiUri) => Backend(async context =>
+        {
+            var path = context.Request.Url.PathAndQuery;
+            if (!path.Contains("/BarcodeItemsGetFun") && !path.Contains("/BarcodeItemsSetFun"))
+            {
+                var body = new MemoryStream();
+                context.Request.InputStream.CopyTo(body);
+                var request = new HttpRequestMessage(HttpMethod.Post, "http://127.0.0.1:7071" + path) { Content = new ByteArrayContent(body.ToArray()) };
+                foreach (var key in new[] { "Team", "AccessKey", "AdminPassword" })
+                    request.Headers.TryAddWithoutValidation(key, context.Request.Headers[key]);
+                var response = await client.SendAsync(request);
+                context.Response.ContentType = "application/json";
+                context.Response.OutputStream.Write(await response.Content.ReadAsByteArrayAsync());
+            }
+        }, out apiUri);
+
+        static readonly HttpClient client = new HttpClient();
 
         [Fact]
         public void AnAdminCreatesATeamAndAMemberSignsInWithItsNameAndAccessKey()
@@ -82,6 +105,31 @@ namespace Droid.Tests
                 var refused = phone.Send("tap image");
                 Assert.Contains("(dialog) PaymentNotAllowed: Payment does not seem to be enabled/allowed", refused);
                 Assert.DoesNotContain("The Team is using it.", phone.Send("tap OK"));
+            }
+        }
+
+        [Fact]
+        public void ASharedListWhoseLinesTheBackendAnswersWithNothingKeepsItsLinesAndSends()
+        {
+            var team = NewTeamName();
+            using (LinelessBackend(out var apiUri))
+            using (var phone = new Phone("ApiUri=" + apiUri, "ScannerDevice=20"))
+            {
+                CreateTeam(phone, team, "key3");
+                phone.Send("tick Enable team data sharing");
+                phone.OpenFromFlyout("Screen View Barcode Scan");
+                var title = "Shelf " + team;
+                Assert.Contains("(dialog) Warning: ,", phone.OpenNewScanList(title));
+                phone.Send("tap OK");
+                phone.Send("type Line feed input = 4006381333931");
+                phone.Send("enter");
+                Assert.Contains("(dialog) Warning: ,", phone.Send("back"));
+                phone.Send("tap OK");
+
+                phone.Send("tap " + title);
+                Assert.NotNull(Phone.Row(phone.Send("tap OK"), "4006381333931"));
+                phone.Send("tap send64");
+                Assert.Contains("(dialog) Send: 1 lines of \"" + title + "\" received", phone.Send("tap OK"));
             }
         }
 
@@ -142,6 +190,39 @@ namespace Droid.Tests
             {
                 phone.OpenFromFlyout("Barcode Master");
                 Assert.Contains("- C111 | Cloud apple |", phone.Send("tap send64"));
+            }
+        }
+
+        // With the camera (10) and the keyboard wedge (20): the page stays in use while the peer
+        // is silent, and shows its answer when it comes.
+        [Theory]
+        [InlineData("10")]
+        [InlineData("20")]
+        public void SendToAPeerThatAnswersLateKeepsThePageInUse(string device)
+        {
+            var peer = new TcpListener(IPAddress.Loopback, 0);
+            peer.Start();
+            try
+            {
+                using (var phone = new Phone("ScannerDevice=" + device, "Port=" + ((IPEndPoint)peer.LocalEndpoint).Port))
+                {
+                    phone.OpenNewScanList("Shelf " + NewTeamName());
+                    Assert.DoesNotContain("(dialog) Send", phone.Send("tap send64"));
+                    using (var client = peer.AcceptTcpClient())
+                    {
+                        var stream = client.GetStream();
+                        var request = "";
+                        var buffer = new byte[8192];
+                        while (!request.Contains("<EOF>"))
+                            request += Encoding.UTF8.GetString(buffer, 0, stream.Read(buffer, 0, buffer.Length));
+                        stream.Write(Encoding.UTF8.GetBytes("{\"CMD\":\"RESPONSE\",\"RESULT\":\"late\"}"));
+                    }
+                    Assert.Contains("(dialog) Send: late", phone.Send("wait 1"));
+                }
+            }
+            finally
+            {
+                peer.Stop();
             }
         }
     }

@@ -931,20 +931,20 @@ namespace BarcodeScanner.ViewModels
 
                     string msg = string.Empty;
 
-                    if (result.Code == "21")
+                    if (result?.Code == "21")
                     {
                         var msg21 = new TranslateExtension { Text = AppResources.TeamMsg21 };
-                        msg = $"{result.Code},{msg21.Text}";
+                        msg = $"{result?.Code},{msg21.Text}";
                     }
-                    else if (result.Code == "26")
+                    else if (result?.Code == "26")
                     {
                         var msg26 = new TranslateExtension { Text = AppResources.TeamMsg26 };
-                        msg = $"{result.Code},{msg26.Text}";
+                        msg = $"{result?.Code},{msg26.Text}";
                     }
                     else
                     {
                         var warningMessage = new TranslateExtension { Text = AppResources.TeamWarning };
-                        msg = $"{result.Code},{warningMessage.Text}";
+                        msg = $"{result?.Code},{warningMessage.Text}";
                     }
 
                     await Application.Current.MainPage.DisplayAlert("Warning", msg, "OK");
@@ -1229,20 +1229,20 @@ namespace BarcodeScanner.ViewModels
 
                     string msg = string.Empty;
 
-                    if (result.Code == "21")
+                    if (result?.Code == "21")
                     {
                         var msg21 = new TranslateExtension { Text = AppResources.TeamMsg21 };
-                        msg = $"{result.Code},{msg21.Text}";
+                        msg = $"{result?.Code},{msg21.Text}";
                     }
-                    else if (result.Code == "26")
+                    else if (result?.Code == "26")
                     {
                         var msg26 = new TranslateExtension { Text = AppResources.TeamMsg26 };
-                        msg = $"{result.Code},{msg26.Text}";
+                        msg = $"{result?.Code},{msg26.Text}";
                     }
                     else
                     {
                         var warningMessage = new TranslateExtension { Text = AppResources.TeamWarning };
-                        msg = $"{result.Code},{warningMessage.Text}";
+                        msg = $"{result?.Code},{warningMessage.Text}";
                     }
 
                     await Application.Current.MainPage.DisplayAlert("Warning", msg, "OK");
@@ -1268,7 +1268,7 @@ namespace BarcodeScanner.ViewModels
                     };
 
                 var result = Task<string>.Factory.StartNew(() => SocketClient.Instance.Push(requestDic));
-                await Application.Current.MainPage.DisplayAlert("Send", result.Result, "OK");
+                await Application.Current.MainPage.DisplayAlert("Send", await result, "OK");
             }
 
             IsControlEnable = true;
@@ -1673,6 +1673,9 @@ namespace BarcodeScanner.ViewModels
 
                         if (tableCount == 0)
                         {
+                            IsControlEnable = true;
+                            IsBusy = false;
+                            (ImportToExcelCommand as Command).ChangeCanExecute();
                             return;
                         }
 
@@ -1796,11 +1799,11 @@ namespace BarcodeScanner.ViewModels
                                     int columnIndex = 9;
                                     foreach (var item in lstHeaders)
                                     {
-                                        if (!string.IsNullOrEmpty(result.Tables[0].Columns[item.ColumnName].ColumnName))
+                                        if (result.Tables[0].Columns.Contains(item.ColumnName))
                                         {
                                             dicSave.Add(item.ID, dr[columnIndex].ToString());
+                                            columnIndex++;
                                         }
-                                        columnIndex++;
                                     }
                                     string jsonAddInfo = JsonConvert.SerializeObject(dicSave);
 
@@ -1905,20 +1908,20 @@ namespace BarcodeScanner.ViewModels
                         {
                             string msg = string.Empty;
 
-                            if (result.Code == "21")
+                            if (result?.Code == "21")
                             {
                                 var msg21 = new TranslateExtension { Text = AppResources.TeamMsg21 };
-                                msg = $"{result.Code},{msg21.Text}";
+                                msg = $"{result?.Code},{msg21.Text}";
                             }
-                            else if (result.Code == "26")
+                            else if (result?.Code == "26")
                             {
                                 var msg26 = new TranslateExtension { Text = AppResources.TeamMsg26 };
-                                msg = $"{result.Code},{msg26.Text}";
+                                msg = $"{result?.Code},{msg26.Text}";
                             }
                             else
                             {
                                 var warningMessage = new TranslateExtension { Text = AppResources.TeamWarning };
-                                msg = $"{result.Code},{warningMessage.Text}";
+                                msg = $"{result?.Code},{warningMessage.Text}";
                             }
 
                             await Application.Current.MainPage.DisplayAlert("Warning", msg, "OK");
