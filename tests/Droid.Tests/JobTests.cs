@@ -97,6 +97,7 @@ namespace Droid.Tests
             }
         }
 
+        // The sheet has the Color column and not the Size column.
         [Fact]
         public void CustomColumnShowsOnAnImportedLineAndKeepsAnEditedValue()
         {
@@ -104,6 +105,7 @@ namespace Droid.Tests
             {
                 phone.OpenFromFlyout("Barcode Master");
                 phone.Send("tap (Measurement, direct input, etc.).");
+                phone.AddCustomColumn("Size", "Text");
                 Assert.Contains("- Color | TEXT |", phone.AddCustomColumn("Color", "Text"));
                 phone.OpenFromFlyout("Screen View Barcode Scan");
                 phone.OpenNewScanList("Colors");
@@ -115,23 +117,6 @@ namespace Droid.Tests
                 phone.Send("back");
                 phone.Send("tap Colors");
                 Assert.Contains("(field) Color = \"Beige\"", phone.Send("tap pencil64"));
-            }
-        }
-
-        [Fact]
-        public void ImportWithoutOneOfTheCustomColumnsKeepsTheOthers()
-        {
-            using (var phone = new Phone())
-            {
-                phone.OpenFromFlyout("Barcode Master");
-                phone.Send("tap (Measurement, direct input, etc.).");
-                phone.AddCustomColumn("Size", "Text");
-                phone.AddCustomColumn("Color", "Text");
-                phone.OpenFromFlyout("Screen View Barcode Scan");
-                phone.OpenNewScanList("Sizes");
-
-                Import(phone, Xlsx("Barcode,Name,Qty,InstructQty,Location,ExpiryDate,Comment,ScanDate,ModifyDate,Color", "888,Plum,1,4,E5,,,,,Red"));
-                Assert.Contains("(field) Color = \"Red\"", phone.Send("tap pencil64"));
             }
         }
 
