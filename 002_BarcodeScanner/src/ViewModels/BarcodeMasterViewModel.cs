@@ -718,17 +718,17 @@ namespace BarcodeScanner.ViewModels
 
                                     //追加列とExcelの列マッチング
                                     //追加列,Excelの列
-                                    //ID   ,同じ列名のExcelの列（開始列位置７番目から）
+                                    //ID   ,Excel開始列位置７番目から
                                     int i = 7;
 
                                     foreach (var data in dataLength)
                                     {
-                                        if (!string.IsNullOrEmpty(newDataSet.Tables[0].Columns[data.ColumnName]?.ColumnName))
+                                        if (newDataSet.Tables[0].Columns.Contains(data.ColumnName))
                                         {
                                             //ID=Key string Value
-                                            dicData.Add(data.ID, t[data.ColumnName].ToString());
+                                            dicData.Add(data.ID, t[i].ToString());
+                                            i++;
                                         }
-                                        i++;
                                     }
                                     var aa = JsonConvert.SerializeObject(dicData);
                                     int.TryParse(t[6].ToString().Trim(), out aI);
