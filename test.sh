@@ -16,7 +16,9 @@ trap 'for s in "${started[@]}"; do bash "$s" stop; done' EXIT
 service scripts/servers.sh
 service scripts/db.sh
 
-xvfb-run -a -s "-screen 0 1280x800x24" dotnet test BarcodeScanner.sln -c Release --no-build -nologo 2>&1 | tee .run/test.log
+# -noreset: Xvfb resets when its last client leaves, and a program that connects during the reset
+# gets "Could not open display" (Mono's WinForms closes one display connection before it opens its own)
+xvfb-run -a -s "-screen 0 1280x800x24 -noreset" dotnet test BarcodeScanner.sln -c Release --no-build -nologo 2>&1 | tee .run/test.log
 status=${PIPESTATUS[0]}
 
 python3 - .run/test.log "$status" <<'PY'
