@@ -16,8 +16,7 @@ namespace Droid.Tests
             var master = Path.Combine(folder, "barcode-master.json");
             File.WriteAllText(master, masterJson);
             Port = Phone.FreePort();
-            var build = AppContext.BaseDirectory.TrimEnd('/').Split('/');
-            var dll = Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/PcPeer/bin", build[build.Length - 2], "net10.0/PcPeer.dll");
+            var dll = Phone.Built("stubs/PcPeer", "PcPeer.dll");
             var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
             foreach (var arg in new[] { dll, Port.ToString(), master, Path.Combine(folder, "pushed") })
                 start.ArgumentList.Add(arg);

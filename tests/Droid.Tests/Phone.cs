@@ -19,11 +19,6 @@ namespace Droid.Tests
         // prefs: KEY=VALUE settings the device has before the app starts.
         public Phone(params string[] prefs)
         {
-            var build = AppContext.BaseDirectory.TrimEnd('/').Split('/');
-            var configuration = build[build.Length - 2];
-            var root = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(root, "BarcodeScanner.sln")))
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
             var start = new ProcessStartInfo("dotnet")
             {
                 RedirectStandardInput = true,
@@ -31,14 +26,14 @@ namespace Droid.Tests
                 RedirectStandardError = true,
                 UseShellExecute = false,
             };
-            start.ArgumentList.Add(Path.Combine(root, "stubs/Android/Launcher/bin", configuration, "net10.0/android-host.dll"));
+            start.ArgumentList.Add(Built("stubs/Android/Launcher", "android-host.dll"));
             // The app's servers and time server are on this machine; none runs for these tests.
             foreach (var pref in new[] { "ApiUri=http://127.0.0.1:7071/", "ServerIP=127.0.0.1", "TimeServer=127.0.0.1" }.Concat(prefs))
             {
                 start.ArgumentList.Add("--pref");
                 start.ArgumentList.Add(pref);
             }
-            start.ArgumentList.Add(Path.Combine(root, "001_BarcodeScannerDroid/src/bin", configuration, "net10.0/BarcodeScanner.Droid.dll"));
+            start.ArgumentList.Add(Built("001_BarcodeScannerDroid/src", "BarcodeScanner.Droid.dll"));
             start.Environment["HOME"] = home;
             start.Environment["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
             start.Environment["XDG_DATA_HOME"] = Path.Combine(home, ".local/share");
@@ -52,6 +47,16 @@ namespace Droid.Tests
         }
 
         public string Screen { get; private set; }
+
+        // A program of this repository as built in the tests' own configuration.
+        public static string Built(string project, string dll)
+        {
+            var build = AppContext.BaseDirectory.TrimEnd('/').Split('/');
+            var root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "BarcodeScanner.sln")))
+                root = Path.GetDirectoryName(root.TrimEnd('/'));
+            return Path.Combine(root, project, "bin", build[build.Length - 2], "net10.0", dll);
+        }
 
         // The EAN-13 image (4006381333931) the tests point the camera at.
         public static readonly string Ean13 = Path.Combine(AppContext.BaseDirectory, "ean13.png");
