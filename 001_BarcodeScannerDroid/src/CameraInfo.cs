@@ -13,15 +13,15 @@ namespace BarcodeScanner.Droid
         [Obsolete]
         public static Android.Hardware.Camera GetCamera(CameraSource cameraSource)
         {
-            var cameraSourceClass = Android.Runtime.Extensions.JavaCast<Java.Lang.Object>(cameraSource);
+            var cameraSourceObject = Android.Runtime.Extensions.JavaCast<Java.Lang.Object>(cameraSource);
 
-            var fields = cameraSourceClass.Class.GetDeclaredFields();
+            var fields = cameraSourceObject.Class.GetDeclaredFields();
             foreach (var field in fields)
             {
                 if (field.Type.CanonicalName.Equals("android.hardware.Camera", StringComparison.OrdinalIgnoreCase))
                 {
                     field.Accessible = true;
-                    return (Camera)field.Get(cameraSourceClass);
+                    return (Camera)field.Get(cameraSourceObject);
                 }
             }
 

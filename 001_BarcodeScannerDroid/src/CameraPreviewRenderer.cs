@@ -65,23 +65,23 @@ namespace BarcodeScanner.Droid
 
             if (e.NewElement != null)
             {
-                var linearLayout = (Android.Widget.RelativeLayout)((Android.Views.LayoutInflater)Android.App.Application.Context.GetSystemService(Context.LayoutInflaterService)).Inflate(Resource.Layout.content_scanner, (Android.Views.ViewGroup)FindViewById<Android.Widget.RelativeLayout>(Resource.Id.content_scanner));
+                var relativeLayout = (Android.Widget.RelativeLayout)((Android.Views.LayoutInflater)Android.App.Application.Context.GetSystemService(Context.LayoutInflaterService)).Inflate(Resource.Layout.content_scanner, FindViewById<Android.Widget.RelativeLayout>(Resource.Id.content_scanner));
 
-                preview = linearLayout.FindViewById<CameraSourcePreview>(Resource.Id.preview);
-                graphicOverlay = linearLayout.FindViewById<GraphicOverlay>(Resource.Id.graphicOverlay);
+                preview = relativeLayout.FindViewById<CameraSourcePreview>(Resource.Id.preview);
+                graphicOverlay = relativeLayout.FindViewById<GraphicOverlay>(Resource.Id.graphicOverlay);
 
-                _zoomSlider = linearLayout.FindViewById<SeekBar>(Resource.Id.zoom_seekbar);
+                _zoomSlider = relativeLayout.FindViewById<SeekBar>(Resource.Id.zoom_seekbar);
                 _zoomSlider.ProgressChanged += _zoomSlider_ProgressChanged;
 
-                buttonFlash = linearLayout.FindViewById<Android.Widget.ImageButton>(Resource.Id.flashlightButton);
+                buttonFlash = relativeLayout.FindViewById<Android.Widget.ImageButton>(Resource.Id.flashlightButton);
                 buttonFlash.Click += ButtonFlash_Click;
 
-                exitButton = linearLayout.FindViewById<Android.Widget.ImageButton>(Resource.Id.exitButton);
+                exitButton = relativeLayout.FindViewById<Android.Widget.ImageButton>(Resource.Id.exitButton);
                 exitButton.Click += ExitButton_Click;
 
                 if (Control == null)
                 {
-                    SetNativeControl(linearLayout);
+                    SetNativeControl(relativeLayout);
                 }
 
                 var barcodeTypes = Application.Current.Properties["SupportBarcodeFormat"].ToString();
@@ -92,7 +92,7 @@ namespace BarcodeScanner.Droid
                 detector = new BarcodeDetector.Builder(Context).SetBarcodeFormats(androidBarcodeFormat).Build();
                  
 
-                graphicBarcodeTrackerFactory = new GraphicBarcodeTrackerFactory(graphicOverlay, preview, Element, linearLayout, _playerBeep);
+                graphicBarcodeTrackerFactory = new GraphicBarcodeTrackerFactory(graphicOverlay, preview, Element, relativeLayout, _playerBeep);
 
                 detector.SetProcessor(new MultiProcessor.Builder(graphicBarcodeTrackerFactory).SetMaxGapFrames(3).Build());
 
@@ -217,13 +217,11 @@ namespace BarcodeScanner.Droid
             _barcode_formats.Add(BarcodeScanner.Helpers.BarcodeFormat.UPC_A, BarcodeFormat.UpcA);
             _barcode_formats.Add(BarcodeScanner.Helpers.BarcodeFormat.UPC_E, BarcodeFormat.UpcE);
 
-            var dictionary = _barcode_formats;
-
             foreach (var item in barcodeFormat)
             {
-                if (dictionary.ContainsKey(item))
+                if (_barcode_formats.ContainsKey(item))
                 {
-                    androidFormat |= dictionary[item];
+                    androidFormat |= _barcode_formats[item];
                 }
             }
 
