@@ -134,8 +134,8 @@ namespace BarcodeScanner.Droid
                 Size size = mCameraSource.PreviewSize;
                 if (size != null)
                 {
-                    width = (int)size.Width;
-                    height = (int)size.Height;
+                    width = size.Width;
+                    height = size.Height;
                 }
             }
 
@@ -157,12 +157,12 @@ namespace BarcodeScanner.Droid
             // If height is too tall using fit width, does fit height instead.
             if (childHeight > layoutHeight)
             {
-                childHeight = (int)layoutHeight;
+                childHeight = layoutHeight;
                 childWidth = layoutWidth;
             }
             for (int i = 0; i < ChildCount; ++i)
             {
-                GetChildAt(i).Layout(0, 0, (int)childWidth, (int)childHeight);
+                GetChildAt(i).Layout(0, 0, childWidth, childHeight);
             }
 
             try
@@ -199,8 +199,7 @@ namespace BarcodeScanner.Droid
         {
             Display display = Android.Runtime.Extensions.JavaCast<IWindowManager>(Context.GetSystemService(Context.WindowService)).DefaultDisplay;
             int rotation = 0;
-            SurfaceOrientation rot = display.Rotation;
-            switch (rot)
+            switch (display.Rotation)
             {
                 case SurfaceOrientation.Rotation0: rotation = 0; break;
                 case SurfaceOrientation.Rotation90: rotation = 90; break;
@@ -308,8 +307,8 @@ namespace BarcodeScanner.Droid
                     Parent.mSurfaceView.SetScaleX(width, areaOfInterestWidth);
                     Parent.mSurfaceView.SetScaleY(height, areaOfInterestHeight);
 
-                    var horizontal = (int)(Parent.AreaOfInterestMargin_PercentOfWidth * areaOfInterestWidth / 100);
-                    var vertical = (int)(Parent.AreaOfInterestMargin_PercentOfHeight * areaOfInterestHeight / 100);
+                    var horizontal = Parent.AreaOfInterestMargin_PercentOfWidth * areaOfInterestWidth / 100;
+                    var vertical = Parent.AreaOfInterestMargin_PercentOfHeight * areaOfInterestHeight / 100;
                     Parent.mSurfaceView.SetAreaOfInterest(new Rect(
                                             horizontal,
                                             vertical,
