@@ -20,7 +20,7 @@ namespace BarcodeScanner.Droid
         {
             PermissionStatus result;
 
-            if ((int)Build.VERSION.SdkInt >= 31)// Android 12 and higher
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.S)// Android 12 and higher
             {
                 result = await Permissions.CheckStatusAsync<BluetoothSPermission>();
 
@@ -51,7 +51,7 @@ namespace BarcodeScanner.Droid
                 result = await Xamarin.Essentials.Permissions.RequestAsync<Permissions.LocationWhenInUse>();
             }
 
-            if ((int)Build.VERSION.SdkInt >= 31)// Android 12 and higher
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.S)// Android 12 and higher
             {
                 result = await Permissions.CheckStatusAsync<BluetoothSPermission>();
 

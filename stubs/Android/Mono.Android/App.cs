@@ -85,6 +85,7 @@ namespace Android.OS
 
     public enum BuildVersionCodes
     {
+        S = 31,
         Tiramisu = 33,
     }
 
