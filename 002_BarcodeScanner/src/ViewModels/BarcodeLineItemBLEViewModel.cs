@@ -691,7 +691,7 @@ namespace BarcodeScanner.ViewModels
                 }
                 else
                 {
-                    string decodeString = Encoding.Default.GetString(data).Replace("\r", "").ToString().Replace("\n", "").ToString();
+                    string decodeString = Encoding.Default.GetString(data).Replace("\r", "").Replace("\n", "");
 
                     if (Settings.IsScanBeep)
                     {
@@ -765,10 +765,10 @@ namespace BarcodeScanner.ViewModels
             (ScanListSortCommand as Command).ChangeCanExecute();
 
 
-            BarcodeLineItemSortPage closeupPage = new BarcodeLineItemSortPage(_sortingType);
-            closeupPage.ClosedEvent += ScanListSortClosedEvent;
+            BarcodeLineItemSortPage sortPage = new BarcodeLineItemSortPage(_sortingType);
+            sortPage.ClosedEvent += ScanListSortClosedEvent;
 
-            await Navigation.ShowPopupAsync(closeupPage);
+            await Navigation.ShowPopupAsync(sortPage);
 
             IsControlEnable = true;
             (ScanListSortCommand as Command).ChangeCanExecute();
@@ -1283,8 +1283,6 @@ namespace BarcodeScanner.ViewModels
         }
         private async Task OrderQtyEntryTextChanged(ProductListItem obj)
         {
-            if (obj == null) return;
-
             if (obj == null) return;
 
             if (string.IsNullOrEmpty(obj.QtyStatus) && string.IsNullOrEmpty(obj.ButtonStatus) && string.IsNullOrEmpty(obj.ScanStatus)) { return; }

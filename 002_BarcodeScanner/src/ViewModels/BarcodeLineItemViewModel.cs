@@ -215,9 +215,9 @@ namespace BarcodeScanner.ViewModels
             _cameraPreview?.CameraScanningChanged(false);
             IsControlEnable = false;
             (ScanListSortCommand as Command).ChangeCanExecute();
-            BarcodeLineItemSortPage barcodeLinePage = new BarcodeLineItemSortPage(_sortingType);
-            barcodeLinePage.ClosedEvent += ScanListSortClosedEvent;
-            await Navigation.ShowPopupAsync(barcodeLinePage);
+            BarcodeLineItemSortPage sortPage = new BarcodeLineItemSortPage(_sortingType);
+            sortPage.ClosedEvent += ScanListSortClosedEvent;
+            await Navigation.ShowPopupAsync(sortPage);
             IsControlEnable = true;
             (ScanListSortCommand as Command).ChangeCanExecute();
             _cameraPreview?.CameraScanningChanged(true);
@@ -326,9 +326,9 @@ namespace BarcodeScanner.ViewModels
             _cameraPreview?.CameraScanningChanged(false);
             IsControlEnable = false;
             (BarcodeManualInputCommand as Command).ChangeCanExecute();
-            BarcodeLineItemManualInputView barcodeLinePage = new BarcodeLineItemManualInputView();
-            barcodeLinePage.NewBarcodeInsertEvent += NewBarcodeInsertCompleted;
-            await Application.Current.MainPage.Navigation.ShowPopupAsync(barcodeLinePage);
+            BarcodeLineItemManualInputView manualInputView = new BarcodeLineItemManualInputView();
+            manualInputView.NewBarcodeInsertEvent += NewBarcodeInsertCompleted;
+            await Application.Current.MainPage.Navigation.ShowPopupAsync(manualInputView);
             IsControlEnable = true;
             (BarcodeManualInputCommand as Command).ChangeCanExecute();
         }
@@ -710,7 +710,7 @@ namespace BarcodeScanner.ViewModels
                     SearchResult.AddRange(resultItemsToAdd, NotifyCollectionChangedAction.Reset);
                     if (SelectedHeader.IsInspection == "Y")
                     {
-                        ScanButtonName = $"{("Scan")} ({SearchResult.Where(i => i.ScanDate != "").Count()})";
+                        ScanButtonName = $"Scan ({SearchResult.Where(i => i.ScanDate != "").Count()})";
                         PageTitle = $"({SelectedHeader.ItemCount.ToString()}/{SearchResult.Where(i => i.ScanDate != "").Count()}) {SelectedHeader.Title}";
                     }
                     ScanCount4EA = SearchResult.Select(x => x.OrderQty).Sum();
@@ -822,11 +822,10 @@ namespace BarcodeScanner.ViewModels
                             if (Settings.IsQuantityInputPopup)
                             {
                                 _cameraPreview?.CameraScanningChanged(false);
-                                BarcodeDuplicatePage barcodeLinePage = new BarcodeDuplicatePage(productListItem, scanResultValue, scanQty);
-                                barcodeLinePage.ClosedEvent += (barcode) => { SelectedItem = barcode; };
-                                await Application.Current.MainPage.Navigation.ShowPopupAsync(barcodeLinePage);
-                                CameraPreview cameraPreview = _cameraPreview;
-                                cameraPreview?.CameraScanningChanged(true);
+                                BarcodeDuplicatePage newItemPage = new BarcodeDuplicatePage(productListItem, scanResultValue, scanQty);
+                                newItemPage.ClosedEvent += (barcode) => { SelectedItem = barcode; };
+                                await Application.Current.MainPage.Navigation.ShowPopupAsync(newItemPage);
+                                _cameraPreview?.CameraScanningChanged(true);
                             }
                         }
                         else
@@ -834,20 +833,19 @@ namespace BarcodeScanner.ViewModels
                             if (Settings.IsScanDuplicateInput || Settings.IsQuantityInputPopup)
                             {
                                 _cameraPreview?.CameraScanningChanged(false);
-                                BarcodeDuplicatePage barcodeLinePage = new BarcodeDuplicatePage(productListItem, scanResultValue, scanQty);
-                                barcodeLinePage.ClosedEvent += (barcode) => { productListItem = barcode; };
-                                await Application.Current.MainPage.Navigation.ShowPopupAsync(barcodeLinePage);
-                                CameraPreview cameraPreview = _cameraPreview;
-                                cameraPreview?.CameraScanningChanged(true);
+                                BarcodeDuplicatePage dupPage = new BarcodeDuplicatePage(productListItem, scanResultValue, scanQty);
+                                dupPage.ClosedEvent += (barcode) => { productListItem = barcode; };
+                                await Application.Current.MainPage.Navigation.ShowPopupAsync(dupPage);
+                                _cameraPreview?.CameraScanningChanged(true);
                             }
                             else
                             {
                                 if (Settings.IsScanDuplicateCount)
                                 {
-                                    var utcTime = DateTime.Now;
-                                    productListItem.ScanDate = utcTime.ToString("yyyy-MM-dd HH:mm:ss");
-                                    productListItem.ScanDateShort = utcTime.ToString("HH:mm:ss");
-                                    productListItem.ModifyDate = utcTime.ToString("yyyy-MM-dd HH:mm:ss.fff");
+                                    var nowDate = DateTime.Now;
+                                    productListItem.ScanDate = nowDate.ToString("yyyy-MM-dd HH:mm:ss");
+                                    productListItem.ScanDateShort = nowDate.ToString("HH:mm:ss");
+                                    productListItem.ModifyDate = nowDate.ToString("yyyy-MM-dd HH:mm:ss.fff");
                                     productListItem.ScanStatus = "UPDATE";
                                     productListItem.OrderQty += scanQty;
                                 }
@@ -881,9 +879,9 @@ namespace BarcodeScanner.ViewModels
                             {
                                 if(productListItem.InstructQty < productListItem.OrderQty)
                                 {
-                                    TranslateExtension text = new TranslateExtension() { Text = AppResources.InstructQty };
-                                    TranslateExtension text2 = new TranslateExtension() { Text = AppResources.InspectionQty };
-                                    _userDialogs.Toast(new ToastConfig(string.Format("{0}: {1} < {2}: {3}", text.Text, productListItem.InstructQty, text2.Text, productListItem.OrderQty))
+                                    TranslateExtension instructQtyMsg = new TranslateExtension() { Text = AppResources.InstructQty };
+                                    TranslateExtension inspectionQtyMsg = new TranslateExtension() { Text = AppResources.InspectionQty };
+                                    _userDialogs.Toast(new ToastConfig(string.Format("{0}: {1} < {2}: {3}", instructQtyMsg.Text, productListItem.InstructQty, inspectionQtyMsg.Text, productListItem.OrderQty))
                                     {
                                         BackgroundColor = Xamarin.Forms.Color.Red,
                                         Duration = TimeSpan.FromSeconds(2)
@@ -896,7 +894,7 @@ namespace BarcodeScanner.ViewModels
 
                     if(SelectedHeader.IsInspection == "Y")
                     {
-                        ScanButtonName = $"{("Scan")} ({SearchResult.Where(i => i.ScanDate != "").Count()})";
+                        ScanButtonName = $"Scan ({SearchResult.Where(i => i.ScanDate != "").Count()})";
 
                         PageTitle = $"({SelectedHeader.ItemCount.ToString()}/{SearchResult.Where(i => i.ScanDate != "").Count()}) {SelectedHeader.Title}";
                     }
@@ -1091,9 +1089,9 @@ namespace BarcodeScanner.ViewModels
             Console.WriteLine("Edit : " + obj);
             ProductListItem productListItem = SearchResult.FirstOrDefault(i => i.ID == obj);
             SelectedItem = productListItem;
-            EditItemPage bc = new EditItemPage(SearchResult, productListItem.HeaderID, productListItem.ID, _collectionView);
-            bc.EditItemClosedEvent += EditItemClosedEvent;
-            await Application.Current.MainPage.Navigation.ShowPopupAsync(bc);
+            EditItemPage editPage = new EditItemPage(SearchResult, productListItem.HeaderID, productListItem.ID, _collectionView);
+            editPage.EditItemClosedEvent += EditItemClosedEvent;
+            await Application.Current.MainPage.Navigation.ShowPopupAsync(editPage);
             IsControlEnable = true;
             (LineItemEditCommand as Command).ChangeCanExecute();
             _cameraPreview?.CameraScanningChanged(true);
@@ -1119,8 +1117,7 @@ namespace BarcodeScanner.ViewModels
                     var qty = 0.0;
                     qty = StringToDouble.Instance.ConvertToDouble(item.OrderQty.ToString());
                     BarcodeDatabase dataBase = await BarcodeDatabase.Instance;
-                    var items = new BarcodeItemsModel();
-                    items = new BarcodeItemsModel()
+                    var model = new BarcodeItemsModel()
                     {
                         ID = item.ID,
                         HeaderID = item.HeaderID,
@@ -1141,7 +1138,7 @@ namespace BarcodeScanner.ViewModels
                         IsUse = "Y",
                         IsChange = "Y"
                     };
-                    await dataBase.UpdateAsync<BarcodeItemsModel>(items);
+                    await dataBase.UpdateAsync<BarcodeItemsModel>(model);
                     ScanCount4EA = SearchResult.Select(x => x.OrderQty).Sum();
                 }
             }
@@ -1149,7 +1146,6 @@ namespace BarcodeScanner.ViewModels
 
         private async Task OrderQtyEntryTextChanged(ProductListItem obj)
         {
-            if (obj == null) return;
             if (obj == null) return;
             if (!string.IsNullOrEmpty(obj.QtyStatus) || !string.IsNullOrEmpty(obj.ButtonStatus) || !string.IsNullOrEmpty(obj.ScanStatus))
             {
@@ -1333,11 +1329,11 @@ namespace BarcodeScanner.ViewModels
                                     }
                                     var dic = new Dictionary<int, string>();
                                     int columnValueIndex = 9;
-                                    foreach (var colname in columns)
+                                    foreach (var column in columns)
                                     {
-                                        if (resultDataSet.Tables[0].Columns.Contains(colname.ColumnName))
+                                        if (resultDataSet.Tables[0].Columns.Contains(column.ColumnName))
                                         {
-                                            dic.Add(colname.ID, dr[columnValueIndex].ToString());
+                                            dic.Add(column.ID, dr[columnValueIndex].ToString());
                                             columnValueIndex += 1;
                                         }
                                     }
@@ -1734,7 +1730,7 @@ namespace BarcodeScanner.ViewModels
                         SearchResult.AddRange(resultItemsToAdd, NotifyCollectionChangedAction.Reset);
                         if (SelectedHeader.IsInspection == "Y")
                         {
-                            ScanButtonName = $"{("Scan")} ({SearchResult.Where(i => i.ScanDate != "").Count()})";
+                            ScanButtonName = $"Scan ({SearchResult.Where(i => i.ScanDate != "").Count()})";
                             PageTitle = $"({SelectedHeader.ItemCount.ToString()}/{SearchResult.Where(i => i.ScanDate != "").Count()}) {SelectedHeader.Title}";
                         }
                         ScanCount4EA = SearchResult.Select(x => x.OrderQty).Sum();
