@@ -23,13 +23,13 @@ namespace BarcodeScanner.ViewModels
             var Date = new TranslateExtension();
             Date.Text = AppResources.Date;
 
-            var ss = new List<TypeModel>()
+            var columnTypes = new List<TypeModel>()
             {
                 new TypeModel { Code = "TEXT", Name = Text.Text },
                 new TypeModel { Code = "NUMERIC", Name = Numeric.Text },
                 new TypeModel { Code = "DATE", Name = Date.Text },
             };
-            _columnType.AddRange(ss);
+            _columnType.AddRange(columnTypes);
         }
 
         private TypeModel _selectedColumn = new TypeModel();

@@ -47,7 +47,7 @@ namespace BarcodeScanner.ViewModels
             (EditTappedCommand as Command).ChangeCanExecute();
             var popup = new BarcodeAddColumnsPopup(obj);
             popup.ClosedEvent += NewClosedEvent;
-            await Application.Current.MainPage.Navigation.ShowPopupAsync(popup as Popup<object>);
+            await Application.Current.MainPage.Navigation.ShowPopupAsync(popup);
 
             IsControlEnable = true;
             IsBusy = false;
@@ -65,8 +65,8 @@ namespace BarcodeScanner.ViewModels
             var answer = await Application.Current.MainPage.DisplayAlert("Delete", DeleteQuestion.Text, "OK", "CANCEL");
             if (answer)
             {
-                var balance_result = await ((await BarcodeDatabase.Instance).DeleteAsync<BarcodeAddColumnModel>(obj.ID));
-                if (balance_result > 0)
+                var deletedCount = await ((await BarcodeDatabase.Instance).DeleteAsync<BarcodeAddColumnModel>(obj.ID));
+                if (deletedCount > 0)
                 {
                     SearchResult.Remove(obj);
                 }
@@ -100,7 +100,7 @@ namespace BarcodeScanner.ViewModels
             (NewColumnCommand as Command).ChangeCanExecute();
             var popup = new BarcodeAddColumnsPopup();
             popup.ClosedEvent += NewClosedEvent;
-            await Application.Current.MainPage.Navigation.ShowPopupAsync(popup as Popup<object>);
+            await Application.Current.MainPage.Navigation.ShowPopupAsync(popup);
 
             IsControlEnable = true;
             IsBusy = false;

@@ -278,10 +278,10 @@ namespace BarcodeScanner.ViewModels
             IsBusy = true;
             (SaveBarcodeCommand as Command).ChangeCanExecute();
 
-            var searchbar = SearchResult.FirstOrDefault(i => i.Barcode == Barcode);
+            var existingBarcode = SearchResult.FirstOrDefault(i => i.Barcode == Barcode);
             var database = await BarcodeDatabase.Instance;
             int rec = 0;
-            if (searchbar == null)
+            if (existingBarcode == null)
             {
                 rec = await database.SaveUpdateAsync(new BarcodeModel()
                 {
@@ -293,7 +293,7 @@ namespace BarcodeScanner.ViewModels
             {
                 rec = await database.SaveUpdateAsync(new BarcodeModel()
                 {
-                    ID = searchbar.ID,
+                    ID = existingBarcode.ID,
                     Barcode = Barcode,
                     BarcodeName = BarcodeName,
                 });
@@ -302,11 +302,11 @@ namespace BarcodeScanner.ViewModels
                 {
                     for (int i = 0; i < SearchResult.Count; i++)
                     {
-                        if (SearchResult[i].ID == searchbar.ID)
+                        if (SearchResult[i].ID == existingBarcode.ID)
                         {
                             SearchResult[i] = new BarcodeModel()
                             {
-                                ID = searchbar.ID,
+                                ID = existingBarcode.ID,
                                 Barcode = Barcode,
                                 BarcodeName = BarcodeName,
                             };
@@ -345,10 +345,10 @@ namespace BarcodeScanner.ViewModels
             (ExportBarcodeCommand as Command).ChangeCanExecute();
             (MultiDeleteBarcodeCommand as Command).ChangeCanExecute();
             (NewBarcodeViewCommand as Command).ChangeCanExecute();
-            var XamView = new BarcodeMasterInput();
-            XamView.NewClosedEvent += NewClosedEvent;
-            XamView.EditClosedEvent += EditClosedEvent;
-            await Application.Current.MainPage.Navigation.ShowPopupAsync(XamView);
+            var inputPopup = new BarcodeMasterInput();
+            inputPopup.NewClosedEvent += NewClosedEvent;
+            inputPopup.EditClosedEvent += EditClosedEvent;
+            await Application.Current.MainPage.Navigation.ShowPopupAsync(inputPopup);
             IsControlEnable = true;
             IsBusy = false;
             (ImportBarcodeCommand as Command).ChangeCanExecute();
@@ -391,10 +391,10 @@ namespace BarcodeScanner.ViewModels
             IsBusy = true;
             (EditTappedCommand as Command).ChangeCanExecute();
 
-            var XamView = new BarcodeMasterInput(obj);
-            XamView.EditClosedEvent += EditClosedEvent;
-            XamView.NewClosedEvent += NewClosedEvent;
-            await Application.Current.MainPage.Navigation.ShowPopupAsync(XamView);
+            var inputPopup = new BarcodeMasterInput(obj);
+            inputPopup.EditClosedEvent += EditClosedEvent;
+            inputPopup.NewClosedEvent += NewClosedEvent;
+            await Application.Current.MainPage.Navigation.ShowPopupAsync(inputPopup);
 
             //run on spinner loading
             IsControlEnable = true;
@@ -419,8 +419,8 @@ namespace BarcodeScanner.ViewModels
         private async void DeleteTapped(BarcodeModel obj)
         {
             Console.WriteLine(obj.Barcode);
-            var delDel = AppResources.DeleteQuestion;
-            if (obj != null && await Application.Current.MainPage.DisplayAlert("Delete", $"{delDel}\n{obj.Barcode}\n{obj.BarcodeName}", "OK", "CANCEL"))
+            var deleteQuestion = AppResources.DeleteQuestion;
+            if (obj != null && await Application.Current.MainPage.DisplayAlert("Delete", $"{deleteQuestion}\n{obj.Barcode}\n{obj.BarcodeName}", "OK", "CANCEL"))
             {
                 var database = await BarcodeDatabase.Instance;
                 if (await database.DeleteAsync<BarcodeModel>(obj.ID) > 0)
@@ -455,8 +455,8 @@ namespace BarcodeScanner.ViewModels
             (MultiDeleteBarcodeCommand as Command).ChangeCanExecute();
             (NewBarcodeViewCommand as Command).ChangeCanExecute();
 
-            var delDel = AppResources.DeleteQuestion;
-            if (await Application.Current.MainPage.DisplayAlert("Delete ", $"{delDel} {SelectedBarcodes.Count} barcodes", "OK", "CANCEL"))
+            var deleteQuestion = AppResources.DeleteQuestion;
+            if (await Application.Current.MainPage.DisplayAlert("Delete ", $"{deleteQuestion} {SelectedBarcodes.Count} barcodes", "OK", "CANCEL"))
             {
                 Console.WriteLine(SelectedBarcodes);
                 var database = await BarcodeDatabase.Instance;
@@ -629,12 +629,12 @@ namespace BarcodeScanner.ViewModels
                     using (var reader = ExcelReaderFactory.CreateReader(stream, config))
                     {
                         var excelDataTableConfiguration = new ExcelDataTableConfiguration { UseHeaderRow = true };
-                        var excelDataReaderExtensions = new ExcelDataSetConfiguration
+                        var excelDataSetConfiguration = new ExcelDataSetConfiguration
                         {
                             //This will handle our DataTable column creation
                             ConfigureDataTable = _ => excelDataTableConfiguration
                         };
-                        var newDataSet = reader.AsDataSet(excelDataReaderExtensions);
+                        var newDataSet = reader.AsDataSet(excelDataSetConfiguration);
 
                         if (newDataSet.Tables.Count == 0)
                         {
@@ -649,17 +649,17 @@ namespace BarcodeScanner.ViewModels
                             return;
                         }
 
-                        var lstClient = new List<BarcodeModel>();
+                        var lstBarcode = new List<BarcodeModel>();
                         if (newDataSet.Tables[0].Columns.Count == 2)
                         {
-                            foreach (DataRow t in newDataSet.Tables[0].Rows)
+                            foreach (DataRow dr in newDataSet.Tables[0].Rows)
                             {
-                                if (!string.IsNullOrEmpty(t[0].ToString()))
+                                if (!string.IsNullOrEmpty(dr[0].ToString()))
                                 {
-                                    lstClient.Add(new BarcodeModel()
+                                    lstBarcode.Add(new BarcodeModel()
                                     {
-                                        Barcode = t[0].ToString().Trim(),
-                                        BarcodeName = t[1].ToString().Trim(),
+                                        Barcode = dr[0].ToString().Trim(),
+                                        BarcodeName = dr[1].ToString().Trim(),
                                         Category = "",
                                         Location = "",
                                         Comment = "",
@@ -676,21 +676,21 @@ namespace BarcodeScanner.ViewModels
                                 await database.DeleteAllAsync<BarcodeModel>();
                             }
 
-                            database.SaveBarcodeMasterTvpAsync(lstClient);
+                            database.SaveBarcodeMasterTvpAsync(lstBarcode);
                         }
                         else if (newDataSet.Tables[0].Columns.Count == 5)
                         {
-                            foreach (DataRow t in newDataSet.Tables[0].Rows)
+                            foreach (DataRow dr in newDataSet.Tables[0].Rows)
                             {
-                                if (!string.IsNullOrEmpty(t[0].ToString()))
+                                if (!string.IsNullOrEmpty(dr[0].ToString()))
                                 {
-                                    lstClient.Add(new BarcodeModel()
+                                    lstBarcode.Add(new BarcodeModel()
                                     {
-                                        Barcode = t[0].ToString().Trim(),
-                                        BarcodeName = t[1].ToString(),
-                                        Category = t[2].ToString(),
-                                        Location = t[3].ToString(),
-                                        Comment = t[4].ToString(),
+                                        Barcode = dr[0].ToString().Trim(),
+                                        BarcodeName = dr[1].ToString(),
+                                        Category = dr[2].ToString(),
+                                        Location = dr[3].ToString(),
+                                        Comment = dr[4].ToString(),
                                         AddInfo = "",
                                         AlterBarcode = "",
                                         AlterQty = 0,
@@ -704,15 +704,15 @@ namespace BarcodeScanner.ViewModels
                                 await database.DeleteAllAsync<BarcodeModel>();
                             }
 
-                            database.SaveBarcodeMasterTvpAsync(lstClient);
+                            database.SaveBarcodeMasterTvpAsync(lstBarcode);
                         }
                         else if (newDataSet.Tables[0].Columns.Count > 5)
                         {
-                            var dataLength = await database.GetBarcodeColumnAsync();
-                            var aI = 0;
-                            foreach (DataRow t in newDataSet.Tables[0].Rows)
+                            var columns = await database.GetBarcodeColumnAsync();
+                            var alterQty = 0;
+                            foreach (DataRow dr in newDataSet.Tables[0].Rows)
                             {
-                                if (!string.IsNullOrEmpty(t[0].ToString()))
+                                if (!string.IsNullOrEmpty(dr[0].ToString()))
                                 {
                                     var dicData = new Dictionary<int, string> { };
 
@@ -721,32 +721,32 @@ namespace BarcodeScanner.ViewModels
                                     //ID   ,Excel開始列位置７番目から
                                     int i = 7;
 
-                                    foreach (var data in dataLength)
+                                    foreach (var column in columns)
                                     {
-                                        if (newDataSet.Tables[0].Columns.Contains(data.ColumnName))
+                                        if (newDataSet.Tables[0].Columns.Contains(column.ColumnName))
                                         {
                                             //ID=Key string Value
-                                            dicData.Add(data.ID, t[i].ToString());
+                                            dicData.Add(column.ID, dr[i].ToString());
                                             i++;
                                         }
                                     }
-                                    var aa = JsonConvert.SerializeObject(dicData);
-                                    int.TryParse(t[6].ToString().Trim(), out aI);
+                                    var jsonDic = JsonConvert.SerializeObject(dicData);
+                                    int.TryParse(dr[6].ToString().Trim(), out alterQty);
 
                                     //今のところJsonで
                                     //{"1":"test1","2":"test2","3":"test3"}
                                     //のStringでtblの[AddInfo]に保存している
 
-                                    lstClient.Add(new BarcodeModel()
+                                    lstBarcode.Add(new BarcodeModel()
                                     {
-                                        Barcode = t[0].ToString().Trim(),
-                                        BarcodeName = t[1].ToString(),
-                                        Category = t[2].ToString(),
-                                        Location = t[3].ToString(),
-                                        Comment = t[4].ToString(),
-                                        AlterBarcode = t[5].ToString(),
-                                        AlterQty = aI,
-                                        AddInfo = aa,
+                                        Barcode = dr[0].ToString().Trim(),
+                                        BarcodeName = dr[1].ToString(),
+                                        Category = dr[2].ToString(),
+                                        Location = dr[3].ToString(),
+                                        Comment = dr[4].ToString(),
+                                        AlterBarcode = dr[5].ToString(),
+                                        AlterQty = alterQty,
+                                        AddInfo = jsonDic,
                                     });
                                 }
                             }
@@ -757,7 +757,7 @@ namespace BarcodeScanner.ViewModels
                                 await database.DeleteAllAsync<BarcodeModel>();
                             }
 
-                            database.SaveBarcodeMasterTvpAsync(lstClient);
+                            database.SaveBarcodeMasterTvpAsync(lstBarcode);
                         }
                         else
                         {

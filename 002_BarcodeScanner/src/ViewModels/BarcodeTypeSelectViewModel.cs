@@ -125,8 +125,8 @@ namespace BarcodeScanner.ViewModels
             this.IsControlEnable = false;
             (BarcodeTypeSettingCommand as Command).ChangeCanExecute();
             Console.WriteLine(barcodeType);
-            BarcodeTypeSettingPage viewModel = new BarcodeTypeSettingPage(barcodeType);
-            await Application.Current.MainPage.Navigation.ShowPopupAsync(viewModel);
+            BarcodeTypeSettingPage settingPage = new BarcodeTypeSettingPage(barcodeType);
+            await Application.Current.MainPage.Navigation.ShowPopupAsync(settingPage);
             this.IsControlEnable = true;
             (BarcodeTypeSettingCommand as Command).ChangeCanExecute();
         }
