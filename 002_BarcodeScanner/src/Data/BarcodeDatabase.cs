@@ -19,10 +19,10 @@ namespace BarcodeScanner.Data
         {
             var instance = new BarcodeDatabase();
 
-            CreateTableResult headerResult = await Database.CreateTableAsync<BarcodeHeaderModel>();
-            CreateTableResult itemsResult = await Database.CreateTableAsync<BarcodeItemsModel>();
-            CreateTableResult barcodeResult = await Database.CreateTableAsync<BarcodeModel>();
-            CreateTableResult columnResult = await Database.CreateTableAsync<BarcodeAddColumnModel>();
+            await Database.CreateTableAsync<BarcodeHeaderModel>();
+            await Database.CreateTableAsync<BarcodeItemsModel>();
+            await Database.CreateTableAsync<BarcodeModel>();
+            await Database.CreateTableAsync<BarcodeAddColumnModel>();
             instance.CreateIndex();
 
             return instance;
@@ -34,10 +34,7 @@ namespace BarcodeScanner.Data
         {
             try
             {
-                Database = new SQLiteAsyncConnection(Constants.DatabasePath,
-                                                    SQLiteOpenFlags.ReadWrite |
-                                                    SQLiteOpenFlags.Create |
-                                                    SQLiteOpenFlags.SharedCache, true);
+                Database = new SQLiteAsyncConnection(Constants.DatabasePath, Constants.Flags, true);
             }
             catch (Exception ex)
             {
@@ -300,7 +297,7 @@ namespace BarcodeScanner.Data
 
         public async Task<IList<T>> GetDataLineItemAsync<T>(int key) where T : class, new()
         {
-            if (Settings.NewBarcodePosition == 0)
+            if (Settings.NewBarcodePosition == (int)InsertPosition.First)
             {
                 return await Database.QueryAsync<T>($@"SELECT  
                            HeaderID,
@@ -752,7 +749,7 @@ namespace BarcodeScanner.Data
         {
             int rowResult = 0;
             Batteries_V2.Init();
-            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "barcodedsit.db3");
+            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Constants.DatabaseFilename);
             string connString = $"Data Source={path}";
             connString = new SqliteConnectionStringBuilder(connString)
             {

@@ -59,7 +59,7 @@ namespace BarcodeScanner.Helpers
                 return string.Empty;
             }
 
-            string backupPath = Path.Combine(FileSystem.CacheDirectory, "barcodedsit.db3");
+            string backupPath = Path.Combine(FileSystem.CacheDirectory, Constants.DatabaseFilename);
 
             // Instance is itself awaited, so the database object is obtained asynchronously before
             // the backup starts.
@@ -74,7 +74,7 @@ namespace BarcodeScanner.Helpers
         /// file holding only the header row. A failed write shows an alert and returns an empty
         /// string.
         /// </summary>
-        public async Task<string> ToExcel(System.Collections.Generic.IList<ProductListItem> listExcel, string title)
+        public async Task<string> ToExcel(IList<ProductListItem> listExcel, string title)
         {
             if (!await PermissionMethods.AskForRequiredStoragePermission())
             {
@@ -117,34 +117,34 @@ namespace BarcodeScanner.Helpers
                 // This centered, solid light-yellow style goes only on the first seven headers;
                 // Scan Date, Modify Date and the extra headers use the centered rowstyle, which
                 // has no fill.
-                ICellStyle cell = workbook.CreateCellStyle();
-                cell.Alignment = HorizontalAlignment.Center;
-                cell.VerticalAlignment = VerticalAlignment.Center;
-                cell.FillForegroundColor = IndexedColors.LightYellow.Index;
-                cell.FillPattern = FillPattern.SolidForeground;
+                ICellStyle headerStyle = workbook.CreateCellStyle();
+                headerStyle.Alignment = HorizontalAlignment.Center;
+                headerStyle.VerticalAlignment = VerticalAlignment.Center;
+                headerStyle.FillForegroundColor = IndexedColors.LightYellow.Index;
+                headerStyle.FillPattern = FillPattern.SolidForeground;
 
                 IRow headerRow = sheet1.CreateRow(0);
                 ICell h1 = headerRow.CreateCell(0);
                 h1.SetCellValue("Barcode");
-                h1.CellStyle = cell;
+                h1.CellStyle = headerStyle;
                 ICell h2 = headerRow.CreateCell(1);
                 h2.SetCellValue("Barcode Name");
-                h2.CellStyle = cell;
+                h2.CellStyle = headerStyle;
                 ICell h3 = headerRow.CreateCell(2);
                 h3.SetCellValue("Order Qty");
-                h3.CellStyle = cell;
+                h3.CellStyle = headerStyle;
                 ICell h4 = headerRow.CreateCell(3);
                 h4.SetCellValue("Instruct Qty");
-                h4.CellStyle = cell;
+                h4.CellStyle = headerStyle;
                 ICell h5 = headerRow.CreateCell(4);
                 h5.SetCellValue("Location");
-                h5.CellStyle = cell;
+                h5.CellStyle = headerStyle;
                 ICell h6 = headerRow.CreateCell(5);
                 h6.SetCellValue("Expiry Date");
-                h6.CellStyle = cell;
+                h6.CellStyle = headerStyle;
                 ICell h7 = headerRow.CreateCell(6);
                 h7.SetCellValue("Comment");
-                h7.CellStyle = cell;
+                h7.CellStyle = headerStyle;
                 ICell h8 = headerRow.CreateCell(7);
                 h8.SetCellValue("Scan Date");
                 h8.CellStyle = rowstyle;

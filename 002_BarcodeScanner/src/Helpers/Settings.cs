@@ -105,7 +105,7 @@ namespace BarcodeScanner.Helpers
         }
         public static int CameraFace
         {
-            get => Preferences.Get(nameof(CameraFace), 0);
+            get => Preferences.Get(nameof(CameraFace), Convert.ToInt32(CameraOption.Rear));
             set => Preferences.Set(nameof(CameraFace), value);
         }
         public static string SelectedCaptureDeviceType
