@@ -35,14 +35,14 @@ public class BarcodeHeaderModel : BaseModel
     {
         get
         {
-            string temp = string.Empty;
+            string label = string.Empty;
             // Only the exact string "Y" yields the localized label. Any other value, including
             // null, yields an empty string.
             if (this.IsInspection == "Y")
             {
-                temp = new TranslateExtension { Text = Resources.AppResources.InspectionMode }.Text;
+                label = new TranslateExtension { Text = Resources.AppResources.InspectionMode }.Text;
             }
-            return temp;
+            return label;
         }
     }
 

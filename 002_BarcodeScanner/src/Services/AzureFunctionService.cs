@@ -594,14 +594,13 @@ namespace BarcodeScanner.Services
 
             try
             {
-                // The member list uses the stored credentials; the local is named bandRes, but it
-                // holds a MembersGetRes.
+                // The member list uses the stored credentials.
                 var headers = new Dictionary<string, string> {
                     { "Team" , Settings.Team},
                     { "AccessKey" , Settings.AccessKey },
                 };
-                var bandRes = await SendRequestAsync<MembersGetRes>(functionUri, HttpMethod.Post, headers, req, token);
-                return bandRes;
+                var membersRes = await SendRequestAsync<MembersGetRes>(functionUri, HttpMethod.Post, headers, req, token);
+                return membersRes;
             }
             catch (ApiException ex)
             {
@@ -636,8 +635,8 @@ namespace BarcodeScanner.Services
                     { "AccessKey" , Settings.AccessKey },
                     { "AdminPassword" , Settings.AdminPassword}
                 };
-                var bandRes = await SendRequestAsync<MembersDelRes>(functionUri, HttpMethod.Post, headers, req, token);
-                return bandRes;
+                var membersRes = await SendRequestAsync<MembersDelRes>(functionUri, HttpMethod.Post, headers, req, token);
+                return membersRes;
             }
             catch (ApiException ex)
             {
@@ -672,8 +671,8 @@ namespace BarcodeScanner.Services
                     { "AccessKey" , Settings.AccessKey },
                     { "AdminPassword" , Settings.AdminPassword}
                 };
-                var bandRes = await SendRequestAsync<MembersPutRes>(functionUri, HttpMethod.Post, headers, req, token);
-                return bandRes;
+                var membersRes = await SendRequestAsync<MembersPutRes>(functionUri, HttpMethod.Post, headers, req, token);
+                return membersRes;
             }
             catch (ApiException ex)
             {

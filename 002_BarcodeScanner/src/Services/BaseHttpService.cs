@@ -142,9 +142,7 @@ namespace BarcodeScanner.Services
             {
                 var jr = new JsonSerializer();
 
-                var searchResult = jr.Deserialize<T>(jtr);
-
-                return searchResult;
+                return jr.Deserialize<T>(jtr);
             }
         }
 
