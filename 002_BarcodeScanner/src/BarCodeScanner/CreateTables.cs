@@ -92,7 +92,7 @@ namespace BarCodeScanner
             base.Controls.Add(this.labelStatus);
             base.Controls.Add(this.btnCreate);
             base.Controls.Add(this.btnClose);
-            base.Font = new Font("Arial Unicode MS", 9f, FontStyle.Regular, GraphicsUnit.Point, 0x86);
+            base.Font = new Font("Arial Unicode MS", 9f, FontStyle.Regular, GraphicsUnit.Point, 134);
             base.FormBorderStyle = FormBorderStyle.FixedSingle;
             base.MaximizeBox = false;
             base.Name = "CreateTables";
