@@ -62,8 +62,8 @@ namespace BarcodeScanner.Views
 
         private void TxtServerIP_TextChanged(object sender, TextChangedEventArgs e)
         {
-            var nc = sender as Entry;
-            if (nc is null)
+            var entry = sender as Entry;
+            if (entry is null)
                 return;
 
             if (vm.IsIgnoreServerIPChange)
@@ -72,43 +72,43 @@ namespace BarcodeScanner.Views
                 return;
             }
 
-            vm.SettingChangeEmit(nameof(ServerIP), nc.Text);
+            vm.SettingChangeEmit(nameof(ServerIP), entry.Text);
         }
 
         private void serverPortEntry_Unfocused(object sender, FocusEventArgs e)
         {
             //フォーカスが外れた時、数値が不正だったらデフォルト値にする
-            var nc = (sender as BarcodeScanner.Controls.ExtendedEntryNumber) ?? throw new InvalidCastException();
+            var entry = (sender as BarcodeScanner.Controls.ExtendedEntryNumber) ?? throw new InvalidCastException();
 
-            var p = new TCPPort(Common.ServerPort);
-            if (int.TryParse(nc.Text, out var i))
+            var port = new TCPPort(Common.ServerPort);
+            if (int.TryParse(entry.Text, out var i))
             {
-                p.Number = i;
+                port.Number = i;
             }
 
-            vm.SettingChangeEmit(nameof(ServerPort), p);
+            vm.SettingChangeEmit(nameof(ServerPort), port);
 
-            nc.Text = p.Number.ToString();
+            entry.Text = port.Number.ToString();
         }
         private void serverPortEntry_TextChanged(object sender, TextChangedEventArgs e)
         {
-            var nc = sender as BarcodeScanner.Controls.ExtendedEntryNumber;
+            var entry = sender as BarcodeScanner.Controls.ExtendedEntryNumber;
 
-            if (Regex.IsMatch(nc.Text, @"^[0-9]+$"))
+            if (Regex.IsMatch(entry.Text, @"^[0-9]+$"))
             {
-                if (int.TryParse(nc.Text, out var i))
+                if (int.TryParse(entry.Text, out var i))
                 {
                     if (i > TCPPort.PortMax)
                     {
                         //ポート範囲超えは最大値に丸める
-                        nc.Text = TCPPort.PortMax.ToString();
+                        entry.Text = TCPPort.PortMax.ToString();
                         return;
                     }
                 }
             }
             else
             {
-                nc.Text = ServerPort.ToString();
+                entry.Text = ServerPort.ToString();
                 return;
             }
         }

@@ -57,8 +57,7 @@ namespace BarcodeScanner.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
-            var bind = BindingContext as AppSettingViewModel;
-            bind.Init();
+            (BindingContext as AppSettingViewModel).Init();
         }
 
         private void StoreReview_Clicked(object sender, EventArgs e)
@@ -85,7 +84,7 @@ namespace BarcodeScanner.Views
                     (sender as Entry).Text = e.NewTextValue.Remove(e.NewTextValue.Length - 1);
                 }
 
-                Settings.Port = (sender as Entry).Text.ToString();
+                Settings.Port = (sender as Entry).Text;
             }
         }
 

@@ -98,22 +98,22 @@ namespace BarcodeScanner.Views
         {
             Console.WriteLine(pickerColumnType.SelectedItem);
             Console.WriteLine($"{txtColumnName.Text}");
-            var teText = new TranslateExtension { Text = AppResources.ColumnNameInput };
-            var teNumeric = new TranslateExtension { Text = AppResources.ColumnTypeInput };
+            var teColumnNameInput = new TranslateExtension { Text = AppResources.ColumnNameInput };
+            var teColumnTypeInput = new TranslateExtension { Text = AppResources.ColumnTypeInput };
             var teDuplicateColumnName = new TranslateExtension { Text = AppResources.DuplicateColumnName };
             var teAddColumn = new TranslateExtension { Text = AppResources.AddColumn };
 
             if (string.IsNullOrEmpty(txtColumnName.Text))
             {
                 await Application.Current.MainPage.DisplayAlert(teAddColumn.Text,
-                teText.Text, "OK");
+                teColumnNameInput.Text, "OK");
                 return;
             }
 
             if (pickerColumnType.SelectedItem == null)
             {
                 await Application.Current.MainPage.DisplayAlert(teAddColumn.Text,
-                teNumeric.Text, "OK");
+                teColumnTypeInput.Text, "OK");
                 return;
             }
             if (_barcodeAddColumnDto == null)
@@ -158,14 +158,14 @@ namespace BarcodeScanner.Views
                         ColumnName = txtColumnName.Text.Trim(),
                         ColumnType = _barcodeAddColumnDto.ColumnType
                     };
-                    var updateResult = new BarcodeAddColumnModel
+                    var updateColumn = new BarcodeAddColumnModel
                     {
                         ID = _barcodeAddColumnDto.ID,
                         RowNumber = _barcodeAddColumnDto.RowNumber,
                         ColumnName = txtColumnName.Text.Trim(),
                         ColumnType = _barcodeAddColumnDto.ColumnType
                     };
-                    var addResult = await database.UpdateAsync(updateResult);
+                    await database.UpdateAsync(updateColumn);
                     ClosedEvent?.Invoke(result);
                 }
             }

@@ -43,7 +43,7 @@ namespace BarcodeScanner.Views
 
         private void Popup_Opened(object sender, PopupOpenedEventArgs e)
         {
-            MainThread.BeginInvokeOnMainThread(new Action(async () =>
+            MainThread.BeginInvokeOnMainThread(async () =>
             {
                 if (Device.RuntimePlatform == Device.Android)
                 {
@@ -54,7 +54,7 @@ namespace BarcodeScanner.Views
                 OrderQty.Focus();
                 OrderQty.CursorPosition = 0;
                 OrderQty.SelectionLength = OrderQty.Text.Length;
-            }));
+            });
         }
 
         private void OrderQty_TextChanged(object sender, TextChangedEventArgs e)

@@ -66,11 +66,11 @@ namespace BarcodeScanner.Views
 
 				if (Settings.IsTeamMode && Settings.IsTeam && Settings.IsTeamDataShare && Settings.Team == selectedItem.Team && selectedItem.ServerHeaderID > 0)
 				{
-					BarcodeHeaderDelReq p = new BarcodeHeaderDelReq()
+					BarcodeHeaderDelReq request = new BarcodeHeaderDelReq()
 					{
 						BarcodeHeader = selectedItem
 					};
-					await AzureFunctionService.Instance.DelBarcodeHeader(p, _source.Token);
+					await AzureFunctionService.Instance.DelBarcodeHeader(request, _source.Token);
 				}
 			}
 		}

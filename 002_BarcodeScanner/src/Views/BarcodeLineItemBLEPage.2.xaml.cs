@@ -71,7 +71,7 @@ namespace BarcodeScanner.Views
             {
                 Order = ToolbarItemOrder.Primary,
                 Priority = 0,
-                IconImageSource = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "BarcodeScanner.Images.send64.png" }).ProvideValue(null)
+                IconImageSource = (ImageSource)new ImageResourceExtension { Source = "BarcodeScanner.Images.send64.png" }.ProvideValue(null)
             };
             sendItem.SetBinding(MenuItem.CommandProperty, "SendToPCCommand");
             ToolbarItems.Add(sendItem);
@@ -80,7 +80,7 @@ namespace BarcodeScanner.Views
             {
                 Order = ToolbarItemOrder.Primary,
                 Priority = 1,
-                IconImageSource = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "BarcodeScanner.Images.import64.png" }).ProvideValue(null)
+                IconImageSource = (ImageSource)new ImageResourceExtension { Source = "BarcodeScanner.Images.import64.png" }.ProvideValue(null)
             };
             importItem.SetBinding(MenuItem.CommandProperty, "ImportToExcelCommand");
             ToolbarItems.Add(importItem);
@@ -89,7 +89,7 @@ namespace BarcodeScanner.Views
             {
                 Order = ToolbarItemOrder.Primary,
                 Priority = 2,
-                IconImageSource = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "BarcodeScanner.Images.export64.png" }).ProvideValue(null)
+                IconImageSource = (ImageSource)new ImageResourceExtension { Source = "BarcodeScanner.Images.export64.png" }.ProvideValue(null)
             };
             exportItem.SetBinding(MenuItem.CommandProperty, "ExportToExcelCommand");
             ToolbarItems.Add(exportItem);
@@ -98,7 +98,7 @@ namespace BarcodeScanner.Views
             {
                 Order = ToolbarItemOrder.Primary,
                 Priority = 3,
-                IconImageSource = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "BarcodeScanner.Images.trash64.png" }).ProvideValue(null)
+                IconImageSource = (ImageSource)new ImageResourceExtension { Source = "BarcodeScanner.Images.trash64.png" }.ProvideValue(null)
             };
             deleteItem.SetBinding(MenuItem.CommandProperty, "LineItemDeleteCommand");
             ToolbarItems.Add(deleteItem);
@@ -214,7 +214,7 @@ namespace BarcodeScanner.Views
             var bluetoothSearchButton = new ImageButton
             {
                 BackgroundColor = Color.White,
-                Source = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "BarcodeScanner.Images.bluetooth64.png" }).ProvideValue(null),
+                Source = (ImageSource)new ImageResourceExtension { Source = "BarcodeScanner.Images.bluetooth64.png" }.ProvideValue(null),
                 Aspect = Aspect.AspectFit
             };
             Grid.SetColumn(bluetoothSearchButton, 3);

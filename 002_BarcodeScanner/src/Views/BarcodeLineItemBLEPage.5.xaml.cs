@@ -251,7 +251,7 @@ namespace BarcodeScanner.Views
 
         private static ImageSource LoadImageResource(string resourceName)
         {
-            return (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = resourceName }).ProvideValue(null);
+            return (ImageSource)new ImageResourceExtension { Source = resourceName }.ProvideValue(null);
         }
     }
 }

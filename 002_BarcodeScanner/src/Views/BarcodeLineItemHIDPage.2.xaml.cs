@@ -209,7 +209,7 @@ namespace BarcodeScanner.Views
 
         private static ImageSource LoadImage(string source)
         {
-            return (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = source }).ProvideValue(null);
+            return (ImageSource)new ImageResourceExtension { Source = source }.ProvideValue(null);
         }
 
         private static BindingBase Translate(string key)

@@ -16,8 +16,7 @@ namespace BarcodeScanner.Views
             var filteredList = ItemsListView.ItemsSource as List<ProductListItem>;
             if (filteredList.Any(x => x.IsChecked == true))
             {
-                var tempFilteredList = filteredList.Select(c => { c.IsChecked = false; return c; }).ToList().OrderBy(a => a.ID).ToList();
-                ItemsListView.ItemsSource = tempFilteredList;
+                ItemsListView.ItemsSource = filteredList.Select(c => { c.IsChecked = false; return c; }).ToList().OrderBy(a => a.ID).ToList();
             }
         }
     }

@@ -56,7 +56,7 @@ namespace BarcodeScanner.Views
 
             var editImage = new Image
             {
-                Source = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "BarcodeScanner.Images.pencil64.png" }).ProvideValue(null),
+                Source = (ImageSource)new ImageResourceExtension { Source = "BarcodeScanner.Images.pencil64.png" }.ProvideValue(null),
                 Aspect = Aspect.AspectFit,
                 VerticalOptions = LayoutOptions.Center,
                 HorizontalOptions = LayoutOptions.Center
@@ -204,7 +204,7 @@ namespace BarcodeScanner.Views
             //Minus button
             var minusImage = new Image
             {
-                Source = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "BarcodeScanner.Images.minus64.png" }).ProvideValue(null),
+                Source = (ImageSource)new ImageResourceExtension { Source = "BarcodeScanner.Images.minus64.png" }.ProvideValue(null),
                 Aspect = Aspect.AspectFit,
                 VerticalOptions = LayoutOptions.Center
             };
@@ -238,7 +238,7 @@ namespace BarcodeScanner.Views
             //Plus button
             var plusImage = new Image
             {
-                Source = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "BarcodeScanner.Images.plus64.png" }).ProvideValue(null),
+                Source = (ImageSource)new ImageResourceExtension { Source = "BarcodeScanner.Images.plus64.png" }.ProvideValue(null),
                 Aspect = Aspect.AspectFit,
                 VerticalOptions = LayoutOptions.Center
             };

@@ -1,6 +1,6 @@
 /*
  * The two row templates of the list, as loaders the page's InitializeComponent hands to
- * DataTemplate: DefaultTemplate is LoadLineItemTemplate's row, OneTemplate is az's.
+ * DataTemplate: DefaultTemplate is LoadLineItemTemplate's row, OneTemplate is OneTemplateRow's.
  */
 using Xamarin.Forms;
 
@@ -8,7 +8,7 @@ namespace BarcodeScanner.Views
 {
     public partial class BarcodeLineItemHIDPage : ContentPage
     {
-        private sealed partial class az
+        private sealed partial class OneTemplateRow
         {
             internal BarcodeLineItemHIDPage root;
         }
@@ -29,7 +29,7 @@ namespace BarcodeScanner.Views
 
             internal object LoadDataTemplate()
             {
-                return new az { root = root }.LoadDataTemplate();
+                return new OneTemplateRow { root = root }.LoadDataTemplate();
             }
         }
     }

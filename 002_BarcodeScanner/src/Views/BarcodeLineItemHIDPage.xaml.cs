@@ -215,9 +215,7 @@ namespace BarcodeScanner.Views
 
         private void txtNewProductAndroid_Focused(object sender, FocusEventArgs e)
         {
-            var entry = sender as ExtendedEntryBarcodeScan;
-
-            _currententry = entry;
+            _currententry = sender as ExtendedEntryBarcodeScan;
         }
     }
 }

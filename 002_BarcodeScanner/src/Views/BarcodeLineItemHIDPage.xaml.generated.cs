@@ -8,7 +8,7 @@ using Xamarin.Forms.Xaml;
 namespace BarcodeScanner.Views {
     public partial class BarcodeLineItemHIDPage : ContentPage {
 
-        private sealed partial class az {
+        private sealed partial class OneTemplateRow {
 
             internal object LoadDataTemplate() {
                 var orderQtyEntry = new ExtendedEntryNumber();
@@ -29,7 +29,7 @@ namespace BarcodeScanner.Views {
                 grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(20) });
                 grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(1) });
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(30) });
-                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(69) });
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(25) });
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(65) });
@@ -59,7 +59,7 @@ namespace BarcodeScanner.Views {
                 var editImage = new Image();
                 Grid.SetRow(editImage, 1);
                 Grid.SetColumn(editImage, 0);
-                editImage.Source = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "BarcodeScanner.Images.pencil64.png" }).ProvideValue(null);
+                editImage.Source = (ImageSource)new ImageResourceExtension { Source = "BarcodeScanner.Images.pencil64.png" }.ProvideValue(null);
                 editImage.Aspect = Aspect.AspectFit;
                 editImage.VerticalOptions = LayoutOptions.Center;
                 editImage.HorizontalOptions = LayoutOptions.Center;
@@ -81,7 +81,7 @@ namespace BarcodeScanner.Views {
                 barcodeStack.Spacing = 0;
 
                 var barcodeTap = new TapGestureRecognizer();
-                barcodeTap.Tapped += new EventHandler(root.BarcodeItem_Tapped);
+                barcodeTap.Tapped += root.BarcodeItem_Tapped;
                 barcodeTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, "ID");
                 barcodeTap.NumberOfTapsRequired = 1;
                 barcodeStack.GestureRecognizers.Add(barcodeTap);
@@ -95,7 +95,7 @@ namespace BarcodeScanner.Views {
 
                 var infoGrid = new Grid();
                 infoGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(60) });
-                infoGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                infoGrid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
                 infoGrid.RowSpacing = 0;
                 infoGrid.ColumnSpacing = 0;
                 infoGrid.Padding = new Thickness(0);
@@ -126,7 +126,7 @@ namespace BarcodeScanner.Views {
                 nameStack.Spacing = 0;
 
                 var nameTap = new TapGestureRecognizer();
-                nameTap.Tapped += new EventHandler(root.BarcodeItem_Tapped);
+                nameTap.Tapped += root.BarcodeItem_Tapped;
                 nameTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, "ID");
                 nameTap.NumberOfTapsRequired = 1;
                 nameStack.GestureRecognizers.Add(nameTap);
@@ -149,7 +149,7 @@ namespace BarcodeScanner.Views {
                 qtyStack.VerticalOptions = LayoutOptions.FillAndExpand;
 
                 var qtyTap = new TapGestureRecognizer();
-                qtyTap.Tapped += new EventHandler(root.BarcodeItem_Tapped);
+                qtyTap.Tapped += root.BarcodeItem_Tapped;
                 qtyTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, "ID");
                 qtyTap.NumberOfTapsRequired = 1;
                 qtyStack.GestureRecognizers.Add(qtyTap);
@@ -178,12 +178,12 @@ namespace BarcodeScanner.Views {
                 var minusImage = new Image();
                 Grid.SetColumn(minusImage, 3);
                 Grid.SetRowSpan(minusImage, 2);
-                minusImage.Source = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "BarcodeScanner.Images.minus64.png" }).ProvideValue(null);
+                minusImage.Source = (ImageSource)new ImageResourceExtension { Source = "BarcodeScanner.Images.minus64.png" }.ProvideValue(null);
                 minusImage.Aspect = Aspect.AspectFit;
                 minusImage.VerticalOptions = LayoutOptions.Center;
 
                 var minusTap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
-                minusTap.Tapped += new EventHandler(root.NumberButton_Tapped);
+                minusTap.Tapped += root.NumberButton_Tapped;
                 minusTap.SetBinding(TapGestureRecognizer.CommandProperty, "MinusButtonCommand");
                 minusTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, "ID");
                 minusImage.GestureRecognizers.Add(minusTap);
@@ -199,9 +199,9 @@ namespace BarcodeScanner.Views {
                 orderQtyEntry.Keyboard = Keyboard.Numeric;
                 orderQtyEntry.IsTextPredictionEnabled = false;
                 orderQtyEntry.MaxLength = 6;
-                orderQtyEntry.Focused += new EventHandler<FocusEventArgs>(root.OrderQtyEntry_Focused);
-                orderQtyEntry.Unfocused += new EventHandler<FocusEventArgs>(root.OrderQtyEntry_UnFocused);
-                orderQtyEntry.TextChanged += new EventHandler<TextChangedEventArgs>(root.OrderQtyEntry_TextChanged);
+                orderQtyEntry.Focused += root.OrderQtyEntry_Focused;
+                orderQtyEntry.Unfocused += root.OrderQtyEntry_UnFocused;
+                orderQtyEntry.TextChanged += root.OrderQtyEntry_TextChanged;
                 orderQtyEntry.SetBinding(Entry.ReturnCommandParameterProperty, "ID");
 
                 var textChangedBehavior = new EventToCommandBehavior();
@@ -215,12 +215,12 @@ namespace BarcodeScanner.Views {
                 var plusImage = new Image();
                 Grid.SetColumn(plusImage, 5);
                 Grid.SetRowSpan(plusImage, 2);
-                plusImage.Source = (ImageSource)((IMarkupExtension)new ImageResourceExtension { Source = "BarcodeScanner.Images.plus64.png" }).ProvideValue(null);
+                plusImage.Source = (ImageSource)new ImageResourceExtension { Source = "BarcodeScanner.Images.plus64.png" }.ProvideValue(null);
                 plusImage.Aspect = Aspect.AspectFit;
                 plusImage.VerticalOptions = LayoutOptions.Center;
 
                 var plusTap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
-                plusTap.Tapped += new EventHandler(root.NumberButton_Tapped);
+                plusTap.Tapped += root.NumberButton_Tapped;
                 plusTap.SetBinding(TapGestureRecognizer.CommandProperty, "PlusButtonCommand");
                 plusTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, "ID");
                 plusImage.GestureRecognizers.Add(plusTap);

@@ -91,9 +91,9 @@ namespace BarcodeScanner.Views
                     else
                     {
                         int remainder;
-                        int OrderQty = Math.DivRem((int)currentBarcodeViewModel.OrderQty, (int)currentBarcodeViewModel.InstructQty, out remainder);
+                        int multiples = Math.DivRem((int)currentBarcodeViewModel.OrderQty, (int)currentBarcodeViewModel.InstructQty, out remainder);
 
-                        int newOrderQty = (OrderQty + 1) * (int)currentBarcodeViewModel.InstructQty;
+                        int newOrderQty = (multiples + 1) * (int)currentBarcodeViewModel.InstructQty;
 
                         currentBarcodeViewModel.OrderQty = newOrderQty;
 
@@ -121,9 +121,9 @@ namespace BarcodeScanner.Views
                     else if (currentBarcodeViewModel.OrderQty > 1)
                     {
                         int remainder;
-                        int OrderQty = Math.DivRem((int)currentBarcodeViewModel.OrderQty, (int)currentBarcodeViewModel.InstructQty, out remainder);
+                        int multiples = Math.DivRem((int)currentBarcodeViewModel.OrderQty, (int)currentBarcodeViewModel.InstructQty, out remainder);
 
-                        int newOrderQty = (remainder == 0 ? OrderQty - 1 : OrderQty) * (int)currentBarcodeViewModel.InstructQty;
+                        int newOrderQty = (remainder == 0 ? multiples - 1 : multiples) * (int)currentBarcodeViewModel.InstructQty;
 
                         currentBarcodeViewModel.OrderQty = newOrderQty;
 

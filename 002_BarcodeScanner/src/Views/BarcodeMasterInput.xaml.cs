@@ -79,19 +79,19 @@ namespace BarcodeScanner.Views
                     }
                     else if (column.ColumnType == "DATE")
                     {
-                        var entryNumeric = new Controls.ExtendedEntryNumber() { Keyboard = Keyboard.Numeric, Placeholder="yyyy-mm-dd", VerticalTextAlignment=TextAlignment.Center, ClearButtonVisibility = ClearButtonVisibility.WhileEditing, IsTextPredictionEnabled = false };
+                        var entryDate = new Controls.ExtendedEntryNumber() { Keyboard = Keyboard.Numeric, Placeholder="yyyy-mm-dd", VerticalTextAlignment=TextAlignment.Center, ClearButtonVisibility = ClearButtonVisibility.WhileEditing, IsTextPredictionEnabled = false };
 
-                        MaskedBehavior formatEIDBehavior = new MaskedBehavior();
-                        formatEIDBehavior.Mask = "XXXX-XX-XX";
-                        formatEIDBehavior.UnMaskedCharacter = 'X';
-                        entryNumeric.Behaviors.Add(formatEIDBehavior);
+                        MaskedBehavior dateMaskBehavior = new MaskedBehavior();
+                        dateMaskBehavior.Mask = "XXXX-XX-XX";
+                        dateMaskBehavior.UnMaskedCharacter = 'X';
+                        entryDate.Behaviors.Add(dateMaskBehavior);
 
                         EventTrigger dateEventTrigger = new EventTrigger();
                         dateEventTrigger.Event = "TextChanged";
                         dateEventTrigger.Actions.Add(new DateValidationTriggerAction());
-                        entryNumeric.Triggers.Add(dateEventTrigger);
+                        entryDate.Triggers.Add(dateEventTrigger);
 
-                        grid.Children.Add(entryNumeric, 1, lastRow);
+                        grid.Children.Add(entryDate, 1, lastRow);
                     }
 
 
@@ -132,9 +132,7 @@ namespace BarcodeScanner.Views
             MainThread.BeginInvokeOnMainThread(async () => {
 
                 database = await BarcodeDatabase.Instance;
-                var lstBarcodeAddColumnDto = await database.GetBarcodeColumnAsync();
-
-                _lstBarcodeAddColumnDto = lstBarcodeAddColumnDto;
+                _lstBarcodeAddColumnDto = await database.GetBarcodeColumnAsync();
 
                 var lstBarcodeAddInfoModel = JsonConvert.DeserializeObject<Dictionary<int, string>>(barcodeModel.AddInfo);
 
@@ -179,10 +177,10 @@ namespace BarcodeScanner.Views
                             entryDate.Text = lstBarcodeAddInfoModel[column.ID];
                         }
 
-                        MaskedBehavior formatEIDBehavior = new MaskedBehavior();
-                        formatEIDBehavior.Mask = "XXXX-XX-XX";
-                        formatEIDBehavior.UnMaskedCharacter = 'X';
-                        entryDate.Behaviors.Add(formatEIDBehavior);
+                        MaskedBehavior dateMaskBehavior = new MaskedBehavior();
+                        dateMaskBehavior.Mask = "XXXX-XX-XX";
+                        dateMaskBehavior.UnMaskedCharacter = 'X';
+                        entryDate.Behaviors.Add(dateMaskBehavior);
 
                         EventTrigger dateEventTrigger = new EventTrigger();
                         dateEventTrigger.Event = "TextChanged";
@@ -299,7 +297,7 @@ namespace BarcodeScanner.Views
                     }
                     var newBarcodeModel = new BarcodeModel() { ID = barcodeExist.ID, Barcode = barcodeExist.Barcode, BarcodeName = barcodeName.Text.Trim(), Category = category.Text.Trim(), Location = location.Text.Trim(), Comment = Comment.Text.Trim(), AddInfo = jsonString, AlterBarcode = AlterBarcode.Text.Trim(), AlterQty = _alterQty };
 
-                    int BarcodeDatabaseID = await database.UpdateAsync(newBarcodeModel);
+                    await database.UpdateAsync(newBarcodeModel);
 
                     EditClosedEvent?.Invoke(newBarcodeModel);
                 }
@@ -319,9 +317,9 @@ namespace BarcodeScanner.Views
 
                 if (!string.IsNullOrWhiteSpace(e.NewTextValue))
                 {
-                    int temp;
-                    bool isValid = int.TryParse(e.NewTextValue, out temp);
-                    ((Entry)sender).Text = isValid ? temp.ToString() : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
+                    int result;
+                    bool isValid = int.TryParse(e.NewTextValue, out result);
+                    ((Entry)sender).Text = isValid ? result.ToString() : e.NewTextValue.Remove(e.NewTextValue.Length - 1);
                 }
             }
         }

@@ -35,17 +35,16 @@ namespace BarcodeScanner.Views
 
             MainThread.BeginInvokeOnMainThread(async () =>
             {
-                var dbConnection = await BarcodeDatabase.Instance;
-                database = dbConnection;
+                database = await BarcodeDatabase.Instance;
             });
 
             if (Device.RuntimePlatform == Device.iOS)
             {
-                ((BasePopup)EditItemView).Size = PopupSize.Large;
+                EditItemView.Size = PopupSize.Large;
             }
             else if (Device.RuntimePlatform == Device.Android)
             {
-                ((BasePopup)EditItemView).Size = PopupSize.Large;
+                EditItemView.Size = PopupSize.Large;
             }
 
             _collectionView = collectionView;
@@ -77,31 +76,30 @@ namespace BarcodeScanner.Views
 
             MainThread.BeginInvokeOnMainThread(async () =>
             {
-                var lstBarcodeAddColumnDto = await database.GetBarcodeColumnAsync();
-                _lstBarcodeAddColumnDto = lstBarcodeAddColumnDto;
+                _lstBarcodeAddColumnDto = await database.GetBarcodeColumnAsync();
 
                 //Extra Add Info
                 Dictionary<int, string> deserializedAddInfo = JsonConvert.DeserializeObject<Dictionary<int, string>>(_productListItem.AddInfo);
 
                 int lastRow = 6;
 
-                foreach (var i in _lstBarcodeAddColumnDto)
+                foreach (var column in _lstBarcodeAddColumnDto)
                 {
                     grid.RowDefinitions.Add(new RowDefinition { Height = new GridLength(45, GridUnitType.Absolute) });
 
                     grid.Children.Add(
                         new Label
                         {
-                            Text = i.ColumnName,
+                            Text = column.ColumnName,
                             VerticalTextAlignment = TextAlignment.Center,
                             HorizontalTextAlignment = TextAlignment.End
                         },
                         0,
                         lastRow);
 
-                    if (i.ColumnType == "TEXT")
+                    if (column.ColumnType == "TEXT")
                     {
-                        var x = new Entry
+                        var entryText = new Entry
                         {
                             ClearButtonVisibility = ClearButtonVisibility.WhileEditing,
                             IsTextPredictionEnabled = false
@@ -109,17 +107,17 @@ namespace BarcodeScanner.Views
 
                         if(deserializedAddInfo != null)
                         {
-                            if (deserializedAddInfo.ContainsKey(i.ID))
+                            if (deserializedAddInfo.ContainsKey(column.ID))
                             {
-                                x.Text = deserializedAddInfo[i.ID];
+                                entryText.Text = deserializedAddInfo[column.ID];
                             }
                         }                
 
-                        grid.Children.Add(x, 1, lastRow);
+                        grid.Children.Add(entryText, 1, lastRow);
                     }
-                    else if (i.ColumnType == "NUMERIC")
+                    else if (column.ColumnType == "NUMERIC")
                     {
-                        var x = new ExtendedEntryNumber
+                        var entryNumeric = new ExtendedEntryNumber
                         {
                             Keyboard = Keyboard.Numeric,
                             ClearButtonVisibility = ClearButtonVisibility.WhileEditing,
@@ -128,20 +126,20 @@ namespace BarcodeScanner.Views
 
                         if (deserializedAddInfo != null)
                         {
-                            if (deserializedAddInfo.ContainsKey(i.ID))
+                            if (deserializedAddInfo.ContainsKey(column.ID))
                             {
-                                x.Text = deserializedAddInfo[i.ID];
+                                entryNumeric.Text = deserializedAddInfo[column.ID];
                             }
                         }
 
-                        x.TextChanged += EntryNumeric_TextChanged;
+                        entryNumeric.TextChanged += EntryNumeric_TextChanged;
 
 
-                        grid.Children.Add(x, 1, lastRow);
+                        grid.Children.Add(entryNumeric, 1, lastRow);
                     }
-                    else if (i.ColumnType == "DATE")
+                    else if (column.ColumnType == "DATE")
                     {
-                        var x = new ExtendedEntryNumber
+                        var entryDate = new ExtendedEntryNumber
                         {
                             Keyboard = Keyboard.Numeric,
                             Placeholder = "yyyy-mm-dd",
@@ -152,9 +150,9 @@ namespace BarcodeScanner.Views
 
                         if (deserializedAddInfo != null)
                         {
-                            if (deserializedAddInfo.ContainsKey(i.ID))
+                            if (deserializedAddInfo.ContainsKey(column.ID))
                             {
-                                x.Text = deserializedAddInfo[i.ID];
+                                entryDate.Text = deserializedAddInfo[column.ID];
                             }
                         }
 
@@ -163,14 +161,14 @@ namespace BarcodeScanner.Views
                         mask.UnMaskedCharacter = 'X';
 
 
-                        x.Behaviors.Add(mask);
+                        entryDate.Behaviors.Add(mask);
 
-                        var t = new EventTrigger();
-                        t.Event = "TextChanged";
-                        t.Actions.Add(new DateValidationTriggerAction());
-                        x.Triggers.Add(t);
+                        var dateEventTrigger = new EventTrigger();
+                        dateEventTrigger.Event = "TextChanged";
+                        dateEventTrigger.Actions.Add(new DateValidationTriggerAction());
+                        entryDate.Triggers.Add(dateEventTrigger);
 
-                        grid.Children.Add(x, 1, lastRow);
+                        grid.Children.Add(entryDate, 1, lastRow);
                     }
                     lastRow += 1;
                 }
@@ -211,13 +209,13 @@ namespace BarcodeScanner.Views
 
             Dictionary<int, string> dynamicAddInfo = new Dictionary<int, string>();
 
-            foreach (var i in _lstBarcodeAddColumnDto)
+            foreach (var column in _lstBarcodeAddColumnDto)
             {
                 var child = grid.Children.Where(c => Grid.GetRow(c) == lastRow && Grid.GetColumn(c) == 1).ElementAtOrDefault(0);
 
                 if(child != null)
                 {
-                    dynamicAddInfo.Add(i.ID, ((Entry)child).Text);
+                    dynamicAddInfo.Add(column.ID, ((Entry)child).Text);
                 }
 
 
@@ -257,12 +255,12 @@ namespace BarcodeScanner.Views
 
             if (result > 0)
             {
-                DateTime result1;
+                DateTime scanDate;
                 string shortDate = string.Empty;
 
-                if (DateTime.TryParseExact(model.ScanDate, "yyyy-MM-dd HH:mm:ss", null, System.Globalization.DateTimeStyles.None, out result1))
+                if (DateTime.TryParseExact(model.ScanDate, "yyyy-MM-dd HH:mm:ss", null, System.Globalization.DateTimeStyles.None, out scanDate))
                 {
-                    shortDate = result1.ToString("HH:mm:ss");
+                    shortDate = scanDate.ToString("HH:mm:ss");
                 }
                 else
                 {

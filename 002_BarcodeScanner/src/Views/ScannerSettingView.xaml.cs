@@ -16,21 +16,21 @@ namespace BarcodeScanner.Views
             InitializeComponent();
 
             // Resolution
-            List<string> source = new List<string>();
-            source.Add("Default");
-            source.Add("SD(720X480)");
-            source.Add("HD(1280x720)");
-            source.Add("FHD(1920x1080)");
-            source.Add("FHD+(2400x1080)");
-            source.Add("UHD(3840x2160)");
-            ScanResolution.ItemsSource = source;
+            List<string> resolutions = new List<string>();
+            resolutions.Add("Default");
+            resolutions.Add("SD(720X480)");
+            resolutions.Add("HD(1280x720)");
+            resolutions.Add("FHD(1920x1080)");
+            resolutions.Add("FHD+(2400x1080)");
+            resolutions.Add("UHD(3840x2160)");
+            ScanResolution.ItemsSource = resolutions;
             ScanResolution.SelectedIndex = Settings.ScanningResolution;
 
             // 新規登録位置
-            List<string> source2 = new List<string>();
-            source2.Add("First");
-            source2.Add("Last");
-            NewBarcodePosition.ItemsSource = source2;
+            List<string> positions = new List<string>();
+            positions.Add("First");
+            positions.Add("Last");
+            NewBarcodePosition.ItemsSource = positions;
             NewBarcodePosition.SelectedIndex = Settings.NewBarcodePosition;
 
             Init();

@@ -18,8 +18,7 @@ namespace BarcodeScanner.Views
         {
             base.OnAppearing();
 
-            var vm = (BindingContext as TeamSettingsViewModel);
-            vm.OnAppearing();
+            (BindingContext as TeamSettingsViewModel).OnAppearing();
         }
     }
 }
