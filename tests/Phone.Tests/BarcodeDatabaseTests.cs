@@ -121,8 +121,8 @@ public class BarcodeDatabaseTests
     {
         var db = await EmptyDatabase();
 
-        Assert.True(db.AddColumnIfExist("BarcodeModel", "AlterQty"));
-        Assert.False(db.AddColumnIfExist("BarcodeModel", "Weight"));
+        Assert.True(db.ColumnExists("BarcodeModel", "AlterQty"));
+        Assert.False(db.ColumnExists("BarcodeModel", "Weight"));
     }
 
     // A batch save that fails keeps nothing, and says -1 rather than a count of rows as if saved:

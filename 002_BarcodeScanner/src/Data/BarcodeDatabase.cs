@@ -834,7 +834,7 @@ namespace BarcodeScanner.Data
             Database.CreateIndexAsync("BarcodeHeaderModel", new string[] { "ServerHeaderID", "Team" });
             Database.CreateIndexAsync("BarcodeModel", new string[] { "BarcodeName" });
         }
-        public bool AddColumnIfExist(string table, string column)
+        public bool ColumnExists(string table, string column)
         {
             using (SQLiteConnection conn = new SQLiteConnection(Constants.DatabasePath, true))
             {
