@@ -1709,7 +1709,7 @@ namespace BarcodeScanner.ViewModels
                                     });
                                 }
                             }
-                            await this.ImportToExcellSave(lstBarcode);
+                            await this.ImportToExcelSave(lstBarcode);
                         }
 
                         //5.0.0
@@ -1759,7 +1759,7 @@ namespace BarcodeScanner.ViewModels
                                 }
                             }
 
-                            await this.ImportToExcellSave(lstBarcode);
+                            await this.ImportToExcelSave(lstBarcode);
                         }
 
                         //5.1.0
@@ -1827,7 +1827,7 @@ namespace BarcodeScanner.ViewModels
                                 }
                             }
 
-                            await this.ImportToExcellSave(lstBarcode);
+                            await this.ImportToExcelSave(lstBarcode);
                         }
                         else
                         {
@@ -1994,7 +1994,7 @@ namespace BarcodeScanner.ViewModels
 
         }
 
-        private async Task ImportToExcellSave(List<BarcodeItemsModel> lstBarcode)
+        private async Task ImportToExcelSave(List<BarcodeItemsModel> lstBarcode)
         {
             BarcodeDatabase database = await BarcodeDatabase.Instance;
 

@@ -1035,7 +1035,7 @@ namespace BarcodeScanner.ViewModels
             }
         }
 
-        private async Task ImportToExcellSave(List<BarcodeItemsModel> lstBarcode)
+        private async Task ImportToExcelSave(List<BarcodeItemsModel> lstBarcode)
         {
             var dataBase = await BarcodeDatabase.Instance;
             int result = await dataBase.InsertAllAsync<BarcodeItemsModel>(lstBarcode);
@@ -1250,7 +1250,7 @@ namespace BarcodeScanner.ViewModels
                                     });
                                 }
                             }
-                            await ImportToExcellSave(lstBarcode);
+                            await ImportToExcelSave(lstBarcode);
                         }
                         else if (resultDataSet.Tables[0].Columns.Count == 9)
                         {
@@ -1297,7 +1297,7 @@ namespace BarcodeScanner.ViewModels
                                     });
                                 }
                             }
-                            await ImportToExcellSave(lstBarcode);
+                            await ImportToExcelSave(lstBarcode);
                         }
                         else if (resultDataSet.Tables[0].Columns.Count > 9)
                         {
@@ -1362,7 +1362,7 @@ namespace BarcodeScanner.ViewModels
                                     });
                                 }
                             }
-                            await ImportToExcellSave(lstBarcode);
+                            await ImportToExcelSave(lstBarcode);
                         }
                         else
                         {
