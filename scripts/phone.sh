@@ -6,7 +6,7 @@
 # Usage: bash scripts/phone.sh
 set -eu
 cd "$(dirname "$0")/.."
-for project in 001_BarcodeScannerDroid/src/BarcodeScanner.Droid.csproj stubs/Android/Launcher/Launcher.csproj \
+for project in BarcodeScanner.Droid/BarcodeScanner.Droid.csproj stubs/Android/Launcher/Launcher.csproj \
                stubs/Backend/Backend.csproj stubs/PcPeer/PcPeer.csproj; do
   dotnet build "$project" -c Release -nologo -v q >/dev/null
 done
@@ -17,4 +17,4 @@ bash scripts/servers.sh start
 dotnet stubs/Android/Launcher/bin/Release/net10.0/android-host.dll \
   --pref ApiUri=http://127.0.0.1:${BACKEND_PORT:-7071}/ --pref ServerIP=127.0.0.1 --pref Port=${PCPEER_PORT:-11000} \
   --pref TimeServer=127.0.0.1 \
-  001_BarcodeScannerDroid/src/bin/Release/net10.0/BarcodeScanner.Droid.dll
+  BarcodeScanner.Droid/bin/Release/net10.0/BarcodeScanner.Droid.dll

@@ -33,7 +33,7 @@ namespace Droid.Tests
                 start.ArgumentList.Add("--pref");
                 start.ArgumentList.Add(pref);
             }
-            start.ArgumentList.Add(Built("001_BarcodeScannerDroid/src", "BarcodeScanner.Droid.dll"));
+            start.ArgumentList.Add(Built("BarcodeScanner.Droid", "BarcodeScanner.Droid.dll"));
             start.Environment["HOME"] = home;
             start.Environment["XDG_CONFIG_HOME"] = Path.Combine(home, ".config");
             start.Environment["XDG_DATA_HOME"] = Path.Combine(home, ".local/share");
