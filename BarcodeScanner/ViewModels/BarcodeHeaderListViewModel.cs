@@ -733,20 +733,20 @@ namespace BarcodeScanner.ViewModels
                         string MSG = string.Empty;
                         if (res.Code == "21")
                         {
-                            var temp = new TranslateExtension { Text = AppResources.TeamMsg21 };
-                            MSG = string.Format("{0},{1}", res.Code, temp.Text);
+                            var teamMessage = new TranslateExtension { Text = AppResources.TeamMsg21 };
+                            MSG = string.Format("{0},{1}", res.Code, teamMessage.Text);
                         }
                         else if (res.Code == "26")
                         {
-                            var temp = new TranslateExtension { Text = AppResources.TeamMsg26 };
+                            var teamMessage = new TranslateExtension { Text = AppResources.TeamMsg26 };
 
-                            MSG = string.Format("{0},{1}", res.Code, temp.Text);
+                            MSG = string.Format("{0},{1}", res.Code, teamMessage.Text);
                         }
                         else
                         {
-                            var temp = new TranslateExtension { Text = AppResources.TeamWarning };
+                            var teamMessage = new TranslateExtension { Text = AppResources.TeamWarning };
 
-                            MSG = string.Format("{0},{1}", res.Code, temp.Text);
+                            MSG = string.Format("{0},{1}", res.Code, teamMessage.Text);
 
                         }
                         await Xamarin.Forms.Application.Current.MainPage.DisplayAlert("Warning", MSG, "OK");

@@ -230,12 +230,12 @@ namespace BarcodeScanner.ViewModels
                 _delMembers.Add(i as Member);
             }
 
-            MembersDelReq memberPutReq = new MembersDelReq
+            MembersDelReq memberDelReq = new MembersDelReq
             {
                 Members = _delMembers,
             };
 
-            await AzureFunctionService.Instance.DelMembers(memberPutReq, _source.Token);
+            await AzureFunctionService.Instance.DelMembers(memberDelReq, _source.Token);
             await Search();
 
             IsControlEnable = true;

@@ -95,7 +95,7 @@ namespace BarcodeScanner.ViewModels
 
         public delegate void ReturnTeamInfoEventHandler(TeamInfo teamInfo);
 
-        public TeamManageViewModel(string __mode)
+        public TeamManageViewModel(string mode)
         {
             CancelCommand = new Xamarin.Forms.Command<object>((obj) =>
             {
@@ -121,7 +121,7 @@ namespace BarcodeScanner.ViewModels
                 return IsControlEnable;
             });
 
-            if (__mode == "EDIT")
+            if (mode == "EDIT")
             {
                 if (BarcodeScanner.Helpers.Settings.IsTeamMemberSeparation)
                 {
@@ -181,7 +181,7 @@ namespace BarcodeScanner.ViewModels
                 return;
             }
 
-            bool __isTeamMemberSeparation = IsTeamMemberSeparationChecked;
+            bool isTeamMemberSeparation = IsTeamMemberSeparationChecked;
 
             var teamInfo = new TeamInfo
             {
@@ -191,10 +191,10 @@ namespace BarcodeScanner.ViewModels
                 AdminEmail = this.AdminEmail.Trim(),
                 UserName = this.UserName.Trim(),
                 OldAdminPassword = this.OldAdminPassword,
-                IsTeamMemberSeparation = __isTeamMemberSeparation ? "Y" : "N"
+                IsTeamMemberSeparation = isTeamMemberSeparation ? "Y" : "N"
             };
 
-            if(__isTeamMemberSeparation)
+            if(isTeamMemberSeparation)
             {
                 BarcodeScanner.Helpers.Settings.IsTeamMemberSeparation = true;
             }
