@@ -147,16 +147,16 @@ namespace BarcodeScanner.ViewModels
             var item = LanguageSearchResult[picker.SelectedIndex];
             try
             {
-                var culrure = new CultureInfo(item.ShortName);
+                var culture = new CultureInfo(item.ShortName);
                 MainThread.BeginInvokeOnMainThread(() =>
                 {
-                    LocalizationResourceManager.Current.CurrentCulture = culrure;
-                    CultureInfo.CurrentCulture = culrure;
-                    CultureInfo.CurrentUICulture = culrure;
-                    CultureInfo.DefaultThreadCurrentCulture = culrure;
-                    CultureInfo.DefaultThreadCurrentUICulture = culrure;
-                    Thread.CurrentThread.CurrentCulture = culrure;
-                    Thread.CurrentThread.CurrentUICulture = culrure;
+                    LocalizationResourceManager.Current.CurrentCulture = culture;
+                    CultureInfo.CurrentCulture = culture;
+                    CultureInfo.CurrentUICulture = culture;
+                    CultureInfo.DefaultThreadCurrentCulture = culture;
+                    CultureInfo.DefaultThreadCurrentUICulture = culture;
+                    Thread.CurrentThread.CurrentCulture = culture;
+                    Thread.CurrentThread.CurrentUICulture = culture;
                 });
                 Settings.Language = item.ShortName;
 

@@ -565,15 +565,15 @@ namespace BarcodeScanner.ViewModels
 
             var dbConnector = await BarcodeDatabase.Instance;
             var toExcelResults = await dbConnector.GetDataBarcodeScanListAsync(DateFrom.ToString("yyyy-MM-dd"), DateTo.ToString("yyyy-MM-dd"));
-            var xSTR = await ExportToShare.Instance.ToExcel(toExcelResults);
+            var filePath = await ExportToShare.Instance.ToExcel(toExcelResults);
 
-            if (!string.IsNullOrEmpty(xSTR) && File.Exists(xSTR))
+            if (!string.IsNullOrEmpty(filePath) && File.Exists(filePath))
             {
                 if (Device.RuntimePlatform == Device.Android)
                 {
                     try
                     {
-                        DependencyService.Get<Interfaces.IShareFilePermission>().GrantPermission(xSTR, "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet");
+                        DependencyService.Get<Interfaces.IShareFilePermission>().GrantPermission(filePath, "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet");
                     }
                     catch (Exception ex)
                     {
@@ -587,7 +587,7 @@ namespace BarcodeScanner.ViewModels
                 {
                     try
                     {
-                        await Share.RequestAsync(new ShareFileRequest { Title = "Scan List", File = new ShareFile(xSTR) });
+                        await Share.RequestAsync(new ShareFileRequest { Title = "Scan List", File = new ShareFile(filePath) });
 
                     }
                     catch (Exception ex)

@@ -114,13 +114,13 @@ namespace BarcodeScanner.ViewModels
 
             e.SortFlag = e.SortFlag == SortingOrder.None || e.SortFlag == SortingOrder.Ascendant ? SortingOrder.Descendant : SortingOrder.Ascendant;
 
-            List<Member> _tmp = Members.ToList();
-            SortData.SortList<Member>(ref _tmp, e.SortFlag, e.FieldName);
+            List<Member> _sortedMembers = Members.ToList();
+            SortData.SortList<Member>(ref _sortedMembers, e.SortFlag, e.FieldName);
 
             Members.Clear();
-            Members.AddRange(_tmp);
+            Members.AddRange(_sortedMembers);
 
-            _tmp.Clear();
+            _sortedMembers.Clear();
         }
 
         private async Task Grant()
