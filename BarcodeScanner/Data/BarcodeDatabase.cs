@@ -749,7 +749,7 @@ namespace BarcodeScanner.Data
         {
             int rowResult = 0;
             Batteries_V2.Init();
-            string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Constants.DatabaseFilename);
+            string path = Constants.DatabasePath;
             string connString = $"Data Source={path}";
             connString = new SqliteConnectionStringBuilder(connString)
             {
