@@ -133,7 +133,7 @@ namespace BarCodeScanner
                 catch (Exception exception)
                 {
                     this.errorMessage = exception.Message;
-                    MessageBox.Show(this.errorMessage, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    this.BeginInvoke(new MethodInvoker(() => MessageBox.Show(this.errorMessage, "Error", MessageBoxButtons.OK, MessageBoxIcon.Hand)));
                 }
             }
         }

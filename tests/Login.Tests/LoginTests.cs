@@ -234,7 +234,7 @@ namespace BarCodeScanner.Tests
             }
         }
 
-        // runs act and closes the message box it shows; returns the box's text (null: none shown)
+        // runs act and the form's pending messages (a box shown after the handler), and closes the message box it shows; returns the box's text (null: none shown)
         private static string Answer(Action act)
         {
             string text = null;
@@ -250,6 +250,7 @@ namespace BarCodeScanner.Tests
             };
             timer.Start();
             act();
+            Application.DoEvents();
             timer.Dispose();
             return text;
         }
